@@ -1,0 +1,18 @@
+using HybridStore.API.Config;
+using NPoco;
+using Pam.Table;
+using System.Threading.Channels;
+
+namespace HybridStore.API.HsLocation
+{
+    /// <summary>
+    /// Auto is zero, so an unset option means Auto.
+    /// </summary>
+    public enum OptionValue
+    {
+        Auto = 0,
+        On = 1,
+        Off = 2,
+    }
+
+}
