@@ -58,9 +58,8 @@ namespace HybridStore.API
         {
             // This is plain HTTP with no transport or message security.
             BasicHttpBinding httpBinding = new BasicHttpBinding(BasicHttpSecurityMode.None);
-            // The fallback is set on a clone of the encoding, so the binding's own TextEncoding
-            // keeps its original fallback.
-            httpBinding.TextEncoding.Clone().EncoderFallback = new System.Text.EncoderReplacementFallback("");
+            // Characters the encoding can't represent are dropped instead of failing the message.
+            httpBinding.TextEncoding = System.Text.Encoding.GetEncoding(httpBinding.TextEncoding.WebName, new System.Text.EncoderReplacementFallback(""), System.Text.DecoderFallback.ReplacementFallback);
             httpBinding.Namespace = "http://www.vendor.example/webservices/HybridStore";
 
             httpBinding.TransferMode = TransferMode.Streamed;
@@ -79,11 +78,10 @@ namespace HybridStore.API
         /// </summary>
         public static BasicHttpsBinding CreateBasicHttpsBinding(int timeOutMinutes = 60)
         {
-            // BasicHttpsSecurityMode.None is passed here even though the binding is the HTTPS
-            // variant.
-            BasicHttpsBinding httpsBinding = new BasicHttpsBinding(BasicHttpsSecurityMode.None);
-            // As with the HTTP binding, only a clone of the encoding receives the fallback.
-            httpsBinding.TextEncoding.Clone().EncoderFallback = new System.Text.EncoderReplacementFallback("");
+            // Transport security only: the HTTPS variant has no mode without security.
+            BasicHttpsBinding httpsBinding = new BasicHttpsBinding(BasicHttpsSecurityMode.Transport);
+            // As with the HTTP binding, unrepresentable characters are dropped.
+            httpsBinding.TextEncoding = System.Text.Encoding.GetEncoding(httpsBinding.TextEncoding.WebName, new System.Text.EncoderReplacementFallback(""), System.Text.DecoderFallback.ReplacementFallback);
             httpsBinding.Namespace = "http://www.vendor.example/webservices/HybridStore";
 
             httpsBinding.TransferMode = TransferMode.Streamed;

@@ -199,7 +199,7 @@ namespace HybridStore.API
         /// <summary>
         /// Optional JSON string containing custom info (file-sequence info etc)
         /// </summary>
-        [MessageBodyMember(IsRequired = false)]
+        [MessageBodyMember]
         public string? Info;
     }
 

@@ -249,7 +249,7 @@ namespace HybridStore.API
 
             var spanA = new ReadOnlySpan<T>(a, 0, maxLen);
             var spanB = new ReadOnlySpan<T>(b, 0, maxLen);
-            return spanA.SequenceEqual(spanB);
+            return spanA.SequenceCompareTo(spanB) == 0;
         }
         
         /// <summary>

@@ -1,10 +1,10 @@
 using System;
 using System.Configuration;
-using Nornenia.Config;
+using Pam.Config;
 
 namespace HybridStore.API.Config
 {
-  public class HybridStoreConfig : NorneniaConfigSectionBase
+  public class HybridStoreConfig : PamConfigSectionBase
   {
     [ConfigurationProperty("tenants", IsDefaultCollection = false, IsRequired = false)]
     [ConfigurationCollection(typeof(ConfigurationElementCollection<HybridStoreInstance>))]

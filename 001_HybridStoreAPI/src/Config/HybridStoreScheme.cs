@@ -1,4 +1,4 @@
-using Nornenia.Config;
+using Pam.Config;
 
 namespace HybridStore.API.Config
 {

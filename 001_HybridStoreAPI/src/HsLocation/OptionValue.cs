@@ -1,7 +1,4 @@
 using HybridStore.API.Config;
-using NPoco;
-using Pam.Table;
-using System.Threading.Channels;
 
 namespace HybridStore.API.HsLocation
 {

@@ -1,10 +1,4 @@
-using Amazon;
-using Amazon.S3;
-using Amazon.S3.Model;
-using Amazon.S3.Util;
-using Amazon.Util;
 using HybridStore.API.Config;
-using Pam;
 using System.Security.Cryptography;
 
 namespace HybridStore.API.HsLocation.S3
