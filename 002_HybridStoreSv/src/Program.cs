@@ -25,7 +25,7 @@ using System.Security.Cryptography.X509Certificates;
 using Serilog.Configuration;
 using Serilog.Settings.Configuration;
 using System.Data.Common;
-using Nornenia.DB;
+using Pam.DB;
 using HybridStore.API.HsLocation;
 using HybridStore.API.HsLocation.S3;
 using HybridStore.Server.DB;

@@ -6,7 +6,7 @@ using HybridStore.API;
 using HybridStore.API.Config;
 using HybridStore.API.Extensions;
 using HybridStore.Server.DB;
-using Nornenia.NorneniaStopWatch;
+using Pam.PamStopWatch;
 using Serilog;
 
 namespace HybridStore.Server

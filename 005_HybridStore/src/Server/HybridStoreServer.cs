@@ -16,9 +16,11 @@ using HybridStore.Server.DB;
 using HybridStore.Server.Encryption;
 using HybridStore.Server.HsLocation;
 using HybridStore.Server.HsLocation.S3;
-using Nornenia.Archive;
-using Nornenia.DB;
-using Nornenia.License;
+using Pam.Archive;
+using Pam.DB;
+using Pam.License;
+using NorneniaLicense = Pam.License.PamLicense;
+using NorneniaLicenseProvider = Pam.License.PamLicenseProvider;
 using Serilog;
 using Serilog.Context;
 
@@ -65,7 +67,7 @@ namespace HybridStore.Server
         #endregion
 
         private ILogger log;
-        private Nornenia.NorneniaStopWatch.SwLog swLog;
+        private Pam.PamStopWatch.SwLog swLog;
         private string? instanceName;
 
         /// <summary>
@@ -111,7 +113,7 @@ namespace HybridStore.Server
             (log, swLog) = LogHelper.CreateLogger("HybridStore.Server.HybridStoreManager", name);
             instanceName = name;
 
-            using (new Nornenia.NorneniaStopWatch(swLog, "Init"))
+            using (new Pam.PamStopWatch.PamStopWatch(swLog, "Init"))
             {
                 log.InfoFormat("Init {0}", name);
 
@@ -281,7 +283,7 @@ namespace HybridStore.Server
         #region >> internal configuration methods <<
         public void ReInitLocations()
         {
-            using (new Nornenia.NorneniaStopWatch(swLog, "ReInitLocations"))
+            using (new Pam.PamStopWatch.PamStopWatch(swLog, "ReInitLocations"))
             {
                 using (var conn = new HsDbConnection(dbAccess, false))
                 {
@@ -291,7 +293,7 @@ namespace HybridStore.Server
         }
         public void ReInitSchemes()
         {
-            using (new Nornenia.NorneniaStopWatch(swLog, "ReInitSchemes"))
+            using (new Pam.PamStopWatch.PamStopWatch(swLog, "ReInitSchemes"))
             {
                 using (var conn = new HsDbConnection(dbAccess, false))
                 {
@@ -1136,7 +1138,7 @@ namespace HybridStore.Server
 
         private FileStream DownloadFileAndCompare(Stream clientStream, Stream existingFile, Md5Value md5Ref, out bool isEqual)
         {
-            using (new Nornenia.NorneniaStopWatch(swLog, "DownloadFileAndCompare (expected checksum)", md5Ref))
+            using (new Pam.PamStopWatch.PamStopWatch(swLog, "DownloadFileAndCompare (expected checksum)", md5Ref))
             {
                 var source = clientStream as FileStream;
 
@@ -1806,7 +1808,7 @@ namespace HybridStore.Server
             var result = hsSchemes.Values.Select(hss => new HsSchemeInfo() { Name = hss.Name, SchemeId = hss.SchemeId }).ToList();
             if (result.Count == 0)
             {
-                using (new Nornenia.NorneniaStopWatch(swLog, "ListSchemes (list from DB)"))
+                using (new Pam.PamStopWatch.PamStopWatch(swLog, "ListSchemes (list from DB)"))
                 {
                     using (var dbConn = new HsDbConnection(dbAccess, false))
                     {

@@ -7,8 +7,8 @@ using System.Text;
 using System.Threading;
 using HybridStore.API;
 using HybridStore.API.HsLocation;
-using Nornenia.Archive;
-using Nornenia.Utils;
+using Pam.Archive;
+using Pam.Utils;
 using System.Reflection;
 using HybridStore.Server.Encryption;
 

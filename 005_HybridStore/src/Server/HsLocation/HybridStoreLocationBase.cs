@@ -1,8 +1,9 @@
 using HybridStore.API;
 using HybridStore.API.HsLocation;
-using Nornenia;
-using Nornenia.Archive;
-using Nornenia.NorneniaStopWatch;
+using NorneniaStopWatch = Pam.PamStopWatch.PamStopWatch;
+using Pam.Archive;
+using Pam.PamStopWatch;
+using NorneniaDataCorruptionException = Pam.Archive.PamDataCorruptionException;
 using Serilog;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
-using Nornenia.Archive;
+using Pam.Archive;
+using NorneniaDataCorruptionException = Pam.Archive.PamDataCorruptionException;
 using HybridStore.API;
 using HybridStore.API.HsLocation;
 using Serilog;

@@ -8,7 +8,7 @@ using HybridStore.API.HsLocation;
 using HybridStore.API.HsLocation.S3;
 using HybridStore.Server.Licenses;
 
-using Nornenia.Archive;
+using Pam.Archive;
 
 using System;
 using System.Collections.Concurrent;
