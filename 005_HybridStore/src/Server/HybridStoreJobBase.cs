@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
-using FileCatalog.ClassLib;
 using HybridStore.API;
 using HybridStore.API.Config;
 using HybridStore.API.Extensions;
@@ -77,11 +76,11 @@ namespace HybridStore.Server
         protected void CheckInit()
         {
             if(AttentionPleaseEvent == null)
-                throw new HybridStoreException(HybridStoreStatus.NotInitialized, "Not initialized! (AttentionPleaseEvent is null)");
+                throw new HybridStoreException(HybridStoreStatus.NotRunning, "Not initialized! (AttentionPleaseEvent is null)");
             if(jobConfig == null)
-                throw new HybridStoreException(HybridStoreStatus.NotInitialized, "Not initialized! (jobConfig is null)");
+                throw new HybridStoreException(HybridStoreStatus.NotRunning, "Not initialized! (jobConfig is null)");
             if(hsServer == null)
-                throw new HybridStoreException(HybridStoreStatus.NotInitialized, "Not initialized! (hsServer is null)");
+                throw new HybridStoreException(HybridStoreStatus.NotRunning, "Not initialized! (hsServer is null)");
         }
 
         /// <summary>
@@ -124,7 +123,8 @@ namespace HybridStore.Server
         /// <summary>
         /// An empty or missing schedule list means "always run". Otherwise the first schedule whose
         /// day matches and whose window strictly contains the time wins, so exactly-at-start or
-        /// exactly-at-stop does not match; no match returns null.
+        /// exactly-at-stop does not match; no match returns null. StartTime = StopTime is the whole
+        /// day, StopTime before StartTime runs past midnight.
         /// </summary>
         protected HybridStoreJobSchedule FindCurrentSchedule(DateTime now)
         {
@@ -137,7 +137,8 @@ namespace HybridStore.Server
 
             foreach(HybridStoreJobSchedule schedule in jobConfig.Schedule)
             {
-                if(schedule.Days.HasFlag(dayOfWeek) && schedule.StartTime < timeNow && schedule.StopTime > timeNow)
+                var (start, stop) = (schedule.StartTime, schedule.StopTime);
+                if(schedule.Days.HasFlag(dayOfWeek) && (start == stop || (start < stop ? start < timeNow && stop > timeNow : start < timeNow || stop > timeNow)))
                 {
                     return schedule;
                 }

@@ -41,7 +41,7 @@ namespace HybridStore.Server
             {
                 StartTime = HybridStoreJobSchedule.DefaultStart,
                 StopTime = HybridStoreJobSchedule.DefaultStop,
-                Days = JobDays.All,
+                Days = JobDays.AllDays,
                 WorkInterval = TimeSpan.FromMinutes(15)
             });
             jobClass.Init(name, server, hsJob);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FileCatalog.ClassLib;
 using HybridStore.API;
 using HybridStore.API.Config;
 using HybridStore.Server.DB;
@@ -135,7 +134,7 @@ namespace HybridStore.Server
                                             if(step.IsLocationStep)
                                             {
                                                 var locationStep = step.LocationStepArgument ??
-                                                    throw new HybridStoreException(HybridStoreStatus.InvalidJobStepAction, $"The job '{JobConfig.Name}' has an invalid step!");
+                                                    throw new HybridStoreException(HybridStoreStatus.ArgumentError, $"The job '{JobConfig.Name}' has an invalid step!");
                                                 PerformLocationStep(hsServer, dbListLoc, locationStep, usedResume, ref fileLocations, dbWriteLoc, dbDeleteLoc);
                                             }
                                         }
@@ -233,7 +232,7 @@ namespace HybridStore.Server
                     break;
 
                 default:
-                    throw new HybridStoreException(HybridStoreStatus.InvalidJobStepAction,
+                    throw new HybridStoreException(HybridStoreStatus.ArgumentError,
                         "JobScheduler: File {0} unknown step type {1}",
                         dbListLoc.SharedId, locationStep?.StepType);
             }

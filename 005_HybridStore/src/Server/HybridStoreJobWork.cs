@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using FileCatalog.ClassLib;
 using HybridStore.API;
 using HybridStore.API.Config;
 using HybridStore.Server.DB;
@@ -32,7 +31,7 @@ namespace HybridStore.Server
             {
                 StartTime = HybridStoreJobSchedule.DefaultStart,
                 StopTime = HybridStoreJobSchedule.DefaultStop,
-                Days = JobDays.All,
+                Days = JobDays.AllDays,
                 WorkInterval = TimeSpan.FromSeconds(15)
             });
 
@@ -126,7 +125,7 @@ namespace HybridStore.Server
                                             // Only Copy and Delete are accepted here; any other
                                             // type, Move included, raises this error and the entry
                                             // stays.
-                                            throw new HybridStoreException(HybridStoreStatus.InvalidJobStepAction,
+                                            throw new HybridStoreException(HybridStoreStatus.ArgumentError,
                                                 "The 'FILE_WORK' entry with the Id {0} has an unknown type of '{1}'", readId, readType);
 
                                     }

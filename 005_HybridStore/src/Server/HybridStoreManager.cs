@@ -347,9 +347,9 @@ namespace HybridStore.Server
 
             var msg = String.Format("The client user '{0}' is not known!", guid);
             if (createFault)
-                throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_UNKNOWN_TENANT, msg);
+                throw LogAndCreateFault(HybridStoreStatus.UnknownTenantOrUser, msg);
             else
-                throw new HybridStoreException(HybridStoreStatus.HS_STATUS_UNKNOWN_TENANT, msg);
+                throw new HybridStoreException(HybridStoreStatus.UnknownTenantOrUser, msg);
         }
 
         HsTenantInstance GetHsTenantInstance(Guid guid, HybridStoreRights requiredRight, bool createFault = false)
@@ -358,18 +358,18 @@ namespace HybridStore.Server
             {
                 var msg = String.Format("The client user '{0}' is not known!", guid);
                 if (createFault)
-                    throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_UNKNOWN_TENANT, msg);
+                    throw LogAndCreateFault(HybridStoreStatus.UnknownTenantOrUser, msg);
                 else
-                    throw new HybridStoreException(HybridStoreStatus.HS_STATUS_UNKNOWN_TENANT, msg);
+                    throw new HybridStoreException(HybridStoreStatus.UnknownTenantOrUser, msg);
             }
 
             if (!user.right.HasFlag(requiredRight))
             {
                 var msg = String.Format("The client user '{0}' does not have the required right {1}!", guid, requiredRight);
                 if (createFault)
-                    throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_NOT_ALLOWED, msg);
+                    throw LogAndCreateFault(HybridStoreStatus.NotAllowed, msg);
                 else
-                    throw new HybridStoreException(HybridStoreStatus.HS_STATUS_NOT_ALLOWED, msg);
+                    throw new HybridStoreException(HybridStoreStatus.NotAllowed, msg);
             }
 
             return user.store;
@@ -397,7 +397,7 @@ namespace HybridStore.Server
             {
                 if (hsInst.status != HsInstanceStatus.InitOK)
                 {
-                    var config = hsInst.config ?? throw new HybridStoreException(HybridStoreStatus.HS_STATUS_DB_ERROR, "The HybridStore configuration is not set!");
+                    var config = hsInst.config ?? throw new HybridStoreException(HybridStoreStatus.ConfigIntegrityError, "The HybridStore configuration is not set!");
                     try
                     {
                         bool allowJobs = VerifyLicense(true) && config.AllowJobs;
@@ -426,7 +426,7 @@ namespace HybridStore.Server
         {
             HybridStoreForUser? user = null;
             if (!hsClientInstances.TryGetValue(guid, out user))
-                throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_UNKNOWN_TENANT, string.Format("The tenant user {0} is not known!", guid));
+                throw LogAndCreateFault(HybridStoreStatus.UnknownTenantOrUser, string.Format("The tenant user {0} is not known!", guid));
 
             // check rights
             foreach (var right in rightList)
@@ -440,7 +440,7 @@ namespace HybridStore.Server
                 rightSum |= right;
             }
 
-            throw  LogAndCreateFault(HybridStoreStatus.HS_STATUS_NOT_ALLOWED, string.Format("The tenant user {0} does not have any of the required rights {1}!", guid, rightSum));
+            throw  LogAndCreateFault(HybridStoreStatus.NotAllowed, string.Format("The tenant user {0} does not have any of the required rights {1}!", guid, rightSum));
         }
 
         /// <summary>
@@ -460,7 +460,7 @@ namespace HybridStore.Server
                         return tenant;
                 }
 
-            throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_NOT_ALLOWED, string.Format("The client user '{0}' does not have the required right {1}!", guid, HybridStoreRights.AdminAll));
+            throw LogAndCreateFault(HybridStoreStatus.NotAllowed, string.Format("The client user '{0}' does not have the required right {1}!", guid, HybridStoreRights.AdminAll));
         }
 
         /// <summary>
@@ -472,7 +472,7 @@ namespace HybridStore.Server
         HybridStoreServer GetHsServer(Guid clientId)
         {
             if (GetStoreInstance(clientId, HybridStoreRights.AdminAll) is not HybridStoreServer hs)
-                throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_CONFIG_ERROR, "The hybrid store for client '{0}' can not be configured!", clientId);
+                throw LogAndCreateFault(HybridStoreStatus.ConfigInvalidError, "The hybrid store for client '{0}' can not be configured!", clientId);
 
             return hs;
         }
@@ -495,11 +495,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.StoreFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.writeFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.StoreFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.writeFile);
                 }
             }
         }
@@ -521,11 +521,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.readFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.readFile);
                 }
             }
         }
@@ -547,11 +547,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.readFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.readFile);
                 }
             }
         }
@@ -573,11 +573,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.readFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.readFile);
                 }
             }
         }
@@ -599,11 +599,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.readFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.readFile);
                 }
             }
         }
@@ -627,11 +627,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.ChangeRetentionTime);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.extendRetention);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.ChangeRetentionTime);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.extendRetention);
                 }
             }
         }
@@ -654,11 +654,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.RemoveFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.delete);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.RemoveFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.delete);
                 }
             }
         }
@@ -681,11 +681,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.DuplicateFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.duplicate);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.DuplicateFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.duplicate);
                 }
             }
         }
@@ -712,11 +712,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.StoreFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.writeFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.StoreFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.writeFile);
                 }
             }
         }
@@ -740,11 +740,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.StoreFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.writeFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.StoreFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.writeFile);
                 }
             }
         }
@@ -774,11 +774,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.StoreFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.writeFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.StoreFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.writeFile);
                 }
             }
         }
@@ -805,11 +805,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.readFile);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.ReadFile);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.readFile);
                 }
             }
         }
@@ -825,11 +825,11 @@ namespace HybridStore.Server
                 }
                 catch (HybridStoreException hsEx)
                 {
-                    throw LogAndCreateFault(hsEx, HybridStoreOperation.ListSchemes);
+                    throw LogAndCreateFault(hsEx, HybridStoreOperation.readConfig);
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.ListSchemes);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.readConfig);
                 }
             }
         }
@@ -887,7 +887,7 @@ namespace HybridStore.Server
                     if (!db.CheckVersion(out var dbVersion))
                     {
                         if (dbVersion.AnyVersionFound)
-                            throw new HybridStoreException(HybridStoreStatus.HS_STATUS_LICENSE_ERROR, "A database was already created in this scheme, but the existing version is higher then the current version of'{0}.{1}'! (found: {2}, created on: {3}, info: {4})", 1, 2, dbVersion.VersionText, dbVersion.Created, dbVersion.Info);
+                            throw new HybridStoreException(HybridStoreStatus.ConfigIntegrityError, "A database was already created in this scheme, but the existing version is higher then the current version of'{0}.{1}'! (found: {2}, created on: {3}, info: {4})", 1, 2, dbVersion.VersionText, dbVersion.Created, dbVersion.Info);
 
                         log.Information("AdminCreateTenant: Database is empty => create!");
                         db.UpdateDatabase(String.Format("Initial Creation  by user: '{0}'", user));
@@ -948,7 +948,7 @@ namespace HybridStore.Server
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.admin);
                 }
             }
         }
@@ -1040,7 +1040,7 @@ namespace HybridStore.Server
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.admin);
                 }
             }
 
@@ -1083,7 +1083,7 @@ namespace HybridStore.Server
                 }
                 catch (Exception ex)
                 {
-                    throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                    throw LogAndCreateFault(ex, HybridStoreOperation.admin);
                 }
             }
         }
@@ -1112,7 +1112,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1145,7 +1145,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1189,7 +1189,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1233,7 +1233,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1285,7 +1285,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1318,7 +1318,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1342,9 +1342,9 @@ namespace HybridStore.Server
             catch (Pam.DB.DBAccess.PamDBException pex)
             {
                 if (pex.IsIntegrityViolationException())
-                    throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_DB_ERROR, pex.Message);
+                    throw LogAndCreateFault(HybridStoreStatus.ConfigIntegrityError, pex.Message);
 
-                throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_GENERIC_ERROR, pex.Message);
+                throw LogAndCreateFault(HybridStoreStatus.UnknownError, pex.Message);
             }
             catch (FaultException<HybridStoreFault>)
             {
@@ -1352,7 +1352,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1377,9 +1377,9 @@ namespace HybridStore.Server
             catch (Pam.DB.DBAccess.PamDBException pex)
             {
                 if (pex.IsIntegrityViolationException())
-                    throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_DB_ERROR, pex.Message);
+                    throw LogAndCreateFault(HybridStoreStatus.ConfigIntegrityError, pex.Message);
 
-                throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_GENERIC_ERROR, pex.Message);
+                throw LogAndCreateFault(HybridStoreStatus.UnknownError, pex.Message);
             }
             catch (FaultException<HybridStoreFault>)
             {
@@ -1387,7 +1387,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1410,9 +1410,9 @@ namespace HybridStore.Server
             catch (Pam.DB.DBAccess.PamDBException pex)
             {
                 if (pex.IsIntegrityViolationException())
-                    throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_DB_ERROR, pex.Message);
+                    throw LogAndCreateFault(HybridStoreStatus.ConfigIntegrityError, pex.Message);
 
-                throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_GENERIC_ERROR, pex.Message);
+                throw LogAndCreateFault(HybridStoreStatus.UnknownError, pex.Message);
             }
             catch (FaultException<HybridStoreFault>)
             {
@@ -1420,7 +1420,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1449,7 +1449,7 @@ namespace HybridStore.Server
             }
             catch (Pam.DB.DBAccess.PamDBException pex)
             {
-                throw LogAndCreateFault(pex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(pex, HybridStoreOperation.admin);
             }
             catch (FaultException<HybridStoreFault>)
             {
@@ -1457,7 +1457,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1483,7 +1483,7 @@ namespace HybridStore.Server
             }
             catch (Pam.DB.DBAccess.PamDBException pex)
             {
-                throw LogAndCreateFault(pex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(pex, HybridStoreOperation.admin);
             }
             catch (FaultException<HybridStoreFault>)
             {
@@ -1491,7 +1491,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1516,9 +1516,9 @@ namespace HybridStore.Server
             catch (Pam.DB.DBAccess.PamDBException pex)
             {
                 if (pex.IsIntegrityViolationException())
-                    throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_DB_ERROR, pex.Message);
+                    throw LogAndCreateFault(HybridStoreStatus.ConfigIntegrityError, pex.Message);
 
-                throw LogAndCreateFault(HybridStoreStatus.HS_STATUS_GENERIC_ERROR, pex.Message);
+                throw LogAndCreateFault(HybridStoreStatus.UnknownError, pex.Message);
             }
             catch (FaultException<HybridStoreFault>)
             {
@@ -1526,7 +1526,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1554,7 +1554,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1584,7 +1584,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1610,7 +1610,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1640,7 +1640,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1670,7 +1670,7 @@ namespace HybridStore.Server
                 }
                 else
                 {
-                    throw new HybridStoreException(HybridStoreStatus.HS_STATUS_NOT_ALLOWED, "The job {0} can't be changed as long it is running!", jobId);
+                    throw new HybridStoreException(HybridStoreStatus.NotAllowed, "The job {0} can't be changed as long it is running!", jobId);
                 }
             }
             catch (FaultException<HybridStoreFault>)
@@ -1679,7 +1679,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1707,7 +1707,7 @@ namespace HybridStore.Server
                 }
                 else
                 {
-                    throw new HybridStoreException(HybridStoreStatus.HS_STATUS_NOT_ALLOWED, "The job {0} can't be changed as long it is running!", jobConfig.JobId);
+                    throw new HybridStoreException(HybridStoreStatus.NotAllowed, "The job {0} can't be changed as long it is running!", jobConfig.JobId);
                 }
             }
             catch (FaultException<HybridStoreFault>)
@@ -1716,7 +1716,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1740,7 +1740,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1763,7 +1763,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1787,7 +1787,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -1810,7 +1810,7 @@ namespace HybridStore.Server
                     else
                     {
                         log.ErrorFormat("    {0,-15} : {1} -> LastChange: {2}: {3}", "DBVersion", dbVersion.VersionText, dbVersion.LastChange, dbVersion.Info);
-                        throw new HybridStoreException(HybridStoreStatus.HS_STATUS_LICENSE_ERROR, "The database does not have the correct version: Required: {0}.{1}, Found: {2}.{3}", 1, 2, dbVersion.Major, dbVersion.Minor);
+                        throw new HybridStoreException(HybridStoreStatus.ConfigIntegrityError, "The database does not have the correct version: Required: {0}.{1}, Found: {2}.{3}", 1, 2, dbVersion.Major, dbVersion.Minor);
                     }
                     hasUpdates = true;
                 }
@@ -1839,7 +1839,7 @@ namespace HybridStore.Server
             }
             catch (Exception ex)
             {
-                throw LogAndCreateFault(ex, HybridStoreOperation.Admin);
+                throw LogAndCreateFault(ex, HybridStoreOperation.admin);
             }
         }
 
@@ -2123,7 +2123,7 @@ namespace HybridStore.Server
         {
             var fault = new HybridStoreFault()
             {
-                ErrorCode = HybridStoreStatus.HS_STATUS_GENERIC_ERROR,
+                ErrorCode = HybridStoreStatus.UnknownError,
                 ErrorMessage = ex.Message,
                 Operation = operation
             };
@@ -2249,7 +2249,7 @@ namespace HybridStore.Server
         private Pam.License.PamLicense CheckLicense(Pam.License.PamLicense? pamLicense)
         {
             if (pamLicense == null || !pamLicense.IsAllowedComputer)
-                throw new HybridStoreException(HybridStoreStatus.HS_STATUS_LICENSE_ERROR, "License Verification: License is invalid (not allowed)!");
+                throw new HybridStoreException(HybridStoreStatus.NotAllowed, "License Verification: License is invalid (not allowed)!");
 
             var mod = pamLicense.FindModule("HybridStore") ??
                       pamLicense.FindModule("PAM-STORAGE") ??
@@ -2257,7 +2257,7 @@ namespace HybridStore.Server
                       pamLicense.FindModule("PAMforERP");
 
             if (mod == null)
-                throw new HybridStoreException(HybridStoreStatus.HS_STATUS_LICENSE_ERROR, "License is invalid (Module not found)!");
+                throw new HybridStoreException(HybridStoreStatus.NotAllowed, "License is invalid (Module not found)!");
 
             return pamLicense;
         }
@@ -2274,7 +2274,7 @@ namespace HybridStore.Server
                     var license = CheckLicense();
                     licenseSuccess = license.IsAllowedDate;
                     if (licenseSuccess == false && forRead == false)
-                        throw new HybridStoreException(HybridStoreStatus.HS_STATUS_LICENSE_ERROR, "License Verification: License Verification: License is invalid (overdue)!");
+                        throw new HybridStoreException(HybridStoreStatus.NotAllowed, "License Verification: License Verification: License is invalid (overdue)!");
 
                     if (licenseSuccess)
                     {
@@ -2314,7 +2314,7 @@ namespace HybridStore.Server
                                     licenseSuccess = false;
                                 }
                                 else
-                                    throw new HybridStoreException(HybridStoreStatus.HS_STATUS_LICENSE_ERROR, "License Verification: The max number of files is reached! (Count: {total}, Allowed: {max})!", total, maxFiles);
+                                    throw new HybridStoreException(HybridStoreStatus.NotAllowed, "License Verification: The max number of files is reached! (Count: {total}, Allowed: {max})!", total, maxFiles);
                             }
                         }
                     }

@@ -407,14 +407,14 @@ namespace HybridStore.Server
         {
             if (norneniaLicense == null || !norneniaLicense.IsAllowedComputer)
             {
-                throw new HybridStoreException(HybridStoreStatus.LicenseVerificationFailed, "License Verification: License is invalid (not allowed)!");
+                throw new HybridStoreException(HybridStoreStatus.NotAllowed, "License Verification: License is invalid (not allowed)!");
             }
             if (norneniaLicense.FindModule("HybridStore") == null &&
                         norneniaLicense.FindModule("NORNENIA-STORAGE") == null &&
                         norneniaLicense.FindModule("inPoint email") == null &&
                         norneniaLicense.FindModule("PAMforERP") == null)
             {
-                throw new HybridStoreException(HybridStoreStatus.LicenseVerificationFailed, "License Verification: License is invalid (Module not found)!");
+                throw new HybridStoreException(HybridStoreStatus.NotAllowed, "License Verification: License is invalid (Module not found)!");
             }
             return norneniaLicense;
         }
@@ -665,7 +665,7 @@ namespace HybridStore.Server
                                                 if (foundFile == null)
                                                 {
                                                     // write into DB
-                                                    dbWriteFile.Execute(info.Scheme, info.Name, now, retDate, checkSum, info.Size);
+                                                    dbWriteFile.Execute(info.Scheme, info.Name, now, retDate, checkSum, info.Size, 0, "", HsFileType.Normal);
                                                     sharedId = dbWriteFile.SharedId;
                                                     fileRefId = dbWriteFile.HsFileId;
                                                 }
@@ -783,7 +783,7 @@ namespace HybridStore.Server
                                                             {
                                                                 if (dbQueue == null)
                                                                 {
-                                                                    throw new HybridStoreException(HybridStoreStatus.UnableToWriteToLocation,
+                                                                    throw new HybridStoreException(HybridStoreStatus.UnknownError,
                                                                             $"Internal program error, the enqueue work command is not set '{scheme.Name}' ({scheme.SchemeId})!");
                                                                 }
 
@@ -802,7 +802,7 @@ namespace HybridStore.Server
 
                                                     if (writedToStore == 0)
                                                     {
-                                                        throw optionalEx ?? new HybridStoreException(HybridStoreStatus.CouldNotWriteToAnyLocation,
+                                                        throw optionalEx ?? new HybridStoreException(HybridStoreStatus.UnknownError,
                                                             $"Unable to save a file using the scheme '{scheme.Name} ({scheme.SchemeId})'! The list of location seems empty.");
                                                     }
                                                 }
@@ -886,7 +886,7 @@ namespace HybridStore.Server
                     var onLocation = FindLocation(physFile.LocationId);
                     if (onLocation == null)
                     {
-                        firstEx = new HybridStoreException(HybridStoreStatus.LocationIsNotDefined, "The location {0} is not defined!", physFile.LocationId);
+                        firstEx = new HybridStoreException(HybridStoreStatus.UnknownLocation, "The location {0} is not defined!", physFile.LocationId);
                         continue;
                     }
 
@@ -928,7 +928,7 @@ namespace HybridStore.Server
             }
 
             // throw on any error that occured
-            throw firstEx ?? new HybridStoreException(HybridStoreStatus.UnableToReadFile, "Unable to read the file from any location (no detailed exception)!");
+            throw firstEx ?? new HybridStoreException(HybridStoreStatus.UnknownError, "Unable to read the file from any location (no detailed exception)!");
         }
 
         private Stream ReadFileFromAnyLocation(long size, string checksum, List<FileLocationInfoFull> fileLocations)
@@ -945,7 +945,7 @@ namespace HybridStore.Server
                     var onLocation = FindLocation(physFile.LocationId);
                     if (onLocation == null)
                     {
-                        firstEx = new HybridStoreException(HybridStoreStatus.LocationIsNotDefined, "The location {0} is not defined!", physFile.LocationId);
+                        firstEx = new HybridStoreException(HybridStoreStatus.UnknownLocation, "The location {0} is not defined!", physFile.LocationId);
                         continue;
                     }
 
@@ -974,7 +974,7 @@ namespace HybridStore.Server
             }
 
             // throw on any error that occured
-            throw firstEx ?? new HybridStoreException(HybridStoreStatus.UnableToReadFile, "Unable to read the file from any location (no detailed exception)!");
+            throw firstEx ?? new HybridStoreException(HybridStoreStatus.UnknownError, "Unable to read the file from any location (no detailed exception)!");
         }
 
         private List<HsFileVerification> VerifyFileFromAllLocation(long size, string checksum, List<FileLocationInfoFull> fileLocations)
@@ -992,7 +992,7 @@ namespace HybridStore.Server
                         var onError = new HsFileVerification();
                         onError.LocationId = physFile.LocationId;
                         onError.LocationCounter = -1;
-                        onError.StatusCode = HybridStoreStatus.LocationIsNotDefined;
+                        onError.StatusCode = HybridStoreStatus.UnknownLocation;
                         onError.ErrorMessage = $"The location {physFile.LocationId} is not defined!";
                         result.Add(onError);
                         continue;
@@ -1013,7 +1013,7 @@ namespace HybridStore.Server
                     var onError = new HsFileVerification();
                     onError.LocationId = physFile.LocationId;
                     onError.LocationCounter = -1;
-                    onError.StatusCode = HybridStoreStatus.UnableToWriteToLocation;
+                    onError.StatusCode = HybridStoreStatus.UnknownError;
                     onError.ErrorMessage = ex.Message;
                     result.Add(onError);
                 }
@@ -1034,7 +1034,7 @@ namespace HybridStore.Server
                     var onLocation = FindLocation(physFile.LocationId);
                     if (onLocation == null)
                     {
-                        firstEx = new HybridStoreException(HybridStoreStatus.LocationIsNotDefined, "The location {0} is not defined!", physFile.LocationId);
+                        firstEx = new HybridStoreException(HybridStoreStatus.UnknownLocation, "The location {0} is not defined!", physFile.LocationId);
                         continue;
                     }
 
@@ -1056,7 +1056,7 @@ namespace HybridStore.Server
             }
 
             // throw on any error that occured
-            throw firstEx ?? new HybridStoreException(HybridStoreStatus.UnableToWriteToLocation, "Unable to read the file from any location (no detailed exception)!");
+            throw firstEx ?? new HybridStoreException(HybridStoreStatus.UnknownError, "Unable to read the file from any location (no detailed exception)!");
         }
 
         private FileStream DownloadFile(Stream clientStream, out Md5Value md5Ref)
@@ -1189,7 +1189,7 @@ namespace HybridStore.Server
                     var downloadChecksum = new Md5Value(md5Calc.Hash);
                     if ((Md5Value)downloadChecksum != md5Ref)
                     {
-                        throw new HybridStoreException(HybridStoreStatus.ChecksumMissmatch,
+                        throw new HybridStoreException(HybridStoreStatus.CheckSumError,
                             $"Unable to download file from client, the checksum was '{downloadChecksum.AsString}', but should have been '{md5Ref.AsString}'");
                     }
 
@@ -1414,13 +1414,13 @@ namespace HybridStore.Server
 
                     if (dbDeleteFileAll.Result == HS_DeleteFileAll.DeleteResult.Error_ContainerInUse)
                     {
-                        throw new HybridStoreException(HybridStoreStatus.FileInUse,
+                        throw new HybridStoreException(HybridStoreStatus.NotAllowed,
                                 "The file {0} can't be deleted, it's a container which is still referenced!", fileId);
                     }
 
                     if (dbDeleteFileAll.Result == HS_DeleteFileAll.DeleteResult.Error_RetentionDate)
                     {
-                        throw new HybridStoreException(HybridStoreStatus.ProtectedFile,
+                        throw new HybridStoreException(HybridStoreStatus.FileIsProtected,
                                 "The file {0} can't be deleted, it's protected till '{1}'!", fileId, dbDeleteFileAll.RetentionDate);
                     }
 
@@ -1529,7 +1529,7 @@ namespace HybridStore.Server
                                             {
                                                 if (!locationList.Contains(toLocation.LocationId))
                                                 {
-                                                    if (toLocation.Type == HybridStoreScheme.LocationSaveType.Optional)
+                                                    if (toLocation.Type == HybridStoreScheme.LocationSaveType.Enqueue)
                                                     {
                                                         // write to queue
                                                         dbQueue.ItemNotNull.Execute(dbDuplicate.SharedId, 1, toLocation.LocationId, toLocation.Priority);
@@ -1850,7 +1850,7 @@ namespace HybridStore.Server
         private IHybridStoreLocation GetLocation(int locationId)
         {
             var result = FindLocation(locationId);
-            if (result == null) throw new HybridStoreException(HybridStoreStatus.LocationIsNotDefined, "The location {0} is not defined!", locationId);
+            if (result == null) throw new HybridStoreException(HybridStoreStatus.UnknownLocation, "The location {0} is not defined!", locationId);
 
             return result;
         }
@@ -1914,7 +1914,7 @@ namespace HybridStore.Server
 
             using (var conn = dbAccess.ConnectHsDb())
             {
-                scheme = new ServerHybridStoreScheme(conn.SchemeFind(schemeId) ?? throw new HybridStoreException(HybridStoreStatus.SchemeIsNotDefined, "The scheme {0} is not defined!", schemeId));
+                scheme = new ServerHybridStoreScheme(conn.SchemeFind(schemeId) ?? throw new HybridStoreException(HybridStoreStatus.UnknownScheme, "The scheme {0} is not defined!", schemeId));
                 hsSchemes[schemeId] = scheme;
             }
 
@@ -1933,7 +1933,7 @@ namespace HybridStore.Server
             var deleted = dbDeleteLoc.Execute(sharedId, targetLocation); ;
             if (dbDeleteLoc.Result == HS_DeleteFileLocation.DeleteResult.Error_LastFile)
             {
-                throw new HybridStoreException(HybridStoreStatus.UnableToDeleteFileInLocation, "The file can't be deleted from location {0}, it is the only location left!", targetLocation);
+                throw new HybridStoreException(HybridStoreStatus.UnknownError, "The file can't be deleted from location {0}, it is the only location left!", targetLocation);
             }
 
             var driver = GetLocation(targetLocation);
@@ -2013,14 +2013,14 @@ namespace HybridStore.Server
         internal void JobStartScheduler(int jobId)
         {
             var job = hsJobList.Find(j => j.JobId == jobId);
-            if (job == null) throw new HybridStoreException(HybridStoreStatus.JobIsNotDefined, "The job {0} is not existing and can't be started!", jobId);
+            if (job == null) throw new HybridStoreException(HybridStoreStatus.UnknownJob, "The job {0} is not existing and can't be started!", jobId);
             job.StartScheduler();
         }
 
         internal void JobStopScheduler(int jobId, bool wait)
         {
             var job = hsJobList.Find(j => j.JobId == jobId);
-            if (job == null) throw new HybridStoreException(HybridStoreStatus.JobIsNotDefined, "The job {0} is not existing and can't be stopped!", jobId);
+            if (job == null) throw new HybridStoreException(HybridStoreStatus.UnknownJob, "The job {0} is not existing and can't be stopped!", jobId);
             job.StopScheduler(wait);
         }
         #endregion

@@ -1,7 +1,5 @@
 using HybridStore.API;
 using HybridStore.API.Config;
-using HybridStore.API.gRPC.Protos;
-using inPoint.Threading;
 
 namespace HybridStore.Server;
 /// <summary>

@@ -1,11 +1,8 @@
 using HybridStore.API;
 using CoreWCF;
 using Pam.DB;
-using FileReplication;
 using HybridStore.Server.DB;
 using System.Data.Common;
-using inPoint.Archive.API;
-using inPoint.FileProcessing;
 
 namespace HybridStore.Server;
 /// <summary>

@@ -37,12 +37,12 @@ namespace HybridStore.Server
             // A scheme without locations counts as invalid database content.
             if (scheme.Locations == null)
             {
-                throw new HybridStoreException(HybridStoreStatus.DATABASE_INVALID, $"The scheme '{scheme.Name}' (Id: {scheme.SchemeId}) has no locations!");
+                throw new HybridStoreException(HybridStoreStatus.ConfigIntegrityError, $"The scheme '{scheme.Name}' (Id: {scheme.SchemeId}) has no locations!");
             }
 
             // locations per priority and type
-            Location[] requLocations = scheme.Locations.Where(x => x.Type == LocationSaveType.Required).OrderBy(x => x.Priority).ToArray();
-            Location[] optionalLocations = scheme.Locations.Where(x => x.Type == LocationSaveType.Optional).OrderBy(x => x.Priority).ToArray();
+            Location[] requLocations = scheme.Locations.Where(x => x.Type == LocationSaveType.Immediately).OrderBy(x => x.Priority).ToArray();
+            Location[] optionalLocations = scheme.Locations.Where(x => x.Type == LocationSaveType.Enqueue).OrderBy(x => x.Priority).ToArray();
 
             // Also true when the scheme has locations but none of them is Required.
             this.AllOptional = requLocations.Length == 0;
