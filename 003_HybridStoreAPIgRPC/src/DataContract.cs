@@ -1,6 +1,7 @@
 using HybridStore.API.gRPC;
 using ProtoBuf.Grpc;
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 
@@ -117,4 +118,188 @@ public class DownloadPartRequest
     [DataMember(Order = 6)]
     public bool Finish;
 
+}
+
+[DataContract]
+public class HsFileMetadata
+{
+    [DataMember(Order = 1)]
+    public int Scheme;
+    [DataMember(Order = 2)]
+    public DateTime RetentionDate;
+    [DataMember(Order = 3)]
+    public DateTime CreationDate;
+    [DataMember(Order = 4)]
+    public string Name;
+    [DataMember(Order = 5)]
+    public long Size;
+    [DataMember(Order = 6)]
+    public string CheckSum;
+    [DataMember(Order = 7)]
+    public HsFileType FileType;
+}
+
+[DataContract]
+public class HsWriteRequestMetadata
+{
+    [DataMember(Order = 1)]
+    public Guid ClientId;
+    [DataMember(Order = 2)]
+    public int Scheme;
+    [DataMember(Order = 3)]
+    public DateTime RetentionDate;
+    [DataMember(Order = 4)]
+    public string Name;
+    [DataMember(Order = 5)]
+    public long Size;
+    [DataMember(Order = 6)]
+    public string CheckSum;
+}
+
+/// <summary>
+/// One message of the WriteFile stream: the first carries the Metadata, the following ones the
+/// data in parts.
+/// </summary>
+[DataContract]
+public class HsWriteRequest : IDataStream
+{
+    [DataMember(Order = 1)]
+    public HsWriteRequestMetadata Metadata;
+    [DataMember(Order = 2)]
+    public byte[] Data;
+
+    public ReadOnlyMemory<byte> GetData() => Data;
+}
+
+[DataContract]
+public class HsWriteResponse
+{
+    [DataMember(Order = 1)]
+    public long Id;
+}
+
+[DataContract]
+public class HsReadRequest
+{
+    [DataMember(Order = 1)]
+    public Guid ClientId;
+    [DataMember(Order = 2)]
+    public long Id;
+    [DataMember(Order = 3)]
+    public int Flags;
+}
+
+[DataContract]
+public class HsReadRangeRequest
+{
+    [DataMember(Order = 1)]
+    public Guid ClientId;
+    [DataMember(Order = 2)]
+    public long Id;
+    [DataMember(Order = 3)]
+    public int Flags;
+    [DataMember(Order = 4)]
+    public long Position;
+    [DataMember(Order = 5)]
+    public long Length;
+}
+
+/// <summary>
+/// One message of the ReadFile stream: the first carries the Metadata, the following ones the
+/// data in parts.
+/// </summary>
+[DataContract]
+public class HsReadResponse : IDataStream
+{
+    [DataMember(Order = 1)]
+    public HsFileMetadata Metadata;
+    [DataMember(Order = 2)]
+    public ReadOnlyMemory<byte> Data;
+
+    public ReadOnlyMemory<byte> GetData() => Data;
+}
+
+[DataContract]
+public class HsReadRangeResponse : IDataStream
+{
+    [DataMember(Order = 1)]
+    public HsFileMetadata Metadata;
+    [DataMember(Order = 2)]
+    public ReadOnlyMemory<byte> Data;
+
+    public ReadOnlyMemory<byte> GetData() => Data;
+}
+
+[DataContract]
+public class HsInfoResponse
+{
+    [DataMember(Order = 1)]
+    public HsFileMetadata Metadata;
+    [DataMember(Order = 2)]
+    public string Info;
+}
+
+[DataContract]
+public class HsFileVerification
+{
+    [DataMember(Order = 1)]
+    public int LocationId;
+    [DataMember(Order = 2)]
+    public int LocationCounter;
+    [DataMember(Order = 3)]
+    public HybridStoreStatus StatusCode;
+    [DataMember(Order = 4)]
+    public string ErrorMessage;
+    [DataMember(Order = 5)]
+    public string FullPath;
+}
+
+[DataContract]
+public class HsVerificationResponse
+{
+    [DataMember(Order = 1)]
+    public HsInfoResponse Info;
+    [DataMember(Order = 2)]
+    public List<HsFileVerification> FileVerify;
+}
+
+[DataContract]
+public class HsChangeRetentionTimeRequest
+{
+    [DataMember(Order = 1)]
+    public Guid ClientId;
+    [DataMember(Order = 2)]
+    public long Id;
+    [DataMember(Order = 3)]
+    public DateTime RetentionDate;
+}
+
+[DataContract]
+public class HsChangeRetentionTimeResponse
+{
+    [DataMember(Order = 1)]
+    public bool Done;
+}
+
+[DataContract]
+public class HsDeleteFileRequest
+{
+    [DataMember(Order = 1)]
+    public Guid ClientId;
+    [DataMember(Order = 2)]
+    public long Id;
+}
+
+[DataContract]
+public class HsSchemeInfoRequest
+{
+    [DataMember(Order = 1)]
+    public Guid ClientId;
+}
+
+[DataContract]
+public class HsSchemeInfoResponse
+{
+    [DataMember(Order = 1)]
+    public List<HsSchemeInfo> SchemeInfoList;
 }
