@@ -72,5 +72,7 @@ namespace HybridStore.Server
         /// Base64 that may lack its trailing '=' padding.
         /// </summary>
         public static byte[] FromBase64StringAutoPadding(string text) => Convert.FromBase64String(text.PadRight(text.Length + (4 - text.Length % 4) % 4, '='));
+
+        public static string ToDisplayString(this DateTime date) => RetentionTime.ToDisplayString(date);
     }
 }

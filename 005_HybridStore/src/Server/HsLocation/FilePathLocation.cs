@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -170,7 +171,7 @@ namespace HybridStore.Server.HsLocation
         {
             if (config == null)
             {
-                throw new HybridStoreException(HybridStoreStatus.EmptyConfig, $"No configuration data found for Location '{name}'!");
+                throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, $"No configuration data found for Location '{name}'!");
             }
             var settings = Utils.ReadXmlForStore<FilePathLocationSettings>(name, config!);
             Init(name, settings);
@@ -326,7 +327,7 @@ namespace HybridStore.Server.HsLocation
                 string newDir = string.Format(@"{0:0000}\{1:00}\{2:00}\{3:00}\{4:x3}", now.Year, now.Month, now.Day, now.Hour, CounterValue());
 
                 //redirect the compression check
-                if (this.UseCompressionForWrite(suggestedId) == CompressionType.GZip)
+                if (this.UseCompressionForWrite(suggestedId) == CompressionType.Zip)
                     suggestedId += ".gz";
 
                 var resultId = Path.Combine(newDir, suggestedId);
@@ -359,7 +360,7 @@ namespace HybridStore.Server.HsLocation
                         using (var fileStreamread = this.CreateStreamForRead(id, fileStream, true))
                         {
                             if (fileStreamread is null)
-                                throw new HybridStoreException(HybridStoreStatus.CheckSumFailed, "Error reading file for checksum check (file is null)");
+                                throw new HybridStoreException(HybridStoreStatus.CheckSumError, "Error reading file for checksum check (file is null)");
 
                             ServerUtils.CheckFile(fileStreamread, dataCheck);
                         }
@@ -446,7 +447,7 @@ namespace HybridStore.Server.HsLocation
                         }
                     }
                     fileStream.IgnoreCloseCalls = false;
-                    return CreateStreamForRead(fileId, fileStream, false) ?? throw new HybridStoreException(HybridStoreStatus.CheckSumFailed, "Error reading file (file should be wrapped but is null)");
+                    return CreateStreamForRead(fileId, fileStream, false) ?? throw new HybridStoreException(HybridStoreStatus.CheckSumError, "Error reading file (file should be wrapped but is null)");
                 }
                 catch (Exception ex)
                 {
@@ -521,7 +522,7 @@ namespace HybridStore.Server.HsLocation
                         LogHelper.DebugLog(log, () => $"DeleteFileIntern: Path: '{currFile}' -> file found");
 
                         //check retention date
-                        if (RetentionType == FilePathRetention.ChangeFileAttr && fi.IsReadOnly)
+                        if (RetentionType != FilePathRetention.none && fi.IsReadOnly)
                         {
                             VerifyRetentionDate(this, currFile, fi.LastAccessTime);
                         }
@@ -571,8 +572,8 @@ namespace HybridStore.Server.HsLocation
             newId = null;
             return true;
         }
-        public override bool SupportRetentionTime { get => RetentionType != FilePathRetention.None; }
-        public override bool SupportRetentionTimeChange { get => RetentionType != FilePathRetention.None; }
+        public override bool SupportRetentionTime { get => RetentionType != FilePathRetention.none; }
+        public override bool SupportRetentionTimeChange { get => RetentionType != FilePathRetention.none; }
         public override bool SupportRangeRead => true;
 
         public void CloseAll()
@@ -635,11 +636,11 @@ namespace HybridStore.Server.HsLocation
 
                             if (check != checkValue)
                             {
-                                entry.StatusCode = HybridStoreStatus.VerifyFailed;
+                                entry.StatusCode = HybridStoreStatus.CheckSumError;
                                 entry.ErrorMessage = $"Verify failed for file '{fileList[i]}' the checksum was '{check.AsString}', but should have been '{checkValue.AsString}'";
                             }
                             else
-                                entry.StatusCode = HybridStoreStatus.Successful;
+                                entry.StatusCode = HybridStoreStatus.Success;
 
                         }
                     }
@@ -657,7 +658,7 @@ namespace HybridStore.Server.HsLocation
                 catch (Exception ex)
                 {
                     entry.ErrorMessage = ex.Message;
-                    entry.StatusCode = HybridStoreStatus.General;
+                    entry.StatusCode = HybridStoreStatus.UnknownError;
                 }
 
                 result.Add(entry);

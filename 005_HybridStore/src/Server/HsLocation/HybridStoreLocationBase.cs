@@ -98,7 +98,7 @@ namespace HybridStore.Server.HsLocation
             {
                 if (string.IsNullOrEmpty(this.EncryptionKey))
                 {
-                    throw new HybridStoreException(HybridStoreStatus.InvalidLocationConfig, $"The location '{Name}' requires an encryption key, but none was provided (Type: {Encryption})!");
+                    throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, $"The location '{Name}' requires an encryption key, but none was provided (Type: {Encryption})!");
                 }
             }
         }
@@ -226,12 +226,12 @@ namespace HybridStore.Server.HsLocation
                 // code; any other exception becomes UnknownLocationError.
                 if (calculatedSum != expected)
                 {
-                    fv.StatusCode = HybridStoreStatus.VerifyFailed;
+                    fv.StatusCode = HybridStoreStatus.CheckSumError;
                     fv.ErrorMessage = string.Format("Verify failed for file '{0}' the checksum was '{1}', but should have been '{2}'", fileId, calculatedSum.AsString, expected.AsString);
                 }
                 else
                 {
-                    fv.StatusCode = HybridStoreStatus.Okay;
+                    fv.StatusCode = HybridStoreStatus.Success;
                 }
             }
             catch (HybridStoreException omerr)
@@ -242,7 +242,7 @@ namespace HybridStore.Server.HsLocation
             catch (Exception exc)
             {
                 fv.ErrorMessage = exc.Message;
-                fv.StatusCode = HybridStoreStatus.UnknownLocationError;
+                fv.StatusCode = HybridStoreStatus.UnknownError;
             }
 
             result.Add(fv);
@@ -459,7 +459,7 @@ namespace HybridStore.Server.HsLocation
                     Log.Error($"Unable write to a file: suggested id'{suggestedId}', CheckSum: {checkSum}, Size: {size}, Retention: {retentionDate}: {omcorE}");
                     // Corruption detected while copying the caller's data is reported as
                     // VerifyFailed, naming the location and the suggested id.
-                    throw new HybridStoreException(HybridStoreStatus.VerifyFailed, "The location {0} got corrupted data from the caller '{1}'. {2}", Name, suggestedId, omcorE.Message);
+                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} got corrupted data from the caller '{1}'. {2}", Name, suggestedId, omcorE.Message);
                 }
                 catch (Exception exc)
                 {
@@ -490,7 +490,7 @@ namespace HybridStore.Server.HsLocation
                 catch (NorneniaDataCorruptionException omcorE)
                 {
                     Log.Error($"Unable to read from a file: suggested id'{fileId}', CheckSum: {checkSum}: {omcorE}");
-                    throw new HybridStoreException(HybridStoreStatus.VerifyFailed, "The location {0} has read corrupted data for {1}. {2}", Name, fileId, omcorE.Message);
+                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} has read corrupted data for {1}. {2}", Name, fileId, omcorE.Message);
                 }
                 catch (Exception exc)
                 {
@@ -515,7 +515,7 @@ namespace HybridStore.Server.HsLocation
                 {
                     if (position < 0)
                     {
-                        throw new HybridStoreException(HybridStoreStatus.InvalidLocationConfig, $"The location '{Name}' was called with an invalid position for reading (Id: {fileId}, position: {position}), length: {length})");
+                        throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, $"The location '{Name}' was called with an invalid position for reading (Id: {fileId}, position: {position}), length: {length})");
                     }
 
                     LocationRef locRef = new LocationRef(fileId);
@@ -531,7 +531,7 @@ namespace HybridStore.Server.HsLocation
                 catch (NorneniaDataCorruptionException omcorE)
                 {
                     Log.Error($"Unable to read from a file: id'{fileId}', Position: {position}, Length {length}: {omcorE}");
-                    throw new HybridStoreException(HybridStoreStatus.VerifyFailed, "The location {0} has read corrupted data for {1}. {2}", Name, fileId, omcorE.Message);
+                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} has read corrupted data for {1}. {2}", Name, fileId, omcorE.Message);
                 }
                 catch (Exception exc)
                 {
@@ -618,7 +618,7 @@ namespace HybridStore.Server.HsLocation
         {
             if (location.ReadOnly)
             {
-                throw new HybridStoreException(HybridStoreStatus.ReadOnly, "The location {0} is readonly (FileId: {1})!", location.Name, fileid);
+                throw new HybridStoreException(HybridStoreStatus.LocationReadOnly, "The location {0} is readonly (FileId: {1})!", location.Name, fileid);
             }
         }
 
@@ -628,14 +628,14 @@ namespace HybridStore.Server.HsLocation
             // deletion.
             if (retentionDate >= RetentionTime.ForeverUtc)
             {
-                throw new HybridStoreException(HybridStoreStatus.RetentionTimeIsToLow, "The store {0} cannot delete the file '{1}', it is protected {2}.", location.Name, fileid, "Protected Forever!");
+                throw new HybridStoreException(HybridStoreStatus.FileIsProtected, "The store {0} cannot delete the file '{1}', it is protected {2}.", location.Name, fileid, "Protected Forever!");
             }
 
             // Compared in UTC, so a local-time date is converted before the check; deletion is
             // allowed only once the date is reached.
             if (retentionDate.ToUniversalTime() > DateTime.UtcNow)
             {
-                throw new HybridStoreException(HybridStoreStatus.RetentionTimeIsToLow, "The location {0} cannot delete the file '{1}', it is protected until {2} (Utc: ({3}) .", location.Name, fileid, retentionDate, retentionDate.ToUniversalTime());
+                throw new HybridStoreException(HybridStoreStatus.FileIsProtected, "The location {0} cannot delete the file '{1}', it is protected until {2} (Utc: ({3}) .", location.Name, fileid, retentionDate, retentionDate.ToUniversalTime());
             }
         }
 

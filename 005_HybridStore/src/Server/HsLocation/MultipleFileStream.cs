@@ -300,7 +300,7 @@ namespace HybridStore.Server.HsLocation
             {
                 if (file.file == null)
                 {
-                    throw new HybridStoreException(HybridStoreStatus.__StreamNotOpen, $"The file should be {method} but it is not opened (Path: {file.fullPath})!");
+                    throw new HybridStoreException(HybridStoreStatus.InternalProgramError, $"The file should be {method} but it is not opened (Path: {file.fullPath})!");
                 }
                 function(file.file);
             }
@@ -438,7 +438,7 @@ namespace HybridStore.Server.HsLocation
         {
             if (!this._readMode)
             {
-                throw new HybridStoreException(HybridStoreStatus.StreamIsNotInRead, "Unable to switch to the next file for reading, if the files are opened for write!");
+                throw new HybridStoreException(HybridStoreStatus.InternalProgramError, "Unable to switch to the next file for reading, if the files are opened for write!");
             }
 
             // Closes the open file and opens the next one from offset 0. The increment also moves
@@ -522,7 +522,7 @@ namespace HybridStore.Server.HsLocation
         {
             if (file.file == null)
             {
-                throw new HybridStoreException(HybridStoreStatus.__StreamNotOpen, "The file should be flushed but it is not opened (Path: " + file.fullPath + ")!");
+                throw new HybridStoreException(HybridStoreStatus.InternalProgramError, "The file should be flushed but it is not opened (Path: " + file.fullPath + ")!");
             }
 
             file.file.Flush(true);
@@ -584,7 +584,7 @@ namespace HybridStore.Server.HsLocation
             {
                 if (file.file == null)
                 {
-                    throw new HybridStoreException(HybridStoreStatus.__StreamNotOpen, "The retention on the file should be set but it is not opened (Path: " + file.fullPath + ")!");
+                    throw new HybridStoreException(HybridStoreStatus.InternalProgramError, "The retention on the file should be set but it is not opened (Path: " + file.fullPath + ")!");
                 }
 
                 var fileTime = ToFileTimeWithCheck(retentionDate);
@@ -862,7 +862,7 @@ namespace HybridStore.Server.HsLocation
             var file = files[idx];
             if (file.file == null)
             {
-                throw new HybridStoreException(HybridStoreStatus.__StreamNotOpen, $"The file should be {method} but it is not opened (Path: {file.fullPath}, Index: {idx})!");
+                throw new HybridStoreException(HybridStoreStatus.InternalProgramError, $"The file should be {method} but it is not opened (Path: {file.fullPath}, Index: {idx})!");
             }
             return file.file;
         }

@@ -18,13 +18,13 @@ namespace HybridStore.Server.HsLocation
 
       public string WriteFile(Stream data, string suggestedId, string checkSum, long size, DateTime retentionDate)
       {
-         throw new HybridStoreException(HybridStoreStatus.ReadonlyFile, "The zero-byte-location is readonly");
+         throw new HybridStoreException(HybridStoreStatus.LocationReadOnly, "The zero-byte-location is readonly");
       }
 
       public Stream ReadFile(string fileId, string checkSum)
       {
          if (checkSum != "D41D8CD98F00B204E9800998ECF8427E")
-            throw new HybridStoreException(HybridStoreStatus.WrongChecksum, "The zero-byte-location can only contain zero-byte files");
+            throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The zero-byte-location can only contain zero-byte files");
 
          // The stream has zero length and is not writable, so every read returns end of stream at
          // once.
@@ -36,10 +36,10 @@ namespace HybridStore.Server.HsLocation
          // A null checksum skips the check here, unlike ReadFile, where null fails the comparison
          // and throws.
          if (checksum != null && checksum != "D41D8CD98F00B204E9800998ECF8427E")
-            throw new HybridStoreException(HybridStoreStatus.WrongChecksum, "The zero-byte-location can only contain zero-byte files");
+            throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The zero-byte-location can only contain zero-byte files");
 
          if (position <= 0)
-            throw new HybridStoreException(HybridStoreStatus.WrongParameter, "The position for reading must be positive.");
+            throw new HybridStoreException(HybridStoreStatus.ArgumentError, "The position for reading must be positive.");
 
          return new MemoryStream(new byte[0], false);
       }
@@ -51,12 +51,12 @@ namespace HybridStore.Server.HsLocation
          file.FullPath = "";
          if (checkSum != "D41D8CD98F00B204E9800998ECF8427E")
          {
-            file.StatusCode = HybridStoreStatus.WrongChecksum;
+            file.StatusCode = HybridStoreStatus.CheckSumError;
             file.ErrorMessage = "The zero-byte-location can only contain zero-byte files";
          }
          else
          {
-            file.StatusCode = HybridStoreStatus.OK;
+            file.StatusCode = HybridStoreStatus.Success;
             file.ErrorMessage = null;
          }
          // Always exactly one entry; the outcome is carried in StatusCode, and the method never
@@ -66,7 +66,7 @@ namespace HybridStore.Server.HsLocation
 
       public bool DeleteFile(string fileId)
       {
-         throw new HybridStoreException(HybridStoreStatus.ReadonlyFile, "The zero-byte-location is readonly");
+         throw new HybridStoreException(HybridStoreStatus.LocationReadOnly, "The zero-byte-location is readonly");
       }
 
       /// <summary>

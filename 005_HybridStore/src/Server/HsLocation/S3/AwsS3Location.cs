@@ -6,7 +6,6 @@ using Amazon.S3.Util;
 using HybridStore.API;
 using HybridStore.API.HsLocation;
 using HybridStore.API.HsLocation.S3;
-using HybridStore.Server.Licenses;
 
 using Pam.Archive;
 
@@ -28,9 +27,9 @@ public class AwsS3Location : HybridStoreLocationBase
     protected AwsS3LocationSettings ce;
 
     protected AwsS3LocationSettings Settings =>
-        ce ?? throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, "The settings are not initialized!");
+        ce ?? throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "The settings are not initialized!");
 
-    protected AmazonS3Client Client => m_client ?? throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, "The client is not initialized!");
+    protected AmazonS3Client Client => m_client ?? throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "The client is not initialized!");
 
     protected static long s_counter = 0;
 
@@ -40,7 +39,7 @@ public class AwsS3Location : HybridStoreLocationBase
         {
             ServerSideEncryption.None => ServerSideEncryptionCustomerMethod.None,
             ServerSideEncryption.AES256 => ServerSideEncryptionCustomerMethod.AES256,
-            _ => throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, "The 'EncryptionCustomerMethod' does not support the value {0}.", sett.EncryptionCustomerMethodValue),
+            _ => throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "The 'EncryptionCustomerMethod' does not support the value {0}.", sett.EncryptionCustomerMethodValue),
         };
     }
 
@@ -51,7 +50,7 @@ public class AwsS3Location : HybridStoreLocationBase
         S3ChecksumAlgorithm.SHA1 => ChecksumAlgorithm.SHA1,
         S3ChecksumAlgorithm.CRC32 => ChecksumAlgorithm.CRC32,
         S3ChecksumAlgorithm.CRC32C => ChecksumAlgorithm.CRC32C,
-        _ => throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, "The 'ChecksumAlgorithm' does not support the value {0}!", checksumAlgorithm)
+        _ => throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "The 'ChecksumAlgorithm' does not support the value {0}!", checksumAlgorithm)
     };
 
     private static string? GetChecksumValue(PutObjectResponse putObjResponse, S3ChecksumAlgorithm checksumAlgorithm) => checksumAlgorithm switch
@@ -112,7 +111,7 @@ public class AwsS3Location : HybridStoreLocationBase
             if (asEx.StatusCode == HttpStatusCode.NotFound)
             {
                 log.Error(asEx, $"Unable to change the retention time of a file '{fileId}' to '{newRetDate.ToDisplayString()}'!");
-                throw new HybridStoreException(HybridStoreStatus.FILE_NOT_FOUND, asEx.Message);
+                throw new HybridStoreException(HybridStoreStatus.FileNotFound, asEx.Message);
             }
 
             // check it there is already a retention period set
@@ -207,7 +206,7 @@ public class AwsS3Location : HybridStoreLocationBase
             }
             else if (asEx.StatusCode == HttpStatusCode.Forbidden)
             {
-                throw new HybridStoreException(HybridStoreStatus.AWS_S3_FILE_PROTECTED, "The store {0} cannot delete the file '{1}', it is protected {2}.",
+                throw new HybridStoreException(HybridStoreStatus.FileIsProtected, "The store {0} cannot delete the file '{1}', it is protected {2}.",
                                                 this.Name, fileId, "<forbidden>!");
             }
             else
@@ -231,7 +230,7 @@ public class AwsS3Location : HybridStoreLocationBase
     {
         if (config == null)
         {
-            throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, "No configuration data found for Location '" + name + "'!");
+            throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "No configuration data found for Location '" + name + "'!");
         }
 
         AwsS3LocationSettings ce = Utils.ReadXmlForStore<AwsS3LocationSettings>(name, config);
@@ -287,7 +286,7 @@ public class AwsS3Location : HybridStoreLocationBase
             {
                 string msg = "The bucket '" + settings.Bucket + "' does not exist and automatic creation failed! " + ex.Message;
                 log.Error(ex, msg);
-                throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, msg);
+                throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, msg);
             }
         }
 
@@ -326,7 +325,7 @@ public class AwsS3Location : HybridStoreLocationBase
             {
                 string msg = "Unable to read the object lock configuration for the bucket '" + settings.Bucket + "'. Error: " + asEx.Message;
                 log.Error(asEx, msg);
-                throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, msg);
+                throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, msg);
             }
         }
 
@@ -334,7 +333,7 @@ public class AwsS3Location : HybridStoreLocationBase
         {
             string msg = $"The bucket '{settings.Bucket}' does not support 'Object Lock' as required by the location setting: ObjectLockMode='{settings.ObjectLockModeValue}'!";
             log.Error(msg);
-            throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, msg);
+            throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, msg);
         }
     }
 
@@ -431,7 +430,7 @@ public class AwsS3Location : HybridStoreLocationBase
             S3ObjectLockMode.None => null,
             S3ObjectLockMode.Governance => ObjectLockMode.Governance.Value,
             S3ObjectLockMode.Compliance => ObjectLockMode.Compliance.Value,
-            _ => throw new HybridStoreException(HybridStoreStatus.CONFIGURATION, "The 'ObjectLockMode' does not support the value {0}.", lockMode),
+            _ => throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "The 'ObjectLockMode' does not support the value {0}.", lockMode),
         };
     }
 
@@ -455,16 +454,16 @@ public class AwsS3Location : HybridStoreLocationBase
 
             // The ETag is only usable as MD5 for single-part uploads without a customer-provided
             // key. A multipart ETag is longer than 32 characters.
-            if (sett.ETagCheck != OptionValue.Disabled && string.IsNullOrEmpty(sett.EncryptionCustomerProvidedKey))
+            if (sett.ETagCheck != OptionValue.Off && string.IsNullOrEmpty(sett.EncryptionCustomerProvidedKey))
             {
                 // with encrypted data the MD5/etag checksum is different compared to the checksum of the decoded content
                 respChecksumStr = resp.ETag?.Trim('"') ?? string.Empty;
                 if (respChecksumStr.Length != 32)
                 {
                     // multipart upload or invalid file
-                    if (sett.ETagCheck == OptionValue.Enforced)
+                    if (sett.ETagCheck == OptionValue.On)
                     {
-                        throw new HybridStoreException(HybridStoreStatus.CHECKSUM_ERROR,
+                        throw new HybridStoreException(HybridStoreStatus.CheckSumError,
                             $"The ETag '{resp.ETag}' of the file '{fileId.Data}' is not a valid MD5 checksum, it has a length of {respChecksumStr.Length} instead of 32 characters!");
                     }
                     else
@@ -480,7 +479,7 @@ public class AwsS3Location : HybridStoreLocationBase
                 !string.IsNullOrEmpty(respChecksumStr) && !fileId.Encrypted && !fileId.GZipCompression &&
                 string.Compare(checkSum, respChecksumStr, ignoreCase: true) != 0)
             {
-                throw new HybridStoreException(HybridStoreStatus.CHECKSUM_ERROR, $"The checksum was '{respChecksumStr}' but '{checkSum}' was expected!");
+                throw new HybridStoreException(HybridStoreStatus.CheckSumError, $"The checksum was '{respChecksumStr}' but '{checkSum}' was expected!");
             }
 
             if (checkSumInfo != null)
@@ -498,11 +497,11 @@ public class AwsS3Location : HybridStoreLocationBase
 
             if (asEx.StatusCode == HttpStatusCode.NotFound)
             {
-                throw new HybridStoreException(HybridStoreStatus.FILE_NOT_FOUND, asEx.Message);
+                throw new HybridStoreException(HybridStoreStatus.FileNotFound, asEx.Message);
             }
             else
             {
-                throw new HybridStoreException(HybridStoreStatus.IO_ERROR, asEx.Message);
+                throw new HybridStoreException(HybridStoreStatus.UnknownError, asEx.Message);
             }
         }
     }
@@ -544,7 +543,7 @@ public class AwsS3Location : HybridStoreLocationBase
             {
                 if (!CompareBase64Checksums(expected, actual))
                 {
-                    throw new HybridStoreException(HybridStoreStatus.CHECKSUM_ERROR, $"The file '{fileId}' should have the checksum '{expected}' but found {actual} (Type: {checksumType})!");
+                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, $"The file '{fileId}' should have the checksum '{expected}' but found {actual} (Type: {checksumType})!");
                 }
             }
         }
@@ -618,7 +617,7 @@ public class AwsS3Location : HybridStoreLocationBase
             (Stream stream, bool gzipCompression, long packedSize, string checkSum)? zipInfo = CreateStreamForWriteWrapSource(suggestedId, data, checkSum, size, ref retValue);
             if (zipInfo != null)
             {
-                if (zipInfo.Value.gzipCompression)
+                if (retValue.GZipCompression)
                 {
                     // The ".gz" suffix marks a compressed object inside the key itself, so readers
                     // can recognise it from the stored id.
@@ -695,14 +694,14 @@ public class AwsS3Location : HybridStoreLocationBase
                 // checksum error, not as an IO error.
                 if (asEx.ErrorCode == "BadDigest" || asEx.ErrorCode == "SignatureDoesNotMatch")
                 {
-                    throw new HybridStoreException(HybridStoreStatus.CHECKSUM_ERROR, asEx.Message);
+                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, asEx.Message);
                 }
                 else
                 {
                     var webEx = asEx.InnerException as WebException;
                     if (webEx != null && webEx.Status == WebExceptionStatus.RequestCanceled)
                     {
-                        throw new HybridStoreException(HybridStoreStatus.CHECKSUM_ERROR, asEx.Message);
+                        throw new HybridStoreException(HybridStoreStatus.CheckSumError, asEx.Message);
                     }
 
                     if (asEx.StatusCode == HttpStatusCode.Conflict)
@@ -713,7 +712,7 @@ public class AwsS3Location : HybridStoreLocationBase
                     }
                     else
                     {
-                        throw new HybridStoreException(HybridStoreStatus.IO_ERROR, asEx.Message);
+                        throw new HybridStoreException(HybridStoreStatus.UnknownError, asEx.Message);
                     }
                 }
             }
@@ -723,7 +722,7 @@ public class AwsS3Location : HybridStoreLocationBase
 
                 log.Error(asEx, $"Unable to write a file: Id:'{suggestedId}', size: {size}, checksum: {checkSum}!");
 
-                throw new HybridStoreException(HybridStoreStatus.CHECKSUM_ERROR, asEx.Message);
+                throw new HybridStoreException(HybridStoreStatus.CheckSumError, asEx.Message);
             }
         }
 
@@ -731,7 +730,7 @@ public class AwsS3Location : HybridStoreLocationBase
         log.Error(msgError);
         // Reached only after all 26 keys returned Conflict. idTrans holds the last key that was
         // tried.
-        throw new HybridStoreException(HybridStoreStatus.IO_ERROR, "The file cannot be saved, the key is already existing ('{0}')!", idTrans);
+        throw new HybridStoreException(HybridStoreStatus.UnknownError, "The file cannot be saved, the key is already existing ('{0}')!", idTrans);
     }
 
     private static string GetIdWithoutChecksum(string fileId)
@@ -808,16 +807,16 @@ public class AwsS3Location : HybridStoreLocationBase
             GetObjectResponse? resp = this.ExecGetObject(getObj, fileId, null);
             string? respChecksumStr = null;
 
-            if (sett.ETagCheck != OptionValue.Disabled && string.IsNullOrEmpty(sett.EncryptionCustomerProvidedKey))
+            if (sett.ETagCheck != OptionValue.Off && string.IsNullOrEmpty(sett.EncryptionCustomerProvidedKey))
             {
                 // with encrypted data the MD5/etag checksum is different compared to the checksum of the decoded content
                 respChecksumStr = resp.ETag?.Trim('"') ?? string.Empty;
                 if (respChecksumStr.Length != 32)
                 {
                     // multipart upload or invalid file
-                    if (sett.ETagCheck == OptionValue.Enforced)
+                    if (sett.ETagCheck == OptionValue.On)
                     {
-                        throw new HybridStoreException(HybridStoreStatus.CHECKSUM_ERROR,
+                        throw new HybridStoreException(HybridStoreStatus.CheckSumError,
                             $"The ETag '{resp.ETag}' of the file '{fileId.Data}' is not a valid MD5 checksum, it has a length of {respChecksumStr.Length} instead of 32 characters!");
                     }
                     else
@@ -833,7 +832,7 @@ public class AwsS3Location : HybridStoreLocationBase
                 !string.IsNullOrEmpty(respChecksumStr) &&
                 string.Compare(checkSum, respChecksumStr, ignoreCase: true) != 0)
             {
-                throw new HybridStoreException(HybridStoreStatus.CHECKSUM_ERROR, $"The checksum was '{respChecksumStr}' but '{checkSum}' was expected!");
+                throw new HybridStoreException(HybridStoreStatus.CheckSumError, $"The checksum was '{respChecksumStr}' but '{checkSum}' was expected!");
             }
 
             if (checkSumInfo != null)
@@ -851,11 +850,11 @@ public class AwsS3Location : HybridStoreLocationBase
 
             if (asEx.StatusCode == HttpStatusCode.NotFound)
             {
-                throw new HybridStoreException(HybridStoreStatus.FILE_NOT_FOUND, asEx.Message);
+                throw new HybridStoreException(HybridStoreStatus.FileNotFound, asEx.Message);
             }
             else
             {
-                throw new HybridStoreException(HybridStoreStatus.IO_ERROR, asEx.Message);
+                throw new HybridStoreException(HybridStoreStatus.UnknownError, asEx.Message);
             }
         }
     }
