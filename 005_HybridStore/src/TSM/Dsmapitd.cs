@@ -749,6 +749,20 @@ public struct delBackID
 }
 
 /// <summary>
+/// Unsigned 64-bit value held as two 32-bit words, hi first; object ids and sizes use it.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 8)]
+public struct dsStruct64_t
+{
+    public uint hi;
+    public uint lo;
+
+    public static implicit operator dsStruct64_t(long value) => new dsStruct64_t { hi = (uint)(value >> 32), lo = (uint)value };
+
+    public static implicit operator long(dsStruct64_t value) => ((long)value.hi << 32) | value.lo;
+}
+
+/// <summary>
 /// Unsigned 160-bit value held as five 32-bit words, top first, then hi_hi down to lo_lo.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 8)]
