@@ -3,4 +3,18 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build HybridStore.sln
+# The S3 location tests run against moto_server (Python moto), started here on a free port of
+# 127.0.0.1, found by the tests through HS_TEST_S3_URL and stopped on exit.
+MOTO_PORT=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
+MOTO_LOG=$(mktemp)
+python3 -m moto.server -H 127.0.0.1 -p "$MOTO_PORT" >"$MOTO_LOG" 2>&1 &
+MOTO_PID=$!
+trap 'kill "$MOTO_PID" 2>/dev/null || true; rm -f "$MOTO_LOG"' EXIT
+export HS_TEST_S3_URL="http://127.0.0.1:$MOTO_PORT"
+for _ in $(seq 100); do
+    python3 -c 'import sys, urllib.request; urllib.request.urlopen(sys.argv[1])' "$HS_TEST_S3_URL" 2>/dev/null && break
+    sleep 0.2
+done
+python3 -c 'import sys, urllib.request; urllib.request.urlopen(sys.argv[1])' "$HS_TEST_S3_URL" 2>/dev/null \
+    || { echo "moto_server did not start on $HS_TEST_S3_URL:"; cat "$MOTO_LOG"; exit 1; }
 dotnet test HybridStore.sln --no-build
