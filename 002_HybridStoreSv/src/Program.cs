@@ -37,6 +37,10 @@ using HybridStore.API.Settings;
 using CoreWCF.Channels;
 using CoreWCF.Configuration;
 using HsLocation = HybridStore.API.HsLocation;
+using Microsoft.AspNetCore.Hosting;
+using HybridStoreEndpoint = HybridStore.API.Settings.HybridStoreEndpoint;
+using HybridStoreInstance = HybridStore.API.Settings.HybridStoreInstance;
+using HybridStoreUser = HybridStore.API.Settings.HybridStoreUser;
 
 namespace HybridStoreSv
 {
@@ -243,7 +247,7 @@ namespace HybridStoreSv
             }
 
             // allow CoreWCF endpoints
-            var baseUrls = settings.Connections.Select(c => new Uri(new Uri(c.AddressExpanded).GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped))).Distinct().ToList();
+            var baseUrls = settings.Connections.Where(c => !string.IsNullOrEmpty(c.AddressExpanded)).Select(c => new Uri(new Uri(c.AddressExpanded).GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped))).Distinct().ToList();
 
 
             // Grpc is using only HTTP/2
@@ -379,6 +383,8 @@ namespace HybridStoreSv
                 });
 
                 var manager = app.Services.GetRequiredService<HybridStoreManager>();
+                // The tenants' jobs run on foreground threads: they are stopped with the host.
+                app.Lifetime.ApplicationStopping.Register(manager.Close);
                 foreach (var conSettings in settings.GetConnections())
                 {
                     // Each configured connection becomes a WCF endpoint on the one
@@ -409,7 +415,7 @@ namespace HybridStoreSv
 
             using (var _ = Win32Console.TryAttachParentConsole())
             {
-                var details = new List<string>();
+                var details = new List<string>(args.Skip(1));
                 try
                 {
                     var installer = new HsServiceInstaller();
@@ -607,10 +613,12 @@ namespace HybridStoreSv
                 // When no DbScheme is set, "hs" is used.
                 var dbAccess = new HsDatabase(tenant.DbScheme ?? "hs", tenant.DbType, tenant.MakeConnectionString());
                 // The database is upgraded only when it is older and /UpdateDB is given. A newer
-                // database, or an older one without the flag, stops with code 1.
+                // database, or an older one without the flag, stops with code 1. The flag is read
+                // first, so that it is no unknown parameter for a current database.
+                var updateDb = cmd.HasArgument("/UpdateDB");
                 if (!dbAccess.CheckVersion(out var version))
                 {
-                    if (version.IsOlderVersion() && cmd.HasArgument("/UpdateDB"))
+                    if (version.IsOlderVersion() && updateDb)
                     {
                         var connectMessage = $"Update Database by User on '{Environment.UserName}' running as '{Environment.MachineName}' (prev. version: {version.VersionText})";
                         dbAccess.UpdateDatabase(connectMessage);
@@ -687,7 +695,7 @@ namespace HybridStoreSv
                 var (result, configAltered) = RunConfig(cmd, host);
                 // The restart happens only on success, when something changed, and when /restart
                 // was requested.
-                if (result == 0 && configAltered && restart) RestartService("inPoint.HybridStore");
+                if (result == 0 && configAltered && restart) RestartService(HsServiceInstaller.GetServiceName(serviceNameExtension));
                 return result;
             }
 
@@ -738,7 +746,7 @@ namespace HybridStoreSv
                         {
                             WriteTenantDetails(tenant);
                         }
-                        var db = new HsDatabase(tenant.DbScheme, tenant.DbType, tenant.MakeConnectionString());
+                        var db = new HsDatabase(tenant.DbScheme ?? "hs", tenant.DbType, tenant.MakeConnectionString());
                         using (var dbConn = db.ConnectHsDb(false))
                         {
                             WriteListUsers(tenant);
@@ -764,8 +772,8 @@ namespace HybridStoreSv
             // else, including an absent value, means false.
             var secure = cmd.GetArgumentStr("/Secure", string.Empty, true);
             var allowConfig= cmd.GetArgumentStr("/AllowConfig", string.Empty, true);
-            // When /WcfTimeOut is missing, the timeout is stored as 0.
-            var wcfTimeOut = cmd.GetArgumentInt("/WcfTimeOut", 0);
+            // When /WcfTimeOut is missing, the timeout is 60 minutes.
+            var wcfTimeOut = cmd.GetArgumentInt("/WcfTimeOut", 60);
 
             HybridStoreEndpoint newEndpoint = new HybridStoreEndpoint()
             {
@@ -912,7 +920,7 @@ namespace HybridStoreSv
             Console.WriteLine("  {0,-24}: {1}", "Address (expanded)", hse.AddressExpanded);
             Console.WriteLine("  {0,-24}: {1}", "AllowConfig", hse.AllowConfig);
             Console.WriteLine("  {0,-24}: {1}", "Secure", hse.Secure);
-            Console.WriteLine("  {0,-24}: {1} sec", "WcfTimeOut", hse.WcfTimeOut);
+            Console.WriteLine("  {0,-24}: {1} min", "WcfTimeOut", hse.WcfTimeOut);
 
         }
         private static void WriteTenantDetails(HybridStoreInstance hst)
@@ -1146,7 +1154,7 @@ Arguments:
     /Address <url>                  The url of the connection
     [/Secure <true|false>]          If only administrators can access the connection
     [/AllowConfig <true|false>]     If configuration methods are allowed
-    [/WcfTimeOut <number>]          The timeout for the connection in seconds (60 if empty)
+    [/WcfTimeOut <number>]          The timeout for the connection in minutes (60 if empty)
 
   /Restart                          restarts the service 'inPoint.HybridStore' after a 
                                     change to the system was made (can be used
@@ -1201,7 +1209,7 @@ Example:
             var windowHeight = Console.WindowHeight - 2;
 
             // Split the text into lines
-            string[] lines = text.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             // Display lines with paging
             int lineCount = 0;
@@ -1770,9 +1778,9 @@ Example:
             cmd.SetValueStr("/ReadOnly", x => settings.ReadOnly = BoolParse(x), "false", forUpdate: forUpdate);
             // The defaults apply only on create. With forUpdate true, missing options leave the
             // stored values.
-            cmd.SetValueStr("/Encryption", x => settings.Encryption = (EncryptionType)Enum.Parse(typeof(EncryptionType), ValueIfNull(x), true), EncryptionType.NotUsed.ToString(), forUpdate: forUpdate);
+            cmd.SetValueStr("/Encryption", x => settings.Encryption = (EncryptionType)Enum.Parse(typeof(EncryptionType), ValueIfNull(x), true), EncryptionType.None.ToString(), forUpdate: forUpdate);
             cmd.SetValueStr("/EncryptionKey", x => settings.EncryptionKey = x, null, forUpdate: forUpdate);
-            cmd.SetValueStr("/Compression", x => settings.Compression = (CompressionType)Enum.Parse(typeof(CompressionType), ValueIfNull(x), true), CompressionType.NotUsed.ToString(), forUpdate: forUpdate);
+            cmd.SetValueStr("/Compression", x => settings.Compression = (CompressionType)Enum.Parse(typeof(CompressionType), ValueIfNull(x), true), CompressionType.None.ToString(), forUpdate: forUpdate);
             cmd.SetValueStr("/CompressionExclude", x => settings.CompressionExcludeTypesAsString = x, null, forUpdate: forUpdate);
         }
 
@@ -1812,7 +1820,7 @@ Example:
 
                 ReadStdSettings(cmd, settings, forUpdate);
                 cmd.SetValueStr("/Paths", x => settings.Paths = SplitAndTrim(x ?? "", ';', ','), forUpdate: forUpdate);
-                cmd.SetValueStr("/RetentionType", x => settings.RetentionType = (HsLocation.FilePathRetention)Enum.Parse(typeof(HsLocation.FilePathRetention), ValueIfNull(x), true), HsLocation.FilePathRetention.None.ToString(), forUpdate: forUpdate);
+                cmd.SetValueStr("/RetentionType", x => settings.RetentionType = (HsLocation.FilePathRetention)Enum.Parse(typeof(HsLocation.FilePathRetention), ValueIfNull(x), true), HsLocation.FilePathRetention.none.ToString(), forUpdate: forUpdate);
                 cmd.SetValueStr("/UserName", x => settings.UserName = x, null, forUpdate: forUpdate);
                 cmd.SetValueStr("/UserPass", x => settings.UserPassDecrypted = x, null, forUpdate: forUpdate);
 
@@ -1865,8 +1873,8 @@ Example:
                 cmd.SetValueStr("/ForcePathStyle", x => settings.ForcePathStyle = BoolParse(x), defaultValue: "false", forUpdate: forUpdate);
                 cmd.SetValueStr("/EncryptionMethod", x => settings.EncryptionCustomerMethodValue = (ServerSideEncryption)Enum.Parse(typeof(ServerSideEncryption), ValueIfNull(x), true), defaultValue: ServerSideEncryption.None.ToString(), forUpdate: forUpdate);
                 cmd.SetValueStr("/EncryptionKey", x => settings.EncryptionCustomerProvidedKey = x, null, forUpdate: forUpdate);
-                cmd.SetValueStr("/ETagCheck", x => settings.ETagCheck = EnumParse<OptionValue>(x), defaultValue: nameof(OptionValue.auto), forUpdate: forUpdate);
-                cmd.SetValueStr("/ChecksumAlgorithm", x => settings.ChecksumAlgorithm = EnumParse<S3ChecksumAlgorithm>(x), defaultValue: nameof(S3ChecksumAlgorithm.none), forUpdate: forUpdate);
+                cmd.SetValueStr("/ETagCheck", x => settings.ETagCheck = EnumParse<OptionValue>(x), defaultValue: nameof(OptionValue.Auto), forUpdate: forUpdate);
+                cmd.SetValueStr("/ChecksumAlgorithm", x => settings.ChecksumAlgorithm = EnumParse<S3ChecksumAlgorithm>(x), defaultValue: nameof(S3ChecksumAlgorithm.None), forUpdate: forUpdate);
                 cmd.SetValueStr("/ObjectLockMode", x => settings.ObjectLockMode = x, null, forUpdate: forUpdate);
                 
                 loc.LocationDef = Utils.WriteXmlData<AwsS3LocationSettings>(settings);
@@ -1883,7 +1891,7 @@ Example:
                 cmd.SetValueStr("/ForcePathStyle", x => settings.ForcePathStyle = BoolParse(x), defaultValue: "false", forUpdate: forUpdate);
                 cmd.SetValueStr("/EncryptionMethod", x => settings.EncryptionCustomerMethodValue = (ServerSideEncryption)Enum.Parse(typeof(ServerSideEncryption), ValueIfNull(x), true), defaultValue: ServerSideEncryption.None.ToString(), forUpdate: forUpdate);
                 cmd.SetValueStr("/EncryptionKey", x => settings.EncryptionCustomerProvidedKey = x, null, forUpdate: forUpdate);
-                cmd.SetValueStr("/ETagCheck", x => settings.ETagCheck = EnumParse<OptionValue>(x), defaultValue: nameof(OptionValue.auto), forUpdate: forUpdate);
+                cmd.SetValueStr("/ETagCheck", x => settings.ETagCheck = EnumParse<OptionValue>(x), defaultValue: nameof(OptionValue.Auto), forUpdate: forUpdate);
                 cmd.SetValueStr("/RetentionChangeType", x => settings.RetentionChangeType = (RetentionChange)Enum.Parse(typeof(RetentionChange), ValueIfNull(x), true), defaultValue: RetentionChange.Ignore.ToString(), forUpdate: forUpdate);
                 loc.LocationDef = Utils.WriteXmlData<EmcS3LocationSettings>(settings);
 
