@@ -896,19 +896,19 @@ namespace HybridStoreSv
             {
                 Console.WriteLine($"Oracle, owner={owner}:");
                 var hs = new HsDatabase(owner, DatabaseType.Oracle, string.Empty, true);
-                SaveScript(DatabaseType.Oracle, HsDatabase.ScriptTypes.Create, hs);
-                SaveScript(DatabaseType.Oracle, HsDatabase.ScriptTypes.CreateSequences, hs);
-                SaveScript(DatabaseType.Oracle, HsDatabase.ScriptTypes.Update, hs);
-                SaveScript(DatabaseType.Oracle, HsDatabase.ScriptTypes.UnInstall, hs);
+                SaveScript(DatabaseType.Oracle, HsDatabase.ScriptTypes.Proc_Drop, hs);
+                SaveScript(DatabaseType.Oracle, HsDatabase.ScriptTypes.Tab_Create, hs);
+                SaveScript(DatabaseType.Oracle, HsDatabase.ScriptTypes.Proc_Create, hs);
+                SaveScript(DatabaseType.Oracle, HsDatabase.ScriptTypes.Tab_Drop, hs);
             }
             if (useSql)
             {
                 Console.WriteLine($"SQL-Server, owner={owner}:");
                 var hs = new HsDatabase(owner, DatabaseType.SQLSERVER, string.Empty, true);
-                SaveScript(DatabaseType.SQLSERVER, HsDatabase.ScriptTypes.Create, hs);
-                SaveScript(DatabaseType.SQLSERVER, HsDatabase.ScriptTypes.CreateSequences, hs);
-                SaveScript(DatabaseType.SQLSERVER, HsDatabase.ScriptTypes.Update, hs);
-                SaveScript(DatabaseType.SQLSERVER, HsDatabase.ScriptTypes.UnInstall, hs);
+                SaveScript(DatabaseType.SQLSERVER, HsDatabase.ScriptTypes.Proc_Drop, hs);
+                SaveScript(DatabaseType.SQLSERVER, HsDatabase.ScriptTypes.Tab_Create, hs);
+                SaveScript(DatabaseType.SQLSERVER, HsDatabase.ScriptTypes.Proc_Create, hs);
+                SaveScript(DatabaseType.SQLSERVER, HsDatabase.ScriptTypes.Tab_Drop, hs);
             }
 
             return 0;

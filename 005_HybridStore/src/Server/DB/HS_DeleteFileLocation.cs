@@ -48,20 +48,19 @@ namespace HybridStore.Server.DB
             dbCmd.SetParamValue(0, sharedId);
             dbCmd.SetParamValue(1, locationId);
 
+            List<FileLocationInfoPhysical> locations = new List<FileLocationInfoPhysical>();
             using (var reader = dbCmd.ExecuteReader())
             {
-                List<FileLocationInfoPhysical> locations = new List<FileLocationInfoPhysical>();
-
                 while (reader.Read())
                 {
                     FileLocationInfoPhysical location = new FileLocationInfoPhysical(reader, 0);
                     locations.Add(location);
                 };
-                // Result is read while the reader is still open, unlike the other procedures here.
-                Result = (DeleteResult)dbCmd.GetParameterValueEx(2).ConvertValue<byte>(0);
-
-                return locations;
             }
+            // Result is read after the reader is closed: SQL Server fills output values only then.
+            Result = (DeleteResult)dbCmd.GetParameterValueEx(2).ConvertValue<byte>(0);
+
+            return locations;
         }
     }
 }

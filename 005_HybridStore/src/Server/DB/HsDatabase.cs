@@ -1,8 +1,7 @@
-using HybridStore.Server.Helpers;
 using Microsoft.Extensions.Hosting;
 using Pam;
 using Pam.DB;
-using Pam.DB.DBAccess;
+using static Pam.DB.DBAccess;
 using Serilog;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Text;
 using Pam.DB;
-using Pam.License.Verify;
 
 namespace HybridStore.Server.DB;
 /// <summary>
@@ -16,8 +15,8 @@ internal class ScriptExecution
     private List<DbRepl> replace = new List<DbRepl>();
     public ScriptExecution(DatabaseType typeOfDb, string owner)
     {
-        // Any engine other than MSSql takes the Oracle text and the "--SEPARATOR--" split.
-        isMssql = DatabaseType.MSSql == typeOfDb;
+        // Any engine other than SQL Server takes the Oracle text and the "--SEPARATOR--" split.
+        isMssql = typeOfDb.IsMSSQL();
         // The owner placeholder gets the same text on both engines.
         AddReplace("OWNER", owner, owner);
     }
