@@ -389,14 +389,4 @@ namespace HybridStore.Server.DB
         }
         #endregion
     }
-
-    /// <summary>A stored content found by size and checksum, with the locations that hold it.</summary>
-    public class ExistingFileInfo
-    {
-        public long SharedId;
-        public string CheckSum;
-        public long FileSize;
-        public DateTime MaxRetention;
-        public List<FileLocationInfoFull> Location = new List<FileLocationInfoFull>();
-    }
 }
