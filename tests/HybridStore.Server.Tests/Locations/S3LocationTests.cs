@@ -47,8 +47,7 @@ namespace HybridStore.Server.Tests.Locations
             using var location = Create();
             var id = Write(location, Past);
 
-            Assert.StartsWith($"{DateTime.UtcNow:yyyy/MM/dd/HH}/", id);
-            Assert.EndsWith("_doc.txt", Key(id));
+            Assert.Matches(@"^\d{4}/\d{2}/\d{2}/\d{2}/[0-9a-f]{3}_doc\.txt$", Key(id));
             Assert.Contains("#4:", id);
             Assert.Equal(Content, Stored(id));
         }
