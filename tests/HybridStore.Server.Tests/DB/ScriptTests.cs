@@ -56,6 +56,9 @@ namespace HybridStore.Server.Tests.DB
                 }
             }
 
+            // A missing scheme is "hs", in the object names as well.
+            Assert.Equal("hs.HS_GetFile", new HsDatabase(null, DatabaseType.SQLSERVER, "", true).GetFile);
+
             // One statement per procedure on SQL Server; the package and its body on Oracle.
             Assert.Equal(13, mssql.GetScripts(HsDatabase.ScriptTypes.Proc_Create).Length);
             var package = oracle.GetScripts(HsDatabase.ScriptTypes.Proc_Create);

@@ -96,10 +96,8 @@ namespace HybridStore.Server.DB
         {
             this.dbConnectionString = connectionString;
             this.dbType = dbType;
-            // A null scheme falls back to "hs" only for DbScheme; the table and procedure names
-            // below are built from the raw dbScheme parameter, so a null argument yields names
-            // starting with "." while DbScheme still reads "hs".
-            this.dbScheme = dbScheme == null ? "hs" : dbScheme;
+            // A null scheme falls back to "hs", for DbScheme and the table and procedure names below.
+            this.dbScheme = dbScheme ??= "hs";
 
             // Only an existing database is opened here, so the table infos can be loaded through a
             // live connection; for a new database no connection is made, because the tables may
