@@ -22,6 +22,9 @@ namespace HybridStore.Server
     using Microsoft.Extensions.Options;
     using HybridStore.API.Config;
     using HybridStore.API.Settings;
+    using HybridStoreEndpoint = HybridStore.API.Settings.HybridStoreEndpoint;
+    using HybridStoreInstance = HybridStore.API.Settings.HybridStoreInstance;
+    using HybridStoreUser = HybridStore.API.Settings.HybridStoreUser;
     using Microsoft.Extensions.Configuration;
     using Pam.License;
     using Pam.PamStopWatch;
@@ -2314,7 +2317,7 @@ namespace HybridStore.Server
                                     licenseSuccess = false;
                                 }
                                 else
-                                    throw new HybridStoreException(HybridStoreStatus.NotAllowed, "License Verification: The max number of files is reached! (Count: {total}, Allowed: {max})!", total, maxFiles);
+                                    throw new HybridStoreException(HybridStoreStatus.NotAllowed, "License Verification: The max number of files is reached! (Count: {0}, Allowed: {1})!", total, maxFiles);
                             }
                         }
                     }

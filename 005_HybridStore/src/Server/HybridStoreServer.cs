@@ -29,7 +29,7 @@ namespace HybridStore.Server
     [LicenseProvider(typeof(NorneniaLicenseProvider))]
     internal class HybridStoreServer : IHybridStore, IHybridStoreServer
     {
-        private HsDatabase dbAccess = new HsDatabase("hs", DatabaseType.HypersonicSQL, "", true);
+        private HsDatabase dbAccess = new HsDatabase("hs", DatabaseType.Unknown, "", true);
         private string rootTempDir = Path.GetTempPath();
         private const string tempDirUpload = "upload";
         private const string tempDirDownload = "download";
@@ -1505,7 +1505,7 @@ namespace HybridStore.Server
                                 {
                                     foreach (var item in active)
                                     {
-                                        IncreaseRetentionTime(dbChangeFile, item.SharedId, item.LocationId, item.PartPosition, item.LocationRef, info.RetentionDate);
+                                        IncreaseRetentionTime(dbChangeFile, item.SharedId, item.LocationId, item.PartPosition, item.LocationRef, retDate);
 
                                         locationList.Add(item.LocationId);
                                     }
