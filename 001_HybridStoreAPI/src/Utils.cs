@@ -14,7 +14,7 @@ namespace HybridStore.API
     /// <summary>
     /// Serialization, platform and byte-array helpers used throughout the API.
     /// </summary>
-    public class Utils
+    public static class Utils
     {
         /// <summary>
         /// Digit symbols for radix conversion, which caps the radix at 36.
@@ -98,7 +98,7 @@ namespace HybridStore.API
             }
         }
 
-        public static T? ReadXmlData<T>(byte[] data) where T : class
+        public static T? ReadXmlData<T>(this byte[] data) where T : class
         {
             // Null or zero-length input gives null without creating a serializer.
             if (data == null || data.Length == 0)
@@ -126,7 +126,7 @@ namespace HybridStore.API
         }
         
         [return: NotNullIfNotNull("data")]
-        public static byte[]? WriteXmlData<T>(T data) where T : class
+        public static byte[]? WriteXmlData<T>(this T data) where T : class
         {
             if (data == null)
                 return null;

@@ -1,8 +1,10 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Grpc.Core;
@@ -949,6 +951,537 @@ namespace HybridStoreTester
                 info.Stop();
                 var info2 = $"Error during duplicate!\r\n\r\nDuration: \t{info.ElapsedMilliseconds} ms\r\n\r\n" + DumpError(ex);
                 InfoBox.ShowInfo(this, info2, "ERROR");
+            }
+        }
+
+        // Settings follow the boxes; FormClosing saves them.
+        void txt_Url_TextChanged(object sender, EventArgs e)
+        {
+            Settings.Url = txt_Url.Text;
+        }
+
+        void txt_Tenant_TextChanged(object sender, EventArgs e)
+        {
+            Settings.Tenant = txt_Tenant.Text;
+        }
+
+        void txt_HsFileId_TextChanged(object sender, EventArgs e)
+        {
+            Settings.HsFileId = txt_HsFileId.Text;
+        }
+
+        /// <summary>
+        /// Shared by the SharedId, Show Ascii and use gRPC boxes; of these only SharedId is a
+        /// setting.
+        /// </summary>
+        void chk_UseSharedId_CheckedChanged(object sender, EventArgs e)
+        {
+            Settings.IsSharedId = chk_UseSharedId.Checked;
+        }
+
+        void TestMainForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            Settings.Url = txt_Url.Text;
+            Settings.Tenant = txt_Tenant.Text;
+            Settings.TimeOut = txt_TimeOut.Text;
+            Settings.SchemeId = txt_SchemeId.Text;
+            Settings.HsFileId = txt_HsFileId.Text;
+            Settings.IsSharedId = chk_UseSharedId.Checked;
+            Settings.MassFile = txt_MassFile.Text;
+            Settings.MassLimit = txt_MassLimit.Value.ToString();
+            Settings.SaveDir = txt_SaveDir.Text;
+            try
+            {
+                TesterSettings.Save(Settings);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, "Error saving the settings!\r\n\r\n" + ex.Message, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        // The form has nothing to do on a key or mouse release of its own; the controls do the work.
+        void TestMainForm_KeyUp(object sender, KeyEventArgs e)
+        {
+        }
+
+        void TestMainForm_MouseUp(object sender, MouseEventArgs e)
+        {
+        }
+
+        void btn_LoadConfig_Click(object sender, EventArgs e)
+        {
+            var files = OpenFiles("Config files (*.config;*.json)|*.config;*.json|All files (*.*)|*.*", false);
+            if (files.Length == 0)
+                return;
+
+            try
+            {
+                LoadConfigFile(files[0].FullName);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, "Error loading the config file!\r\n\r\n" + DumpError(ex), "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        async void btn_VerifyFile_Click(object sender, EventArgs e)
+        {
+            using var afe = new AutoFormEnable(this);
+            await VerifyFile();
+        }
+
+        async void btn_Delete_Click(object sender, EventArgs e)
+        {
+            // DeleteFile takes only a file id, as Duplicate does.
+            if (chk_UseSharedId.Checked)
+            {
+                MessageBox.Show("Delete using the 'SharedId' is not supported!");
+                return;
+            }
+
+            using var afe = new AutoFormEnable(this);
+            var sw = new Stopwatch();
+            try
+            {
+                var hs = ConnectAny();
+                var fileId = Convert.ToInt64(txt_HsFileId.Text);
+                bool done;
+                sw.Start();
+                if (hs.IsWcf)
+                    done = (await hs.Wcf.DeleteFileAsync(new OBTARIX.DeleteFileRequest(clienIdStr, fileId))).DeleteFileResult;
+                else // gRPC
+                    done = (await hs.Grpc.DeleteFile(new HsDeleteFileRequest { ClientId = clienId, Id = fileId })).Done;
+                sw.Stop();
+
+                var info = $"HsFileId:\t{fileId}\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n";
+                if (done)
+                    InfoBox.ShowInfo(this, "Success, the file was deleted!\r\n\r\n" + info, "SUCCESS");
+                else
+                    InfoBox.ShowInfo(this, "Error, the file was not deleted!\r\n\r\n" + info, "ERROR");
+            }
+            catch (Exception ex)
+            {
+                sw.Stop();
+                InfoBox.ShowInfo(this, $"Error during delete!\r\n\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n\r\n" + DumpError(ex), "ERROR");
+            }
+        }
+
+        async void btn_Extend_Click(object sender, EventArgs e)
+        {
+            // ChangeRetentionTime takes only a file id, as Duplicate does.
+            if (chk_UseSharedId.Checked)
+            {
+                MessageBox.Show("Extend Retention using the 'SharedId' is not supported!");
+                return;
+            }
+
+            using var afe = new AutoFormEnable(this);
+            var sw = new Stopwatch();
+            try
+            {
+                var hs = ConnectAny();
+                var fileId = Convert.ToInt64(txt_HsFileId.Text);
+                var retentionDate = GetRetentionDate();
+                bool done;
+                sw.Start();
+                if (hs.IsWcf)
+                    done = (await hs.Wcf.ChangeRetentionTimeAsync(new OBTARIX.ChangeRetentionTimeRequest(clienIdStr, fileId, retentionDate))).ChangeRetentionTimeResult;
+                else // gRPC
+                    done = (await hs.Grpc.ChangeRetentionTime(new HsChangeRetentionTimeRequest { ClientId = clienId, Id = fileId, RetentionDate = retentionDate })).Done;
+                sw.Stop();
+
+                var info = $"HsFileId:\t{fileId}\r\nRetDate:\t{RetDateDisplay(retentionDate, true)}\t(local: {RetDateDisplay(retentionDate, false)})\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n";
+                if (done)
+                    InfoBox.ShowInfo(this, "Success, the retention date was changed!\r\n\r\n" + info, "SUCCESS");
+                else
+                    InfoBox.ShowInfo(this, "Error, the retention date was not changed!\r\n\r\n" + info, "ERROR");
+            }
+            catch (Exception ex)
+            {
+                sw.Stop();
+                InfoBox.ShowInfo(this, $"Error during extend retention!\r\n\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n\r\n" + DumpError(ex), "ERROR");
+            }
+        }
+
+        // Mass testing: the id file holds one file id per line.
+        void btn_MassFileSelect_Click(object sender, EventArgs e)
+        {
+            SelectFileDlg(this, txt_MassFile, "Text files (*.txt)|*.txt|All files (*.*)|*.*", GetSaveDirectory());
+        }
+
+        void btn_MassFileOpen_Click(object sender, EventArgs e)
+        {
+            OpenFileWithDefaultApp(GetSaveFile());
+        }
+
+        void btn_MassFileClear_Click(object sender, EventArgs e)
+        {
+            File.WriteAllText(GetSaveFile(), string.Empty);
+        }
+
+        async void btn_MassWrite_Click(object sender, EventArgs e)
+        {
+            var dataInfo = GetDataInfo();
+            var count = (int)txt_MassLimit.Value;
+            await MassWrite("Mass Write", count, i =>
+            {
+                // Each text file gets its own header line, so no two are equal.
+                dataInfo.UniqueCounterForText = i + 1;
+                return (dataInfo, null);
+            });
+        }
+
+        async void btn_MassWriteList_Click(object sender, EventArgs e)
+        {
+            var files = OpenFiles(null, true);
+            if (files.Length == 0)
+                return;
+            var dataInfo = GetDataInfo();
+            await MassWrite("Write List of Files", files.Length, i => (dataInfo, files[i]));
+        }
+
+        async void btnMassWriteImport_Click(object sender, EventArgs e)
+        {
+            var import = OpenFiles("Text files (*.txt)|*.txt|All files (*.*)|*.*", false);
+            if (import.Length == 0)
+                return;
+            // The import file names one file to archive per line.
+            var files = File.ReadAllLines(import[0].FullName)
+                .Select(l => l.Trim(new[] { '"', '\'', ' ', '\t' }))
+                .Where(l => l.Length > 0)
+                .Select(l => new FileInfo(l))
+                .ToArray();
+            var dataInfo = GetDataInfo();
+            await MassWrite("Write Import File", files.Length, i => (dataInfo, files[i]));
+        }
+
+        /// <summary>
+        /// Writes up to Limit files, each given by next(i) (generated content, or a file from disk
+        /// when the FileInfo is set), and appends every new id to the id file.
+        /// </summary>
+        async Task MassWrite(string job, int count, Func<int, (TestData, FileInfo?)> next)
+        {
+            using var afe = new AutoFormEnable(this);
+            try
+            {
+                var hs = ConnectAny();
+                schemeId = GetSchemeId();
+                var idFile = GetSaveFile();
+                count = Math.Min(count, (int)txt_MassLimit.Value);
+
+                await MassRun(job, count, async i =>
+                {
+                    var (dataInfo, file) = next(i);
+                    long newId;
+                    if (hs.IsWcf)
+                    {
+                        var wfr = new OBTARIX.HsWriteRequest { ClientId = clienIdStr };
+                        if (file != null)
+                            GetData(dataInfo, file, ref wfr);
+                        else
+                            GetData(dataInfo, ref wfr);
+                        wfr.Scheme = schemeId;
+                        using (wfr.Data)
+                            newId = (await hs.Wcf.WriteFileAsync(wfr)).Id;
+                    }
+                    else // gRPC
+                    {
+                        var wfr = new HsWriteRequestMetadata { ClientId = clienId, Scheme = schemeId };
+                        using var strm = file != null ? GetData(dataInfo, file, ref wfr) : GetData(dataInfo, ref wfr);
+                        newId = (await hs.Grpc.WriteFile(wfr, strm)).Id;
+                    }
+                    if (newId == 0)
+                        throw new Exception("No id was returned for " + (file?.FullName ?? dataInfo.name) + "!");
+                    File.AppendAllText(idFile, newId + Environment.NewLine);
+                    return $"{newId}\t{file?.FullName ?? dataInfo.name}";
+                });
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(DumpError(ex), "Error during " + job, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        async void btn_MassCheck_Click(object sender, EventArgs e)
+        {
+            await MassRead("Mass Check", (hs, id, bySharedId) => MassReadOne(hs, id, bySharedId, null));
+        }
+
+        async void btn_MassSave_Click(object sender, EventArgs e)
+        {
+            var saveDirectory = GetSaveDirectory();
+            await MassRead("Mass Save", (hs, id, bySharedId) => MassReadOne(hs, id, bySharedId, saveDirectory));
+        }
+
+        async void btn_MassVerify_Click(object sender, EventArgs e)
+        {
+            await MassRead("Mass Full Verify", async (hs, id, bySharedId) =>
+            {
+                string status;
+                if (hs.IsWcf)
+                    status = Utils.GetStatus(await hs.Wcf.VerifyFileAsync(new OBTARIX.HsReadRequest { ClientId = clienIdStr, Id = id, Flags = bySharedId ? 1 : 0 }));
+                else // gRPC
+                    status = Utils.GetStatus(await hs.Grpc.VerifyFile(new HybridStore.API.gRPC.HsReadRequest { ClientId = clienId, Id = id, Flags = bySharedId ? 1 : 0 }));
+                if (status != "SUCCESS")
+                    throw new Exception($"The verification of {id} failed ({status})!");
+                return $"{id}\t{status}";
+            });
+        }
+
+        /// <summary>
+        /// Reads one file as Check File does; with a save directory the file is saved there, its
+        /// name prefixed with the id.
+        /// </summary>
+        async Task<string> MassReadOne(HsConnection hs, long id, bool bySharedId, string? saveDirectory)
+        {
+            string? saved;
+            if (hs.IsWcf)
+            {
+                var res = await hs.Wcf.ReadFileAsync(new OBTARIX.HsReadRequest { ClientId = clienIdStr, Id = id, Flags = bySharedId ? 1 : 0 });
+                using (res.Data)
+                    saved = await ReadStream(res.Data, res.CheckSum, res.Size, res.Name, saveDirectory, id);
+            }
+            else // gRPC
+            {
+                var data = await hs.Grpc.ReadAsyncStream(new HybridStore.API.gRPC.HsReadRequest { ClientId = clienId, Id = id, Flags = bySharedId ? 1 : 0 });
+                using var strm = data.Item2;
+                saved = await ReadStream(strm, data.Item1?.CheckSum ?? "D41D8CD98F00B204E9800998ECF8427E", data.Item1?.Size ?? 0, data.Item1?.Name ?? "unknown.bin", saveDirectory, id);
+            }
+            return $"{id}\tOK\t{saved}";
+        }
+
+        /// <summary>
+        /// Runs job on the ids of the id file, up to Limit. A plain decimal id is read as Check
+        /// File reads the HsFileId box (the SharedId box decides), any other text as a shared id.
+        /// </summary>
+        async Task MassRead(string job, Func<HsConnection, long, bool, Task<string>> readOne)
+        {
+            using var afe = new AutoFormEnable(this);
+            try
+            {
+                var hs = ConnectAny();
+                var ids = File.ReadAllLines(GetSaveFile())
+                    .Select(l => l.Trim())
+                    .Where(l => l.Length > 0)
+                    .Take((int)txt_MassLimit.Value)
+                    .ToArray();
+
+                await MassRun(job, ids.Length, i =>
+                {
+                    var isNumber = long.TryParse(ids[i], out long id);
+                    return isNumber ? readOne(hs, id, UseSharedId()) : readOne(hs, ConvertToId(ids[i]), true);
+                });
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(DumpError(ex), "Error during " + job, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /// <summary>
+        /// Runs count steps with the cancel dialog open and reports each step's line or error.
+        /// </summary>
+        async Task MassRun(string job, int count, Func<int, Task<string>> step)
+        {
+            var dlg = new CancelDialog(this);
+            dlg.Show(this);
+            var report = new StringBuilder();
+            var errors = 0;
+            var done = 0;
+            var sw = Stopwatch.StartNew();
+            try
+            {
+                for (; done < count && !dlg.CancelClicked; done++)
+                {
+                    dlg.SafeSetInfo("{0}: {1} of {2}", job, done + 1, count);
+                    try
+                    {
+                        report.AppendLine(await step(done));
+                    }
+                    catch (Exception ex)
+                    {
+                        errors++;
+                        report.AppendLine($"#{done + 1}\tERROR\t{DumpError(ex).Replace("\r\n", " ")}");
+                    }
+                }
+            }
+            finally
+            {
+                sw.Stop();
+                dlg.SafeClose();
+            }
+
+            var msg = $"{job}: {done - errors} of {count} done, {errors} errors{(done < count ? ", cancelled" : "")}\r\n" +
+                $"Duration:\t{sw.ElapsedMilliseconds} ms\r\n\r\n" + report;
+            InfoBox.ShowInfo(this, msg, errors == 0 && done == count ? "SUCCESS" : "ERROR");
+        }
+
+        // Advanced
+        void txtReadPartPos_Validating(object sender, CancelEventArgs e)
+        {
+            e.Cancel = this.ReadFileSize(this.txtReadPartPos.Text) < 0;
+        }
+
+        void txtReadPartLen_Validating(object sender, CancelEventArgs e)
+        {
+            // The part requests take the length as an int.
+            var len = this.ReadFileSize(this.txtReadPartLen.Text);
+            e.Cancel = len < 0 || len > int.MaxValue;
+        }
+
+        async void btnReadPart_Click(object sender, EventArgs e)
+        {
+            await ReadPart("Download Part", async (hs, pos, len) =>
+            {
+                if (hs.IsWcf)
+                {
+                    var rr = GetFileRequest(out bool bySharedId);
+                    var part = (await hs.Wcf.DownloadPartAsync(GetDownloadPartRequest(rr, pos, len, true))).DownloadPartResult;
+                    return ($"{(bySharedId ? "SharedId" : "HsFileId")}:\t{rr.Id}\r\nName:    \t{part.Name}\r\nSize:    \t{part.Size}\r\n", part.DataPart);
+                }
+                else // gRPC
+                {
+                    var rr = GetFileRequestGprc(out bool bySharedId);
+                    var part = await hs.Grpc.DownloadPart(GetDownloadPartRequest(rr, pos, len, true));
+                    return (DumpFileInfo(bySharedId, rr, part.Metadata), part.DataPart);
+                }
+            });
+        }
+
+        async void btn_ReadRange_Click(object sender, EventArgs e)
+        {
+            await ReadPart("Read Range", async (hs, pos, len) =>
+            {
+                var mem = new MemoryStream();
+                if (hs.IsWcf)
+                {
+                    var rr = GetFileRequest(out bool bySharedId);
+                    var res = await hs.Wcf.ReadFileRangeAsync(GetFileRangeRequest(rr, pos, len));
+                    using (res.Data)
+                        await res.Data.CopyToAsync(mem);
+                    return ($"{(bySharedId ? "SharedId" : "HsFileId")}:\t{rr.Id}\r\nName:    \t{res.Name}\r\nSize:    \t{res.Size}\r\n", mem.ToArray());
+                }
+                else // gRPC
+                {
+                    var rr = GetFileRequestGprc(out bool bySharedId);
+                    HybridStore.API.gRPC.HsFileMetadata? info = null;
+                    await foreach (var res in hs.Grpc.ReadFileRange(GetFileRangeRequest(rr, pos, len)))
+                    {
+                        info ??= res.Metadata;
+                        var data = res.Data.ToArray();
+                        mem.Write(data, 0, data.Length);
+                    }
+                    return (DumpFileInfo(bySharedId, rr, info), mem.ToArray());
+                }
+            });
+        }
+
+        /// <summary>
+        /// Reads Length bytes from Position of the file in the HsFileId box and shows them as
+        /// hex, or as text with Show Ascii.
+        /// </summary>
+        async Task ReadPart(string job, Func<HsConnection, long, int, Task<(string, byte[]?)>> read)
+        {
+            using var afe = new AutoFormEnable(this);
+            try
+            {
+                var hs = ConnectAny();
+                var pos = ReadFileSize(txtReadPartPos.Text);
+                var len = ReadFileSize(txtReadPartLen.Text);
+                if (pos < 0 || len < 0 || len > int.MaxValue)
+                    throw new Exception("The position or length is not valid!");
+
+                var sw = Stopwatch.StartNew();
+                var (info, data) = await read(hs, pos, (int)len);
+                sw.Stop();
+                data ??= new byte[0];
+
+                string dump;
+                if (chkReadPartAscii.Checked)
+                    dump = new string(data.Select(b => b >= 0x20 && b < 0x7f || b == '\r' || b == '\n' || b == '\t' ? (char)b : '.').ToArray());
+                else
+                    dump = string.Join("\r\n", Enumerable.Range(0, (data.Length + 15) / 16)
+                        .Select(l => $"{pos + l * 16:X8}  " + string.Join(" ", data.Skip(l * 16).Take(16).Select(b => b.ToString("X2")))));
+
+                var msg = $"Success, {job}!\r\n\r\n{info}Position:\t{pos}\r\nLength:  \t{data.Length}\r\nDuration:\t{sw.ElapsedMilliseconds} ms\r\n\r\n{dump}";
+                InfoBox.ShowInfo(this, msg, "SUCCESS");
+            }
+            catch (Exception ex)
+            {
+                InfoBox.ShowInfo(this, $"Error during {job}!\r\n\r\n" + DumpError(ex), "ERROR");
+            }
+        }
+
+        /// <summary>
+        /// Decrypts a file as an encrypting location stored it (AES or AESWithSalt) with the
+        /// location's key, into the Save Dir, and reports the MD5 of the result.
+        /// </summary>
+        void btnDecrypt_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                var file = CleanPathFromTextBox(txtDecryptFile);
+                var target = Path.Combine(GetSaveDirectory(), Path.GetFileName(file) + ".decrypted");
+                using (var source = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (var plain = LocationCrypto.CreateReadStream(txtDecryptKey.Text, source))
+                using (var fs = new FileStream(target, FileMode.Create, FileAccess.Write))
+                    plain.CopyTo(fs);
+
+                lastSavedFile = target;
+                using var result = new FileStream(target, FileMode.Open, FileAccess.Read, FileShare.Read);
+                InfoBox.ShowInfo(this, $"Success, the file was decrypted!\r\n\r\nSize:\t{result.Length}\r\nMd5: \t{CreateHash(result)}\r\n\r\nFile was saved here:\r\n{target}", "SUCCESS");
+            }
+            catch (Exception ex)
+            {
+                InfoBox.ShowInfo(this, "Error during decrypt!\r\n\r\n" + DumpError(ex), "ERROR");
+            }
+        }
+
+        void btnDecryptFile_Click(object sender, EventArgs e)
+        {
+            SelectFileDlg(this, txtDecryptFile, null);
+        }
+
+        void btn_MD5_File_Click(object sender, EventArgs e)
+        {
+            SelectFileDlg(this, txtMD5_Path, null);
+        }
+
+        void btnM5D_Create_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                using var fs = new FileStream(CleanPathFromTextBox(txtMD5_Path), FileMode.Open, FileAccess.Read, FileShare.Read);
+                txtMD5_Value.Text = CreateHash(fs);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, DumpError(ex), "Error creating the MD5", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /// <summary>
+        /// The MD5 of every file in the folder of the path box (or of the file's folder), one
+        /// "checksum  name" line each.
+        /// </summary>
+        void btnM5D_CreateMulti_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                var path = CleanPathFromTextBox(txtMD5_Path);
+                var folder = Directory.Exists(path) ? path : Path.GetDirectoryName(path);
+                var report = new StringBuilder();
+                foreach (var file in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.InvariantCultureIgnoreCase))
+                {
+                    using var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
+                    report.AppendLine(CreateHash(fs) + "  " + Path.GetFileName(file));
+                }
+                InfoBox.ShowInfo(this, report.ToString(), "MD5 of " + folder);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, DumpError(ex), "Error creating the MD5", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
     }

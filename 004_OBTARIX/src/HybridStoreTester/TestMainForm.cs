@@ -14,7 +14,6 @@ using System.ServiceModel;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using API = inPoint.Archive.API;
 
 namespace HybridStoreTester
 {
@@ -27,6 +26,11 @@ namespace HybridStoreTester
         private int schemeId;
         private PamConfigLoader<HybridStoreConfig> configFile;
         private HybridStoreSettings settingsFile;
+
+        /// <summary>
+        /// The retention date sent for "no retention date" (an unchecked picker).
+        /// </summary>
+        private static readonly DateTime s_DateForever = RetentionTime.ForeverUtc;
 
         private System.ComponentModel.IContainer components;
         private Label label1;
@@ -246,6 +250,29 @@ namespace HybridStoreTester
             }
         }
 
+        /// <summary>
+        /// Loads the tenants that List Tenants shows: a .json file as HybridStoreSettings, any
+        /// other file as a .config file with the HybridStoreConfig section.
+        /// </summary>
+        private void LoadConfigFile(string file)
+        {
+            if (string.Equals(Path.GetExtension(file), ".json", StringComparison.InvariantCultureIgnoreCase))
+            {
+                this.settingsFile = HybridStoreSettings.CreateFromFile(file);
+                this.configFile = null;
+            }
+            else
+            {
+                var loader = new PamConfigLoader<HybridStoreConfig>();
+                if (ConfigFileCheck.LoadAndUpgrade(loader, file, false) == null)
+                {
+                    throw new Exception("The file has no HybridStoreConfig section (" + file + ")!");
+                }
+                this.configFile = loader;
+                this.settingsFile = null;
+            }
+        }
+
         private void SetTimeOut(System.ServiceModel.Channels.Binding binding, double timeOutMin)
         {
             binding.SendTimeout = TimeSpan.FromMinutes(timeOutMin);
@@ -331,7 +358,7 @@ namespace HybridStoreTester
             }
         }
 
-        private IHybridStore ConnectGrpc()
+        private HybridStore.API.gRPC.IHybridStore ConnectGrpc()
         {
             string url = this.txt_Url.Text ?? string.Empty;
             if (string.IsNullOrEmpty(url))
@@ -352,7 +379,7 @@ namespace HybridStoreTester
             Uri uri = new Uri(url);
 
 
-            var client = GrpcClientFactory.CreateGrpcService<IHybridStore>(Grpc.Net.Client.GrpcChannel.ForAddress(uri.GetLeftPart(System.UriPartial.Authority),
+            var client = GrpcClientFactory.CreateGrpcService<HybridStore.API.gRPC.IHybridStore>(Grpc.Net.Client.GrpcChannel.ForAddress(uri.GetLeftPart(System.UriPartial.Authority),
                 new Grpc.Net.Client.GrpcChannelOptions()
                 { 
                     HttpClient = new System.Net.Http.HttpClient()
@@ -391,61 +418,38 @@ namespace HybridStoreTester
         {
             using (AutoFormEnable afe = new AutoFormEnable(this))
             {
-                var selectForm = new SelectListForm();
-                selectForm.Text = "Select Tenant and User";
-                // The Name column exists only when tenants come from a loaded config or settings
-                // file. Otherwise tenants and users are queried live from the admin service.
-                if (this.configFile != null || this.settingsFile != null)
+                try
                 {
-                    selectForm.ColumnsAdd("Name", 120);
-                }
-                selectForm.ColumnsAdd("Tenant", 210);
-                selectForm.ColumnsAdd("User", 210);
-                selectForm.ColumnsAdd("Rights", 120);
-
-                if (this.configFile != null)
-                {
-                    foreach (var item in this.configFile.PamSection.HybridStoreTenants)
+                    var selectForm = new SelectListForm();
+                    selectForm.Text = "Select Tenant and User";
+                    // The Name column exists only when tenants come from a loaded config or settings
+                    // file. Otherwise tenants and users are queried live from the admin service.
+                    if (this.configFile != null || this.settingsFile != null)
                     {
-                        var g = selectForm.AddItem(item.Name, item.Id);
-                        var li = g.SubItems.Add(item.Id.ToString("N"));
-                        // Every sub-item carries a GUID in its Tag: the tenant id on the tenant
-                        // row, the user GUID on user rows. ClickedTag therefore yields whichever
-                        // id was clicked.
-                        li.Tag = item.Id;
-                        // An empty user cell plus "Admin" marks the tenant row itself.
-                        li = g.SubItems.Add("");
-                        li.Tag = item.Id;
-                        li = g.SubItems.Add("Admin");
-                        li.Tag = item.Id;
-                        foreach (var user in item.Users)
-                        {
-                            var gi = selectForm.AddItem(item.Name, item.Id);
-                            li = gi.SubItems.Add(item.Id.ToString("N"));
-                            li.Tag = item.Id;
-                            li = gi.SubItems.Add(user.Guid.ToString("N"));
-                            li.Tag = user.Guid;
-                            li = gi.SubItems.Add(user.Rights.ToString());
-                            li.Tag = user.Guid;
-                        }
+                        selectForm.ColumnsAdd("Name", 120);
                     }
-                }
-                else if (this.settingsFile != null)
-                {
-                    if (this.settingsFile.HybridStoreTenants != null)
+                    selectForm.ColumnsAdd("Tenant", 210);
+                    selectForm.ColumnsAdd("User", 210);
+                    selectForm.ColumnsAdd("Rights", 120);
+
+                    if (this.configFile != null)
                     {
-                        foreach (var item in this.settingsFile.HybridStoreTenants)
+                        foreach (var item in this.configFile.PamSection.HybridStoreTenants)
                         {
-                            var g = selectForm.AddItem(item.Name ?? item.Id.ToString(), item.Id);
+                            var g = selectForm.AddItem(item.Name, item.Id);
                             var li = g.SubItems.Add(item.Id.ToString("N"));
+                            // Every sub-item carries a GUID in its Tag: the tenant id on the tenant
+                            // row, the user GUID on user rows. ClickedTag therefore yields whichever
+                            // id was clicked.
                             li.Tag = item.Id;
+                            // An empty user cell plus "Admin" marks the tenant row itself.
                             li = g.SubItems.Add("");
                             li.Tag = item.Id;
                             li = g.SubItems.Add("Admin");
                             li.Tag = item.Id;
                             foreach (var user in item.Users)
                             {
-                                var gi = selectForm.AddItem(item.Name ?? item.Id.ToString(), item.Id);
+                                var gi = selectForm.AddItem(item.Name, item.Id);
                                 li = gi.SubItems.Add(item.Id.ToString("N"));
                                 li.Tag = item.Id;
                                 li = gi.SubItems.Add(user.Guid.ToString("N"));
@@ -455,35 +459,66 @@ namespace HybridStoreTester
                             }
                         }
                     }
-                }
-                else
-                {
-                    var admin = this.ConnectAdmin();
-                    var resp = await admin.AdminListTenantsAsync(new OBTARIX.AdminListTenantsRequest());
-                    foreach (var tenant in resp.AdminListTenantsResult)
+                    else if (this.settingsFile != null)
                     {
-                        var userlist = await admin.TenantUserListAsync(new OBTARIX.TenantUserListRequest(tenant.AdminId));
-
-                        var g = selectForm.AddItem(tenant.AdminId.ToString("N"), tenant.AdminId);
-                        var li = g.SubItems.Add("");
-                        li.Tag = tenant.AdminId;
-                        li = g.SubItems.Add("Admin");
-                        li.Tag = tenant.AdminId;
-                        foreach (var user in userlist.TenantUserListResult)
+                        if (this.settingsFile.HybridStoreTenants != null)
                         {
-                            var gi = selectForm.AddItem(tenant.AdminId.ToString("N"), tenant.AdminId);
-                            li = gi.SubItems.Add(user.UserId.ToString("N"));
-                            li.Tag = user.UserId;
-                            li = gi.SubItems.Add(user.Right.ToString());
-                            li.Tag = user.UserId;
+                            foreach (var item in this.settingsFile.HybridStoreTenants)
+                            {
+                                var g = selectForm.AddItem(item.Name ?? item.Id.ToString(), item.Id);
+                                var li = g.SubItems.Add(item.Id.ToString("N"));
+                                li.Tag = item.Id;
+                                li = g.SubItems.Add("");
+                                li.Tag = item.Id;
+                                li = g.SubItems.Add("Admin");
+                                li.Tag = item.Id;
+                                foreach (var user in item.Users)
+                                {
+                                    var gi = selectForm.AddItem(item.Name ?? item.Id.ToString(), item.Id);
+                                    li = gi.SubItems.Add(item.Id.ToString("N"));
+                                    li.Tag = item.Id;
+                                    li = gi.SubItems.Add(user.Guid.ToString("N"));
+                                    li.Tag = user.Guid;
+                                    li = gi.SubItems.Add(user.Rights.ToString());
+                                    li.Tag = user.Guid;
+                                }
+                            }
                         }
                     }
-                }
+                    else
+                    {
+                        var admin = this.ConnectAdmin();
+                        var resp = await admin.AdminListTenantsAsync(new OBTARIX.AdminListTenantsRequest());
+                        foreach (var tenant in resp.AdminListTenantsResult)
+                        {
+                            var userlist = await admin.TenantUserListAsync(new OBTARIX.TenantUserListRequest(tenant.AdminId));
 
-                if (selectForm.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
+                            var g = selectForm.AddItem(tenant.AdminId.ToString("N"), tenant.AdminId);
+                            var li = g.SubItems.Add("");
+                            li.Tag = tenant.AdminId;
+                            li = g.SubItems.Add("Admin");
+                            li.Tag = tenant.AdminId;
+                            foreach (var user in userlist.TenantUserListResult)
+                            {
+                                var gi = selectForm.AddItem(tenant.AdminId.ToString("N"), tenant.AdminId);
+                                li = gi.SubItems.Add(user.UserId.ToString("N"));
+                                li.Tag = user.UserId;
+                                li = gi.SubItems.Add(user.Right.ToString());
+                                li.Tag = user.UserId;
+                            }
+                        }
+                    }
+
+                    if (selectForm.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
+                    {
+                        // A non-GUID tag clears the tenant box rather than leaving a stale value.
+                        txt_Tenant.Text = selectForm.ClickedTag is Guid ? ((Guid)selectForm.ClickedTag).ToString("N") : "";
+                    }
+                }
+                catch (System.Exception ex)
                 {
-                    // A non-GUID tag clears the tenant box rather than leaving a stale value.
-                    txt_Tenant.Text = selectForm.ClickedTag is Guid ? ((Guid)selectForm.ClickedTag).ToString("N") : "";
+                    string text = "Error reading the tenants from HybridStore!\r\n\r\n" + this.DumpError(ex);
+                    MessageBox.Show(this, text, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }
