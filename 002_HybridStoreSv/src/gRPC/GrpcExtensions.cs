@@ -14,7 +14,8 @@ namespace HybridStoreSv.gRPC
     {
         public static IServiceCollection AddOurGrpc(this IServiceCollection services)
         {
-            services.AddCodeFirstGrpc();
+            // Service faults reach the client as trailers.
+            services.AddCodeFirstGrpc(options => options.Interceptors.Add<HsFaultInterceptor>());
             return services;
         }
 
