@@ -141,6 +141,19 @@ namespace HybridStoreSv.Tests
         }
 
         [Fact]
+        public void ScriptsWritesTheScriptFilesOfBothDatabases()
+        {
+            var (exitCode, output) = Run("CONFIG", "/Scripts", "/DbScheme", "archive");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("lines written", output);
+            var files = Directory.GetFiles(dir, "*.sql").Select(Path.GetFileName).ToList();
+            Assert.Equal(8, files.Count);
+            Assert.Equal(4, files.Count(f => f.StartsWith("Oracle_")));
+            Assert.Contains("CREATE TABLE archive.HS_VERSION", File.ReadAllText(Path.Combine(dir, "SQLSERVER_Tab_Create.sql")));
+        }
+
+        [Fact]
         public void GenerateProtoPrintsTheSchema()
         {
             var (exitCode, output) = Run("/generateProto");
