@@ -222,6 +222,7 @@ namespace HybridStoreSv.Tests
 
             (exitCode, output) = Run(create);
             Assert.Equal(1, exitCode);
+            Assert.Contains("SQL Server", output);
             Assert.DoesNotContain("Tenant created", output);
             Assert.Empty(ReadSettings().GetTenants());
         }
@@ -242,6 +243,7 @@ namespace HybridStoreSv.Tests
             (exitCode, output) = Run("CONFIG", "/Tenant", TenantId.ToString("N"), "/ListUsers");
             Assert.Equal(1, exitCode);
             Assert.Contains($"Configure tenant: {TenantId} - t1", output);
+            Assert.Contains("SQL Server", output);
             Assert.DoesNotContain("List all users:", output);
         }
     }
