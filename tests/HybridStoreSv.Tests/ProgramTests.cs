@@ -110,15 +110,34 @@ namespace HybridStoreSv.Tests
         {
             WriteSettings();
 
-            var (exitCode, output) = Run("CONFIG", "/AddConnection", "Tcp", "/Address", "net.tcp://localhost:9822/HybridStore", "/AllowConfig", "true");
+            // switches ignore case, "/x=value" counts as "/x value", and a switch without its
+            // optional value leaves the next switch alone
+            var (exitCode, output) = Run("CONFIG", "/addconnection", "Tcp", "/Address=net.tcp://localhost:9822/HybridStore", "/Secure", "/AllowConfig", "true");
 
             Assert.Equal(0, exitCode);
             Assert.Contains("Connection settings modified!", output);
             var added = ReadSettings().GetConnections().Single(c => c.Name == "Tcp");
             Assert.Equal("net.tcp://localhost:9822/HybridStore", added.Address);
+            Assert.False(added.Secure);
             Assert.True(added.AllowConfig);
             Assert.Equal(60, added.WcfTimeOut);
             Assert.Equal(2, ReadSettings().GetConnections().Count);
+        }
+
+        [Fact]
+        public void ChangesGoIntoTheMostSpecificSettingsThatHoldTheSection()
+        {
+            WriteSettings();
+            var machineFile = Path.Combine(dir, $"appsettings.{Environment.MachineName}.json");
+            File.WriteAllText(machineFile, "{}");
+
+            Assert.Equal(0, Run("CONFIG", "/AddConnection", "Tcp", "/Address", "net.tcp://localhost:9822/HybridStore").exitCode);
+            Assert.Equal(2, ReadSettings().GetConnections().Count);
+
+            File.WriteAllText(machineFile, @"{ ""HybridStore"": { ""Connections"": [] } }");
+            Assert.Equal(0, Run("CONFIG", "/AddConnection", "Pipe", "/Address", "net.pipe://localhost/HybridStore").exitCode);
+            Assert.Equal(2, ReadSettings().GetConnections().Count);
+            Assert.Contains("Pipe", HybridStoreSettings.CreateFromFile(machineFile).GetConnections().Select(c => c.Name));
         }
 
         [Fact]

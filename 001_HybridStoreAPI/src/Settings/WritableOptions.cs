@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Options;
@@ -20,9 +21,10 @@ namespace HybridStore.API.Settings
     }
 
     /// <summary>
-    /// Writes one section back into the most specific of the given settings files that exists
-    /// (the last one when none does), as SettingsLoader does. The files are those the host reads
-    /// from the program's folder.
+    /// Writes one section back, as SettingsLoader does, into the most specific of the given
+    /// settings files that holds it (the last, least specific one when none does), so that the
+    /// section changed is the one that is read. The files are those the host reads from the
+    /// program's folder.
     /// </summary>
     public class WritableOptions<T> : IWritableOptions<T> where T : class, new()
     {
@@ -43,11 +45,21 @@ namespace HybridStore.API.Settings
 
         public bool Update(Func<T, bool> apply)
         {
-            var file = files.FirstOrDefault(File.Exists) ?? files[files.Length - 1];
+            var file = files.FirstOrDefault(HoldsSection) ?? files[files.Length - 1];
             var changed = new SettingsLoader<T>().ModifySettings(file, sectionPath, apply);
             if (changed)
                 configuration?.Reload();
             return changed;
+        }
+
+        private bool HoldsSection(string file)
+        {
+            if (!File.Exists(file))
+                return false;
+            var node = JsonNode.Parse(File.ReadAllText(file), null, SettingsLoader<T>.CreateDocumentOptions());
+            foreach (var key in sectionPath)
+                node = (node as JsonObject)?[key];
+            return node != null;
         }
     }
 }
