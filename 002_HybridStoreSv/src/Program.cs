@@ -389,7 +389,9 @@ namespace HybridStoreSv
                 {
                     // Each configured connection becomes a WCF endpoint on the one
                     // HybridStoreManager service. The printed address shows what was actually
-                    // bound.
+                    // bound. Named pipes are ignored off Windows (warned above).
+                    if (!Utils.IsWindows && conSettings.AddressExpanded.StartsWith("net.pipe", StringComparison.InvariantCultureIgnoreCase))
+                        continue;
                     var epAddress = manager.AddEndpoint(serviceBuilder, null, conSettings);
                     Console.WriteLine("Added Endpoint: {0}", epAddress);
                 }
