@@ -62,7 +62,16 @@ namespace HybridStore.TSM
 
             var fsData = new S_regFSData { stVersion = 1, fsName = FileSpace, fsType = "HybridStore" };
             short rc = dsmRegisterFS(handle, ref fsData);
-            Check(rc == TsmRc.DSM_RC_FS_ALREADY_REGED ? (short)TsmRc.DSM_RC_OK : rc, nameof(dsmRegisterFS));
+            try
+            {
+                Check(rc == TsmRc.DSM_RC_FS_ALREADY_REGED ? (short)TsmRc.DSM_RC_OK : rc, nameof(dsmRegisterFS));
+            }
+            catch
+            {
+                // A connection whose Open fails is dropped without Close (TsmConnectionPool), so the session ends here.
+                Close();
+                throw;
+            }
         }
 
         /// <summary>
