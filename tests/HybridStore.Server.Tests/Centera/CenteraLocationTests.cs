@@ -4,8 +4,8 @@ using HybridStore.Server.HsLocation;
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using Xunit;
+using static HybridStore.Server.Tests.Locations.LocationTestData;
 
 namespace HybridStore.Server.Tests.Centera
 {
@@ -49,21 +49,9 @@ namespace HybridStore.Server.Tests.Centera
             return data;
         }
 
-        private static string Md5(byte[] data) => Convert.ToHexString(MD5.HashData(data));
-
         private static string Write(CenteraLocation location, byte[] data, DateTime retention)
         {
             return location.WriteFile(new MemoryStream(data), "file.bin", Md5(data), data.Length, retention);
-        }
-
-        private static byte[] ReadAll(Stream stream)
-        {
-            using (stream)
-            {
-                var copy = new MemoryStream();
-                stream.CopyTo(copy);
-                return copy.ToArray();
-            }
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace HybridStore.Server.Tests.Locations
     /// FilePathLocation on two mirrored folders in a temp folder, through the Windows file API
     /// stand-in (stubs/native/winapi).
     /// </summary>
-    public class FilePathLocationTests : LocationTestData
+    public class FilePathLocationTests : LocationReadTests
     {
         private FilePathLocation Create(Action<FilePathLocationSettings> configure = null)
         {
@@ -29,7 +29,7 @@ namespace HybridStore.Server.Tests.Locations
             File.WriteAllBytes(Stored(mirror, id), Content.Reverse().ToArray());
         }
 
-        private static readonly DateTime Past = DateTime.UtcNow.AddDays(-1);
+        protected override IHybridStoreLocation CreateLocation() => Create();
 
         [Fact]
         public void Write_StoresTheContentInEveryPath()
@@ -41,24 +41,6 @@ namespace HybridStore.Server.Tests.Locations
             Assert.Equal(Content, File.ReadAllBytes(Stored("b", id)));
             // Without a retention type the file is created read-only through CreateFile.
             Assert.True(new FileInfo(Stored("a", id)).IsReadOnly);
-        }
-
-        [Fact]
-        public void Read_ReturnsTheContent()
-        {
-            using var location = Create();
-            var id = Write(location, Past);
-
-            Assert.Equal(Content, ReadAll(location.ReadFile(id, ContentMd5)));
-        }
-
-        [Fact]
-        public void ReadRange_ReturnsThePart()
-        {
-            using var location = Create();
-            var id = Write(location, Past);
-
-            Assert.Equal(Content.Skip(5).Take(10).ToArray(), ReadAll(location.ReadFileRange(id, ContentMd5, 5, 10)));
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace HybridStore.Server.Tests.Locations
     /// AwsS3Location and EmcS3Location against moto_server, which tests/run.sh starts on
     /// 127.0.0.1 and names in HS_TEST_S3_URL. Each test uses a bucket of its own.
     /// </summary>
-    public class S3LocationTests : LocationTestData
+    public class S3LocationTests : LocationReadTests
     {
         private static string Url => Environment.GetEnvironmentVariable("HS_TEST_S3_URL")
             ?? throw new InvalidOperationException("HS_TEST_S3_URL is not set: the S3 tests need moto_server, which 'bash tests/run.sh' starts.");
@@ -39,7 +39,7 @@ namespace HybridStore.Server.Tests.Locations
 
         private byte[] Stored(string id) => ReadAll(client.GetObjectAsync(bucket, Key(id)).GetAwaiter().GetResult().ResponseStream);
 
-        private static readonly DateTime Past = DateTime.UtcNow.AddDays(-1);
+        protected override IHybridStoreLocation CreateLocation() => Create();
 
         [Fact]
         public void Write_StoresTheObjectUnderADatedKey_WithItsChecksum()
@@ -50,24 +50,6 @@ namespace HybridStore.Server.Tests.Locations
             Assert.Matches(@"^\d{4}/\d{2}/\d{2}/\d{2}/[0-9a-f]{3}_doc\.txt$", Key(id));
             Assert.Contains("#4:", id);
             Assert.Equal(Content, Stored(id));
-        }
-
-        [Fact]
-        public void Read_ReturnsTheContent()
-        {
-            using var location = Create();
-            var id = Write(location, Past);
-
-            Assert.Equal(Content, ReadAll(location.ReadFile(id, ContentMd5)));
-        }
-
-        [Fact]
-        public void ReadRange_ReturnsThePart()
-        {
-            using var location = Create();
-            var id = Write(location, Past);
-
-            Assert.Equal(Content.Skip(7).Take(20).ToArray(), ReadAll(location.ReadFileRange(id, null, 7, 20)));
         }
 
         [Fact]

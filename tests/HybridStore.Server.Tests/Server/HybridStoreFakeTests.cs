@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using HybridStore.API;
 using Xunit;
+using static HybridStore.Server.Tests.Locations.LocationTestData;
 
 namespace HybridStore.Server.Tests.Server
 {
@@ -25,19 +26,10 @@ namespace HybridStore.Server.Tests.Server
 
         private long Write() => Write(DateTime.UtcNow.AddDays(-1));
 
-        private static byte[] ReadAll(Stream data)
-        {
-            using (var copy = new MemoryStream())
-            {
-                data.CopyTo(copy);
-                return copy.ToArray();
-            }
-        }
-
         [Fact]
         public void WriteFileKeepsTheContentUnderRootDirAndRefusesAWrongChecksum()
         {
-            var id = Write();
+            Write();
             Assert.Equal(1, store.GetFileCount());
             Assert.Contains(Directory.EnumerateFiles(root, "*", SearchOption.AllDirectories), f => File.ReadAllBytes(f).SequenceEqual(content));
 

@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using Xunit;
+using static HybridStore.Server.Tests.Locations.LocationTestData;
 
 namespace HybridStore.Server.Tests.Tsm
 {
@@ -44,16 +45,6 @@ namespace HybridStore.Server.Tests.Tsm
         }
 
         private string Write() => location.WriteFile(new MemoryStream(Data), "file.bin", Checksum, Data.Length, DateTime.UtcNow.AddDays(1));
-
-        private static byte[] ReadAll(Stream stream)
-        {
-            using (stream)
-            {
-                var copy = new MemoryStream();
-                stream.CopyTo(copy);
-                return copy.ToArray();
-            }
-        }
 
         /// <summary>
         /// The object as the TSM server holds it, found through its own session.
