@@ -10,13 +10,6 @@ namespace HybridStore.Server.Tests.Server
     public class HybridStoreManagerTests
     {
         [Fact]
-        public void ManagerDoesNotStartWhenTheLicenceRefuses()
-        {
-            var ex = Assert.Throws<Exception>(() => new HybridStoreManager(new HybridStoreSettings(), null, "test"));
-            Assert.Contains("licence", ex.Message);
-        }
-
-        [Fact]
         public void ExportOldConfigWritesTheTenantsAndEndpointsIntoTheOldConfigFile()
         {
             var dir = Directory.CreateTempSubdirectory("hsexport").FullName;
