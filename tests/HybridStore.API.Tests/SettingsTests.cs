@@ -76,7 +76,6 @@ namespace HybridStore.API.Tests
         [Fact]
         public void OldConfigFileWithAnOutdatedSectionTypeIsUpgradedAndLoaded()
         {
-            var sample = Sample().ConvertToConfig();
             var file = Path.Combine(dir, "HybridStoreSv.exe.config");
             var loader = new Pam.Config.PamConfigLoader<HybridStoreConfig>();
             loader.Load(file, true).MergeToConfig(Sample());
