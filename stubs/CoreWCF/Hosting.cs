@@ -31,7 +31,6 @@ namespace CoreWCF.Description
 
     public class ServiceMetadataBehavior : IServiceBehavior
     {
-        public bool HttpGetEnabled { get; set; }
         public bool HttpsGetEnabled { get; set; }
     }
 
