@@ -417,7 +417,7 @@ namespace HybridStoreSv
 
             using (var _ = Win32Console.TryAttachParentConsole())
             {
-                var details = new List<string>(args.Skip(1));
+                var details = new List<string>();
                 try
                 {
                     var installer = new HsServiceInstaller();
