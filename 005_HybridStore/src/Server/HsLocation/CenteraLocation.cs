@@ -81,9 +81,18 @@ namespace HybridStore.Server.HsLocation
             log.Information("Open the pool {Address} (EmbeddedBlobs: {EmbeddedBlobs})", address, settings.EmbeddedBlobs);
 
             pool = Check(centera_pool_open(address), "open the pool " + address);
-            Check(centera_pool_set_option(pool, "embedded_threshold", settings.EmbeddedBlobs), "set the embedded blob size");
-            Check(centera_pool_set_option(pool, "connection_cache_size", settings.MaxConnectionCacheSize), "set the connection cache size");
-            Check(centera_pool_set_option(pool, "connection_cache_timeout", settings.MaxConnectionCacheTimeSeconds), "set the connection cache time");
+            try
+            {
+                Check(centera_pool_set_option(pool, "embedded_threshold", settings.EmbeddedBlobs), "set the embedded blob size");
+                Check(centera_pool_set_option(pool, "connection_cache_size", settings.MaxConnectionCacheSize), "set the connection cache size");
+                Check(centera_pool_set_option(pool, "connection_cache_timeout", settings.MaxConnectionCacheTimeSeconds), "set the connection cache time");
+            }
+            catch
+            {
+                // A location whose Init fails is dropped undisposed (HybridStoreServer), so the pool is closed here.
+                Dispose();
+                throw;
+            }
         }
 
         public override LocationRef WriteFileIntern(Stream data, string suggestedId, string checkSum, long size, DateTime retentionDate)
