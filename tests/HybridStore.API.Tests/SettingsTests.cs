@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using HybridStore.API.Config;
 using HybridStore.API.Settings;
 using Xunit;

@@ -1,6 +1,5 @@
 // Stand-in for the outside library's configuration-file loader (Pam.Config.PamConfigLoader):
 // opens an XML .config file with System.Configuration and hands out its section of type T.
-using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;

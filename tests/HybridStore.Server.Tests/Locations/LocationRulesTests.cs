@@ -2,7 +2,6 @@ using HybridStore.API;
 using HybridStore.API.HsLocation;
 using HybridStore.Server.HsLocation;
 using System;
-using System.IO;
 using Xunit;
 
 namespace HybridStore.Server.Tests.Locations
