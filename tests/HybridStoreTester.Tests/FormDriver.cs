@@ -20,6 +20,10 @@ namespace HybridStoreTester.Tests
     {
         public readonly List<(string Caption, string Text)> Dialogs = new List<(string, string)>();
 
+        /// <summary>
+        /// When set, file dialogs choose these files instead of being cancelled.
+        /// </summary>
+        public string[] FilesToOpen;
 
         static readonly BlockingCollection<Action> uiWork = StartUiThread();
 
@@ -109,10 +113,19 @@ namespace HybridStoreTester.Tests
         {
             foreach (var dlg in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
             {
+                if (FilesToOpen != null && dlg.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm")
+                {
+                    // Mono's file dialog: the editable box takes the names, "Open" takes them.
+                    All(dlg).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = string.Join(" ", FilesToOpen.Select(f => "\"" + f + "\""));
+                    All(dlg).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                    continue;
+                }
                 Dialogs.Add((dlg.Text, Describe(dlg)));
                 dlg.DialogResult = DialogResult.Cancel;
             }
         }
+
+        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
         /// <summary>
         /// The text a dialog shows: its controls' texts, list rows, and a message box's message.

@@ -14,6 +14,11 @@ namespace HybridStoreTester
             Grpc = grpc;
         }
 
+        /// <summary>
+        /// Mono runs the Task operations of a WCF client synchronously on the calling thread, and
+        /// over HTTP they can wait for a continuation posted to that thread; the form therefore
+        /// starts them through Task.Run, off the UI thread.
+        /// </summary>
         public OBTARIX.HybridStoreClient Wcf { get; }
 
         public HybridStore.API.gRPC.IHybridStore Grpc { get; }

@@ -175,7 +175,7 @@ namespace HybridStoreTester
 
                     sw.Start();
                     try {
-                        var response = await hs.Wcf.WriteFileAsync(wfr);
+                        var response = await Task.Run(() => hs.Wcf.WriteFileAsync(wfr));
                         newId = response.Id;
                     } catch (Exception ex) {
                         error = ex;
@@ -487,7 +487,7 @@ namespace HybridStoreTester
 
                     try
                     {
-                        wfres = await hs.Wcf.ReadFileAsync(rr);
+                        wfres = await Task.Run(() => hs.Wcf.ReadFileAsync(rr));
 
                         infoCall = DumpFileInfo(bySharedId, rr, wfres);
                     }
@@ -605,7 +605,7 @@ namespace HybridStoreTester
                     {
                         var rr = GetFileRequest(out bool bySharedId);
                         swCall.Start();
-                        var response = await hs.Wcf.VerifyFileAsync(rr);
+                        var response = await Task.Run(() => hs.Wcf.VerifyFileAsync(rr));
                         swCall.Stop();
 
                         infoCall = DumpFileInfo(bySharedId, rr, response);
@@ -684,7 +684,7 @@ namespace HybridStoreTester
                     try
                     {
                         swInfo.Start();
-                        var fri = await hs.Wcf.ReadInfoAsync(rr);
+                        var fri = await Task.Run(() => hs.Wcf.ReadInfoAsync(rr));
                         swInfo.Stop();
                         infoCall = DumpFileInfo(bySharedId, rr, fri);
                         infoCall += "\r\n\r\n" + JsonHelper.FormatJson(fri.Info);
@@ -916,7 +916,7 @@ namespace HybridStoreTester
                     };
 
                     info.Start();
-                    var wfres = await hs.Wcf.DuplicateFileAsync(dr);
+                    var wfres = await Task.Run(() => hs.Wcf.DuplicateFileAsync(dr));
                     info.Stop();
                     newId = wfres.Id;
                 }
@@ -1049,7 +1049,7 @@ namespace HybridStoreTester
                 bool done;
                 sw.Start();
                 if (hs.IsWcf)
-                    done = (await hs.Wcf.DeleteFileAsync(new OBTARIX.DeleteFileRequest(clienIdStr, fileId))).DeleteFileResult;
+                    done = (await Task.Run(() => hs.Wcf.DeleteFileAsync(new OBTARIX.DeleteFileRequest(clienIdStr, fileId)))).DeleteFileResult;
                 else // gRPC
                     done = (await hs.Grpc.DeleteFile(new HsDeleteFileRequest { ClientId = clienId, Id = fileId })).Done;
                 sw.Stop();
@@ -1086,7 +1086,7 @@ namespace HybridStoreTester
                 bool done;
                 sw.Start();
                 if (hs.IsWcf)
-                    done = (await hs.Wcf.ChangeRetentionTimeAsync(new OBTARIX.ChangeRetentionTimeRequest(clienIdStr, fileId, retentionDate))).ChangeRetentionTimeResult;
+                    done = (await Task.Run(() => hs.Wcf.ChangeRetentionTimeAsync(new OBTARIX.ChangeRetentionTimeRequest(clienIdStr, fileId, retentionDate)))).ChangeRetentionTimeResult;
                 else // gRPC
                     done = (await hs.Grpc.ChangeRetentionTime(new HsChangeRetentionTimeRequest { ClientId = clienId, Id = fileId, RetentionDate = retentionDate })).Done;
                 sw.Stop();
@@ -1183,7 +1183,7 @@ namespace HybridStoreTester
                             GetData(dataInfo, ref wfr);
                         wfr.Scheme = schemeId;
                         using (wfr.Data)
-                            newId = (await hs.Wcf.WriteFileAsync(wfr)).Id;
+                            newId = (await Task.Run(() => hs.Wcf.WriteFileAsync(wfr))).Id;
                     }
                     else // gRPC
                     {
@@ -1220,7 +1220,7 @@ namespace HybridStoreTester
             {
                 string status;
                 if (hs.IsWcf)
-                    status = Utils.GetStatus(await hs.Wcf.VerifyFileAsync(new OBTARIX.HsReadRequest { ClientId = clienIdStr, Id = id, Flags = bySharedId ? 1 : 0 }));
+                    status = Utils.GetStatus(await Task.Run(() => hs.Wcf.VerifyFileAsync(new OBTARIX.HsReadRequest { ClientId = clienIdStr, Id = id, Flags = bySharedId ? 1 : 0 })));
                 else // gRPC
                     status = Utils.GetStatus(await hs.Grpc.VerifyFile(new HybridStore.API.gRPC.HsReadRequest { ClientId = clienId, Id = id, Flags = bySharedId ? 1 : 0 }));
                 if (status != "SUCCESS")
@@ -1238,7 +1238,7 @@ namespace HybridStoreTester
             string? saved;
             if (hs.IsWcf)
             {
-                var res = await hs.Wcf.ReadFileAsync(new OBTARIX.HsReadRequest { ClientId = clienIdStr, Id = id, Flags = bySharedId ? 1 : 0 });
+                var res = await Task.Run(() => hs.Wcf.ReadFileAsync(new OBTARIX.HsReadRequest { ClientId = clienIdStr, Id = id, Flags = bySharedId ? 1 : 0 }));
                 using (res.Data)
                     saved = await ReadStream(res.Data, res.CheckSum, res.Size, res.Name, saveDirectory, id);
             }
@@ -1337,7 +1337,7 @@ namespace HybridStoreTester
                 if (hs.IsWcf)
                 {
                     var rr = GetFileRequest(out bool bySharedId);
-                    var part = (await hs.Wcf.DownloadPartAsync(GetDownloadPartRequest(rr, pos, len, true))).DownloadPartResult;
+                    var part = (await Task.Run(() => hs.Wcf.DownloadPartAsync(GetDownloadPartRequest(rr, pos, len, true)))).DownloadPartResult;
                     return ($"{(bySharedId ? "SharedId" : "HsFileId")}:\t{rr.Id}\r\nName:    \t{part.Name}\r\nSize:    \t{part.Size}\r\n", part.DataPart);
                 }
                 else // gRPC
@@ -1357,7 +1357,7 @@ namespace HybridStoreTester
                 if (hs.IsWcf)
                 {
                     var rr = GetFileRequest(out bool bySharedId);
-                    var res = await hs.Wcf.ReadFileRangeAsync(GetFileRangeRequest(rr, pos, len));
+                    var res = await Task.Run(() => hs.Wcf.ReadFileRangeAsync(GetFileRangeRequest(rr, pos, len)));
                     using (res.Data)
                         await res.Data.CopyToAsync(mem);
                     return ($"{(bySharedId ? "SharedId" : "HsFileId")}:\t{rr.Id}\r\nName:    \t{res.Name}\r\nSize:    \t{res.Size}\r\n", mem.ToArray());

@@ -488,10 +488,10 @@ namespace HybridStoreTester
                     else
                     {
                         var admin = this.ConnectAdmin();
-                        var resp = await admin.AdminListTenantsAsync(new OBTARIX.AdminListTenantsRequest());
+                        var resp = await Task.Run(() => admin.AdminListTenantsAsync(new OBTARIX.AdminListTenantsRequest()));
                         foreach (var tenant in resp.AdminListTenantsResult)
                         {
-                            var userlist = await admin.TenantUserListAsync(new OBTARIX.TenantUserListRequest(tenant.AdminId));
+                            var userlist = await Task.Run(() => admin.TenantUserListAsync(new OBTARIX.TenantUserListRequest(tenant.AdminId)));
 
                             var g = selectForm.AddItem(tenant.AdminId.ToString("N"), tenant.AdminId);
                             var li = g.SubItems.Add("");
@@ -550,7 +550,7 @@ namespace HybridStoreTester
                     else
                     {
                         var client = hsCon.Wcf;
-                        var result = await client.ListSchemesAsync(new OBTARIX.ListSchemesRequest(clienIdStr));
+                        var result = await Task.Run(() => client.ListSchemesAsync(new OBTARIX.ListSchemesRequest(clienIdStr)));
                         foreach (var item in result.ListSchemesResult)
                         {
                             var g = selectForm.AddItem(item.SchemeId.ToString(), item.SchemeId);
