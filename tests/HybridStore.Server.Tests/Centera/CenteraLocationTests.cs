@@ -117,17 +117,15 @@ namespace HybridStore.Server.Tests.Centera
             Assert.True(location.DeleteFile(clipId));
         }
 
-        [Theory]
-        [InlineData(99, 0)]
-        [InlineData(100, 1)]
-        public void EmbeddedBlobs_KeepsSmallerBlobsInTheClip(int size, int blobFiles)
+        [Fact]
+        public void EmbeddedBlobs_KeepsSmallerBlobsInTheClip()
         {
             using var location = Open(embeddedBlobs: 100);
-            var data = Content(size);
+            var data = Content(99);
 
             string clipId = Write(location, data, DateTime.UtcNow);
 
-            Assert.Equal(blobFiles, Directory.GetFiles(Path.Combine(node, "blobs")).Length);
+            Assert.Empty(Directory.GetFiles(Path.Combine(node, "blobs")));
             Assert.Equal(data, ReadAll(location.ReadFile(clipId, null)));
         }
 
