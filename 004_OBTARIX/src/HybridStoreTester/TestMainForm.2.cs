@@ -1033,46 +1033,30 @@ namespace HybridStoreTester
 
         async void btn_Delete_Click(object sender, EventArgs e)
         {
-            // DeleteFile takes only a file id, as Duplicate does.
-            if (chk_UseSharedId.Checked)
-            {
-                MessageBox.Show("Delete using the 'SharedId' is not supported!");
-                return;
-            }
-
-            using var afe = new AutoFormEnable(this);
-            var sw = new Stopwatch();
-            try
-            {
-                var hs = ConnectAny();
-                var fileId = Convert.ToInt64(txt_HsFileId.Text);
-                bool done;
-                sw.Start();
-                if (hs.IsWcf)
-                    done = (await Task.Run(() => hs.Wcf.DeleteFileAsync(new OBTARIX.DeleteFileRequest(clienIdStr, fileId)))).DeleteFileResult;
-                else // gRPC
-                    done = (await hs.Grpc.DeleteFile(new HsDeleteFileRequest { ClientId = clienId, Id = fileId })).Done;
-                sw.Stop();
-
-                var info = $"HsFileId:\t{fileId}\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n";
-                if (done)
-                    InfoBox.ShowInfo(this, "Success, the file was deleted!\r\n\r\n" + info, "SUCCESS");
-                else
-                    InfoBox.ShowInfo(this, "Error, the file was not deleted!\r\n\r\n" + info, "ERROR");
-            }
-            catch (Exception ex)
-            {
-                sw.Stop();
-                InfoBox.ShowInfo(this, $"Error during delete!\r\n\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n\r\n" + DumpError(ex), "ERROR");
-            }
+            await FileIdJob("Delete", "the file was deleted", "the file was not deleted", "", async (hs, fileId) => hs.IsWcf
+                ? (await Task.Run(() => hs.Wcf.DeleteFileAsync(new OBTARIX.DeleteFileRequest(clienIdStr, fileId)))).DeleteFileResult
+                : (await hs.Grpc.DeleteFile(new HsDeleteFileRequest { ClientId = clienId, Id = fileId })).Done);
         }
 
         async void btn_Extend_Click(object sender, EventArgs e)
         {
-            // ChangeRetentionTime takes only a file id, as Duplicate does.
+            var retentionDate = GetRetentionDate();
+            await FileIdJob("Extend Retention", "the retention date was changed", "the retention date was not changed",
+                $"RetDate:\t{RetDateDisplay(retentionDate, true)}\t(local: {RetDateDisplay(retentionDate, false)})\r\n", async (hs, fileId) => hs.IsWcf
+                ? (await Task.Run(() => hs.Wcf.ChangeRetentionTimeAsync(new OBTARIX.ChangeRetentionTimeRequest(clienIdStr, fileId, retentionDate)))).ChangeRetentionTimeResult
+                : (await hs.Grpc.ChangeRetentionTime(new HsChangeRetentionTimeRequest { ClientId = clienId, Id = fileId, RetentionDate = retentionDate })).Done);
+        }
+
+        /// <summary>
+        /// Delete and Extend Retention: one call on the file id in the HsFileId box, answered with
+        /// done or not done.
+        /// </summary>
+        async Task FileIdJob(string job, string success, string failure, string info, Func<HsConnection, long, Task<bool>> call)
+        {
+            // DeleteFile and ChangeRetentionTime take only a file id, as Duplicate does.
             if (chk_UseSharedId.Checked)
             {
-                MessageBox.Show("Extend Retention using the 'SharedId' is not supported!");
+                MessageBox.Show(job + " using the 'SharedId' is not supported!");
                 return;
             }
 
@@ -1082,25 +1066,20 @@ namespace HybridStoreTester
             {
                 var hs = ConnectAny();
                 var fileId = Convert.ToInt64(txt_HsFileId.Text);
-                var retentionDate = GetRetentionDate();
-                bool done;
                 sw.Start();
-                if (hs.IsWcf)
-                    done = (await Task.Run(() => hs.Wcf.ChangeRetentionTimeAsync(new OBTARIX.ChangeRetentionTimeRequest(clienIdStr, fileId, retentionDate)))).ChangeRetentionTimeResult;
-                else // gRPC
-                    done = (await hs.Grpc.ChangeRetentionTime(new HsChangeRetentionTimeRequest { ClientId = clienId, Id = fileId, RetentionDate = retentionDate })).Done;
+                var done = await call(hs, fileId);
                 sw.Stop();
 
-                var info = $"HsFileId:\t{fileId}\r\nRetDate:\t{RetDateDisplay(retentionDate, true)}\t(local: {RetDateDisplay(retentionDate, false)})\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n";
+                info = $"HsFileId:\t{fileId}\r\n{info}Duration: \t{sw.ElapsedMilliseconds} ms\r\n";
                 if (done)
-                    InfoBox.ShowInfo(this, "Success, the retention date was changed!\r\n\r\n" + info, "SUCCESS");
+                    InfoBox.ShowInfo(this, $"Success, {success}!\r\n\r\n" + info, "SUCCESS");
                 else
-                    InfoBox.ShowInfo(this, "Error, the retention date was not changed!\r\n\r\n" + info, "ERROR");
+                    InfoBox.ShowInfo(this, $"Error, {failure}!\r\n\r\n" + info, "ERROR");
             }
             catch (Exception ex)
             {
                 sw.Stop();
-                InfoBox.ShowInfo(this, $"Error during extend retention!\r\n\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n\r\n" + DumpError(ex), "ERROR");
+                InfoBox.ShowInfo(this, $"Error during {job.ToLowerInvariant()}!\r\n\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n\r\n" + DumpError(ex), "ERROR");
             }
         }
 
