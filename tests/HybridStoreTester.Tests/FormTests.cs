@@ -1,7 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using Xunit;
 
@@ -30,15 +28,6 @@ namespace HybridStoreTester.Tests
             });
         }
 
-        static int ClosedPort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Theory]
         [InlineData("net.tcp://127.0.0.1:{0}/HybridStore", false)]
         [InlineData("https://127.0.0.1:{0}/HybridStore", true)]
@@ -47,7 +36,7 @@ namespace HybridStoreTester.Tests
             FormDriver.Run(driver =>
             {
                 using var form = driver.OpenMainForm();
-                FormDriver.Get<TextBox>(form, "txt_Url").Text = string.Format(url, ClosedPort());
+                FormDriver.Get<TextBox>(form, "txt_Url").Text = string.Format(url, FakeService.FreePort());
                 FormDriver.Get<TextBox>(form, "txt_Tenant").Text = Guid.NewGuid().ToString("N");
                 FormDriver.Get<CheckBox>(form, "chk_UseGrpc").Checked = useGrpc;
 
@@ -82,7 +71,7 @@ namespace HybridStoreTester.Tests
             FormDriver.Run(driver =>
             {
                 using var form = driver.OpenMainForm();
-                FormDriver.Get<TextBox>(form, "txt_Url").Text = $"net.tcp://127.0.0.1:{ClosedPort()}/HybridStore";
+                FormDriver.Get<TextBox>(form, "txt_Url").Text = $"net.tcp://127.0.0.1:{FakeService.FreePort()}/HybridStore";
 
                 var dialog = driver.ClickAndWaitForDialog(form, FormDriver.Get<Button>(form, "btnShowTenant").PerformClick);
 
