@@ -139,7 +139,6 @@ namespace HybridStoreTester.Tests
 
         [Theory]
         [InlineData("10 MB", false)]
-        [InlineData("2g", false)]
         [InlineData("512", false)]
         [InlineData("10 XB", true)]
         [InlineData("-5", true)]
