@@ -19,8 +19,10 @@ python3 -c 'import sys, urllib.request; urllib.request.urlopen(sys.argv[1])' "$H
     || { echo "moto_server did not start on $HS_TEST_S3_URL:"; cat "$MOTO_LOG"; exit 1; }
 dotnet test HybridStore.sln --no-build
 # The tester (004) is a .NET Framework WinForms program: its tests run under Mono in Xvfb with the
-# xunit console runner (dotnet test leaves that project out); its settings go to a temporary folder.
+# xunit console runner (dotnet test leaves that project out); its settings, and Mono's own per-user
+# state (HOME/.mono: the file dialog's last folder, which hangs the dialog once that folder is gone),
+# go to a temporary folder.
 XUNIT_CONSOLE="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 TESTER_TMP=$(mktemp -d)
-TMPDIR="$TESTER_TMP" xvfb-run -a mono "$XUNIT_CONSOLE" tests/HybridStoreTester.Tests/bin/Debug/net48/HybridStoreTester.Tests.dll
+HOME="$TESTER_TMP" TMPDIR="$TESTER_TMP" xvfb-run -a mono "$XUNIT_CONSOLE" tests/HybridStoreTester.Tests/bin/Debug/net48/HybridStoreTester.Tests.dll
 rm -rf "$TESTER_TMP"
