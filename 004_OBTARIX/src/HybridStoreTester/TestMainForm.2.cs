@@ -1317,7 +1317,7 @@ namespace HybridStoreTester
                 {
                     var rr = GetFileRequest(out bool bySharedId);
                     var part = (await Task.Run(() => hs.Wcf.DownloadPartAsync(GetDownloadPartRequest(rr, pos, len, true)))).DownloadPartResult;
-                    return ($"{(bySharedId ? "SharedId" : "HsFileId")}:\t{rr.Id}\r\nName:    \t{part.Name}\r\nSize:    \t{part.Size}\r\n", part.DataPart);
+                    return (DumpFileInfo(bySharedId, rr) + $"Name:    \t{part.Name}\r\nSize:    \t{part.Size}\r\n", part.DataPart);
                 }
                 else // gRPC
                 {
@@ -1339,7 +1339,7 @@ namespace HybridStoreTester
                     var res = await Task.Run(() => hs.Wcf.ReadFileRangeAsync(GetFileRangeRequest(rr, pos, len)));
                     using (res.Data)
                         await res.Data.CopyToAsync(mem);
-                    return ($"{(bySharedId ? "SharedId" : "HsFileId")}:\t{rr.Id}\r\nName:    \t{res.Name}\r\nSize:    \t{res.Size}\r\n", mem.ToArray());
+                    return (DumpFileInfo(bySharedId, rr) + $"Name:    \t{res.Name}\r\nSize:    \t{res.Size}\r\n", mem.ToArray());
                 }
                 else // gRPC
                 {
