@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using HybridStore.API;
+using Pam.Archive;
 using Pam.DB;
 
 namespace HybridStore.Server
@@ -46,8 +46,6 @@ namespace HybridStore.Server
             return Utils.FromJSON<HsInfoResponse>(File.ReadAllText(InfoFile(id)));
         }
 
-        private static string CheckSumOf(Stream data) => Convert.ToHexString(MD5.HashData(data));
-
         public HsWriteResponse WriteFile(HsWriteRequest info)
         {
             lock (writeLock)
@@ -60,8 +58,7 @@ namespace HybridStore.Server
                 {
                     info.Data?.CopyTo(file);
                     size = file.Length;
-                    file.Position = 0;
-                    checkSum = CheckSumOf(file);
+                    checkSum = Md5Value.CreateMD5(file).AsString;
                 }
                 if (!string.IsNullOrEmpty(info.CheckSum) && !string.Equals(info.CheckSum, checkSum, StringComparison.OrdinalIgnoreCase))
                 {
@@ -117,7 +114,7 @@ namespace HybridStore.Server
             string checkSum;
             using (var file = File.OpenRead(DataFile(fileid.Id)))
             {
-                checkSum = CheckSumOf(file);
+                checkSum = Md5Value.CreateMD5(file).AsString;
             }
             var isEqual = string.Equals(checkSum, response.CheckSum, StringComparison.OrdinalIgnoreCase);
             response.AddFileVerify(new HsFileVerification
