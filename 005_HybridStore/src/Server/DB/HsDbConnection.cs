@@ -379,7 +379,7 @@ namespace HybridStore.Server.DB
                 $"FROM {table} x LEFT JOIN {s.TableName} s ON s.{s.SharedId.Name} = x.{shared.Name}";
             return new TenantStatistic
             {
-                LogicalFiles = ReadLong($"SELECT COUNT(*) FROM {f.TableName}"),
+                LogicalFiles = ReadFileCount(),
                 LogicalSize = ReadLong($"SELECT SUM(s.{s.FileSize.Name}) {From(f.TableName, f.SharedId)}"),
                 PhysicalFiles = ReadLong($"SELECT COUNT(*) FROM {s.TableName}"),
                 PhysicalSize = ReadLong($"SELECT SUM({s.FileSize.Name}) FROM {s.TableName}"),
