@@ -18,7 +18,7 @@ namespace HybridStore.Server.Tests.Tsm
     {
         // Larger than the 256 KiB transfer buffer, so data crosses several API calls.
         private static readonly byte[] Data = RandomNumberGenerator.GetBytes(300_000);
-        private static readonly string Checksum = Convert.ToHexString(MD5.HashData(Data));
+        private static readonly string Checksum = Md5(Data);
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), "tsm-test-" + Guid.NewGuid().ToString("N"));
         private TsmLocation location;
