@@ -21,7 +21,7 @@ namespace HybridStoreSv
 
         public string[] Arguments { get; }
 
-        public bool HasUnused => Enumerable.Range(1, Arguments.Length - 1).Any(i => !used[i]);
+        public bool HasUnused => GetUnusedList().Any();
 
         public IEnumerable<string> GetUnusedList() => Enumerable.Range(1, Arguments.Length - 1).Where(i => !used[i]).Select(i => Arguments[i]);
 
