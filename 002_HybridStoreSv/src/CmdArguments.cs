@@ -75,11 +75,12 @@ namespace HybridStoreSv
         public int GetArgumentInt(string name, int defaultValue)
         {
             var value = GetArgumentStr(name, null);
-            if (value == null)
-                return defaultValue;
-            if (!int.TryParse(value, out var result))
-                throw new ArgumentException($"The value of {name} must be a number ({value})!");
-            return result;
+            return value == null ? defaultValue : ParseInt(name, value);
+        }
+
+        private static int ParseInt(string name, string value)
+        {
+            return int.TryParse(value, out var result) ? result : throw new ArgumentException($"The value of {name} must be a number ({value})!");
         }
 
         /// <summary>
@@ -96,8 +97,7 @@ namespace HybridStoreSv
 
         public void SetValueInt(string name, Action<int> set, int defaultValue, bool forUpdate = false)
         {
-            SetValueStr(name, x => set(int.TryParse(x, out var v) ? v : throw new ArgumentException($"The value of {name} must be a number ({x})!")),
-                defaultValue.ToString(), forUpdate);
+            SetValueStr(name, x => set(ParseInt(name, x)), defaultValue.ToString(), forUpdate);
         }
     }
 }
