@@ -239,27 +239,6 @@ dsInt16_t dsmRCMsg(dsUint32_t handle, dsInt16_t rc, char *msg)
     return RC_OK;
 }
 
-dsInt16_t dsmRegisterFS(dsUint32_t handle, regFSData *fsData)
-{
-    Session *s = Get(handle);
-    char path[1200], line[1100];
-    if (!s)
-        return RC_INVALID_HANDLE;
-    snprintf(path, sizeof(path), "%s/filespaces", s->server);
-    pthread_mutex_lock(&lock);
-    FILE *f = fopen(path, "a+");
-    dsInt16_t rc = f ? RC_OK : RC_ACCESS_DENIED;
-    while (f && fgets(line, sizeof(line), f))
-        if (strcmp(strtok(line, "\n") ? line : "", fsData->fsName) == 0)
-            rc = RC_FS_ALREADY_REGED;
-    if (rc == RC_OK)
-        fprintf(f, "%s\n", fsData->fsName);
-    if (f)
-        fclose(f);
-    pthread_mutex_unlock(&lock);
-    return rc;
-}
-
 static int FileSpaceRegistered(Session *s, const char *fs)
 {
     char path[1200], line[1100];
@@ -271,6 +250,26 @@ static int FileSpaceRegistered(Session *s, const char *fs)
     if (f)
         fclose(f);
     return found;
+}
+
+dsInt16_t dsmRegisterFS(dsUint32_t handle, regFSData *fsData)
+{
+    Session *s = Get(handle);
+    char path[1200];
+    if (!s)
+        return RC_INVALID_HANDLE;
+    snprintf(path, sizeof(path), "%s/filespaces", s->server);
+    pthread_mutex_lock(&lock);
+    FILE *f = NULL;
+    dsInt16_t rc = FileSpaceRegistered(s, fsData->fsName) ? RC_FS_ALREADY_REGED
+        : (f = fopen(path, "a")) ? RC_OK : RC_ACCESS_DENIED;
+    if (f)
+    {
+        fprintf(f, "%s\n", fsData->fsName);
+        fclose(f);
+    }
+    pthread_mutex_unlock(&lock);
+    return rc;
 }
 
 dsInt16_t dsmBeginTxn(dsUint32_t handle)
