@@ -20,6 +20,15 @@ CREATE TABLE %OWNER%.HS_LOCATION (
     CONSTRAINT PK_HS_LOCATION PRIMARY KEY (LocationId)
 ) %TABLESPACE_TABLE%;
 GO
+-- Location id 0 is the zero-byte location: GetFile reads the content of shared id 0 from it.
+IF NOT EXISTS (SELECT 1 FROM %OWNER%.HS_LOCATION WHERE LocationId = 0)
+BEGIN
+    SET IDENTITY_INSERT %OWNER%.HS_LOCATION ON;
+    INSERT INTO %OWNER%.HS_LOCATION (LocationId, Name, LocationType)
+    VALUES (0, N'ZeroByteLocation', 'ZeroByteLocation');
+    SET IDENTITY_INSERT %OWNER%.HS_LOCATION OFF;
+END
+GO
 IF OBJECT_ID(N'%OWNER%.HS_SCHEME', N'U') IS NULL
 CREATE TABLE %OWNER%.HS_SCHEME (
     SchemeId int IDENTITY(1,1) NOT NULL,

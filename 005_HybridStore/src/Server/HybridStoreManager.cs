@@ -1177,7 +1177,7 @@ namespace HybridStore.Server
                     using var scope = host.Services.CreateScope();
                     var hsSettings = scope.ServiceProvider.GetRequiredService<IWritableOptions<HybridStoreSettings>>();
                     hsSettings.Update(writeable => {
-                        writeable.Add(tenant);
+                        GetTenantConfig(clientId, writeable).Users.Add(new HybridStoreUser { Guid = user.UserId, Rights = user.Right });
                         ExportOldConfig(host, settings: writeable);
                         return true;
                     });

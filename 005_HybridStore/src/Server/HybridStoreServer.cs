@@ -1859,7 +1859,7 @@ namespace HybridStore.Server
         {
             ServerHybridStoreLocation? hsLocation = null;
 
-            if (hsLocations.TryGetValue(locationId, out hsLocation))
+            if (allowCache && hsLocations.TryGetValue(locationId, out hsLocation))
             {
                 return hsLocation.LocationInstance;
             }

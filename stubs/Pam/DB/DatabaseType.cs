@@ -6,7 +6,6 @@ namespace Pam.DB
     {
         Unknown,
         SQLSERVER,
-        Oracle,
-        HypersonicSQL
+        Oracle
     }
 }

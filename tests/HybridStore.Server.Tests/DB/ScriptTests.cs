@@ -74,6 +74,18 @@ namespace HybridStore.Server.Tests.DB
         }
 
         [Fact]
+        public void TableScriptsSeedLocationZeroAsTheZeroByteLocationThatGetFileReads()
+        {
+            foreach (var db in new[] { new HsDatabase("tenant1", DatabaseType.SQLSERVER, "", true), new HsDatabase("tenant1", DatabaseType.Oracle, "", true) })
+            {
+                var seed = db.GetScripts(HsDatabase.ScriptTypes.Tab_Create).Single(s => s.Contains("INSERT INTO tenant1.HS_LOCATION"));
+                Assert.Contains("WHERE LocationId = 0)", seed);
+                Assert.Matches(@"0, N?'ZeroByteLocation', 'ZeroByteLocation'", seed);
+                Assert.Contains("LOWER(z.LocationType) = 'zerobytelocation'", string.Join("\n", db.GetScripts(HsDatabase.ScriptTypes.Proc_Create)));
+            }
+        }
+
+        [Fact]
         public void ScriptExecutionSplitsOnTheEngineSeparatorWithCrlfOnly()
         {
             var mssql = new ScriptExecution(DatabaseType.SQLSERVER, "own");

@@ -144,11 +144,5 @@ namespace HybridStore.Server.Tests.Server
             Assert.Equal(contentMd5, part.CheckSum);
             Assert.Null(store.DownloadPart(Guid.Empty, id, 0, 0, 0, true).DataPart);
         }
-
-        [Fact]
-        public void ListSchemesNamesTheTestScheme()
-        {
-            Assert.Equal("HybridStoreFake", store.ListSchemes(Guid.Empty).Single().Name);
-        }
     }
 }

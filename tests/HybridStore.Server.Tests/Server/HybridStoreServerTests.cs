@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using HybridStore.API.Config;
+using HybridStore.Server.HsLocation;
 using Xunit;
 
 namespace HybridStore.Server.Tests.Server
@@ -103,6 +105,19 @@ namespace HybridStore.Server.Tests.Server
             var location = new HybridStoreLocation { LocationId = 1, Name = "zero", LocationType = "ZeroByteLocation" };
             var ex = Assert.Throws<TargetInvocationException>(() => create.Invoke(new HybridStoreServer(), new object[] { location }));
             Assert.IsType<LicenseException>(ex.InnerException);
+        }
+
+        [Fact]
+        public void FindLocationWithoutTheCacheAsksTheDatabase()
+        {
+            var server = new HybridStoreServer();
+            var cached = new ErrorLocation("old", "cached");
+            var locations = (ConcurrentDictionary<int, ServerHybridStoreLocation>)typeof(HybridStoreServer).GetField("hsLocations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            locations[1] = new ServerHybridStoreLocation { LocationInstance = cached };
+
+            Assert.Same(cached, server.FindLocation(1));
+            // This server has no database yet (type Unknown), so asking it fails.
+            Assert.Throws<NotSupportedException>(() => server.FindLocation(1, allowCache: false));
         }
     }
 }
