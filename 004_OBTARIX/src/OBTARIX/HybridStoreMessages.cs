@@ -461,6 +461,7 @@ namespace OBTARIX {
     internal class ListSchemesResponse {
         
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=0)]
+        [System.Xml.Serialization.XmlArrayItemAttribute(Namespace="http://schemas.datacontract.org/2004/07/HybridStore.API")]
         public HsSchemeInfo[] ListSchemesResult;
         
         public ListSchemesResponse() {
