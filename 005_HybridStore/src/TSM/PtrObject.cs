@@ -93,6 +93,7 @@ namespace HybridStore.TSM
 
                 if (release)
                 {
+                    Marshal.DestroyStructure(ptr, typeof(T));
                     Marshal.FreeHGlobal(ptr);
                     ptr = IntPtr.Zero;
                 }
@@ -107,6 +108,7 @@ namespace HybridStore.TSM
         {
             if (ptr != IntPtr.Zero)
             {
+                Marshal.DestroyStructure(ptr, typeof(T));
                 Marshal.FreeHGlobal(ptr);
                 ptr = IntPtr.Zero;
             }
@@ -210,6 +212,8 @@ namespace HybridStore.TSM
             {
                 Marshal.FreeHGlobal(ptr);
             }
+
+            ptrList.Clear();
         }
 
         public void Dispose()

@@ -148,5 +148,14 @@ namespace HybridStore.Server.Tests.Tsm
 
             Assert.Equal(HybridStoreStatus.FileNotFound, Assert.Throws<HybridStoreException>(() => location.ReadFile("2020/01/01/00/000_none", Checksum)).ErrorCode);
         }
+
+        [Fact]
+        public void AutoString_disposed_twice_frees_its_strings_once()
+        {
+            var strings = new AutoString();
+            strings.AddStringAnsi("node");
+            strings.Dispose();
+            strings.Dispose();
+        }
     }
 }
