@@ -243,11 +243,9 @@ namespace HybridStore.TSM
         public byte tsmBufferHandle;
 
         /// <summary>
-        /// Declared as an LPStr string, so the marshaller copies text up to the first zero byte;
-        /// numBytes, not the string length, is the data size.
+        /// Pointer to the native buffer, which stays the library's; numBytes is the data size.
         /// </summary>
-        [MarshalAs(UnmanagedType.LPStr)]
-        public string dataPtr;
+        public IntPtr dataPtr;
 
         /// <summary>
         /// Number of valid bytes in the returned buffer.
@@ -358,8 +356,7 @@ namespace HybridStore.TSM
         /// </summary>
         public byte tsmBufferHandle;
 
-        [MarshalAs(UnmanagedType.LPStr)]
-        public string dataPtr;
+        public IntPtr dataPtr;
 
         /// <summary>
         /// Capacity of the supplied buffer; data sent through it must not exceed this length.
@@ -381,8 +378,7 @@ namespace HybridStore.TSM
         /// </summary>
         public byte tsmBufferHandle;
 
-        [MarshalAs(UnmanagedType.LPStr)]
-        public string dataPtr;
+        public IntPtr dataPtr;
     }
 
     /// <summary>
@@ -421,8 +417,7 @@ namespace HybridStore.TSM
         /// </summary>
         public byte tsmBufferHandle;
 
-        [MarshalAs(UnmanagedType.LPStr)]
-        public string dataPtr;
+        public IntPtr dataPtr;
 
         public uint numBytes;
     }
