@@ -45,7 +45,7 @@ namespace HybridStore.TSM
                 // Otherwise it times out every 30 seconds and a sweep runs.
                 if (workerWait.WaitOne(30000))
                 {
-                    return;
+                    break;
                 }
 
                 try
@@ -93,6 +93,9 @@ namespace HybridStore.TSM
                         .Warning(ex, $"Exception in {nameof(TsmConnectionPool)}");
                 }
             }
+
+            // Disposed here, once the thread no longer waits on it; Dispose has set it by now.
+            workerWait.Dispose();
         }
 
         public TsmPooledConnection GetAutoConnection()
@@ -109,7 +112,7 @@ namespace HybridStore.TSM
             {
                 lock (internalConnections)
                 {
-                    if (internalConnections.Count > 0)
+                    if (connections != null && internalConnections.Count > 0)
                     {
                         return internalConnections.Dequeue().tmsConn;
                     }
@@ -150,9 +153,17 @@ namespace HybridStore.TSM
             {
                 lock (internalConnections)
                 {
-                    internalConnections.Enqueue(item);
+                    // Dispose sets the field to null under this lock and then drains the queue, so
+                    // a connection returned after that is closed here instead.
+                    if (connections != null)
+                    {
+                        internalConnections.Enqueue(item);
+                        return;
+                    }
                 }
             }
+
+            tsmConn.Close();
         }
 
         ~TsmConnectionPool()

@@ -150,6 +150,17 @@ namespace HybridStore.Server.Tests.Tsm
         }
 
         [Fact]
+        public void A_connection_returned_after_the_pool_is_disposed_is_closed()
+        {
+            var pool = new TsmConnectionPool(() => new TsmConnection(new TsmLocationSettings { DsmiConfig = Path.Combine(dir, "dsm.opt"), FileSpaceDirectory = "HS" }));
+            TsmConnection conn = pool.GetConnection();
+            pool.Dispose();
+
+            pool.ReturnConnection(conn);
+            Assert.False(conn.IsOpen);
+        }
+
+        [Fact]
         public void AutoString_disposed_twice_frees_its_strings_once()
         {
             var strings = new AutoString();
