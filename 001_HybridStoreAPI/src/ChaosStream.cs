@@ -164,7 +164,7 @@ namespace HybridStore.API
                 // earlier read position is lost.
                 if (md5Hash == null)
                 {
-                    MD5 md5 = MD5.Create();
+                    using MD5 md5 = MD5.Create();
                     Position = 0;
                     md5Hash = md5.ComputeHash(this);
                     Position = 0;

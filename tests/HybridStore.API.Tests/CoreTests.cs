@@ -56,5 +56,14 @@ namespace HybridStore.API.Tests
             repeated.Position = 8;
             Assert.Equal(new byte[] { 1, (byte)'x' }, repeated.ReadBytes(5));
         }
+
+        [Fact]
+        public void SchedulesDifferingOnlyInTheirWorkIntervalDoNotCompareEqual()
+        {
+            var every5 = new HybridStoreJobSchedule { Days = JobDays.AllDays, StopTime = HybridStoreJobSchedule.DefaultStop, WorkInterval = TimeSpan.FromMinutes(5) };
+            var every10 = new HybridStoreJobSchedule { Days = JobDays.AllDays, StopTime = HybridStoreJobSchedule.DefaultStop, WorkInterval = TimeSpan.FromMinutes(10) };
+
+            Assert.True(every5.CompareTo(every10) < 0);
+        }
     }
 }

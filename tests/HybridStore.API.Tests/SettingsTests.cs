@@ -44,6 +44,17 @@ namespace HybridStore.API.Tests
         }
 
         [Fact]
+        public void ModifyKeepsAValueChangedToZeroFromItsInitializer()
+        {
+            var file = Path.Combine(dir, "appsettings.json");
+            var loader = new SettingsLoader<HybridStoreSettings>();
+
+            Assert.True(loader.ModifySettings(file, HybridStoreSettings.SectionPath, s => { s.MaxPendingCalls = 0; return true; }));
+
+            Assert.Equal(0, HybridStoreSettings.CreateFromFile(file).MaxPendingCalls);
+        }
+
+        [Fact]
         public void LoadAndModifyErrorPaths()
         {
             var loader = new SettingsLoader<HybridStoreSettings>();

@@ -257,7 +257,9 @@ namespace HybridStore.API.Config
       if (dayCompare != 0) return dayCompare;
       var startTimeCompare = TimeSpan.Compare(StartTime, other.StartTime);
       if (startTimeCompare != 0) return startTimeCompare;
-      return TimeSpan.Compare(StopTime, other.StopTime);
+      var stopTimeCompare = TimeSpan.Compare(StopTime, other.StopTime);
+      if (stopTimeCompare != 0) return stopTimeCompare;
+      return TimeSpan.Compare(WorkInterval, other.WorkInterval);
     }
 
     public override string ToString()

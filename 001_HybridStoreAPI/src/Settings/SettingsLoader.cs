@@ -21,7 +21,7 @@ namespace HybridStore.API.Settings
                 WriteIndented = true,
                 IncludeFields = true,
                 ReadCommentHandling = JsonCommentHandling.Skip,
-                DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingDefault,
+                DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
                 Converters =
                 {
                     new JsonStringEnumConverter()
