@@ -417,7 +417,7 @@ namespace HybridStoreSv
 
             using (var _ = Win32Console.TryAttachParentConsole())
             {
-                var details = new List<string>();
+                var details = new List<string>(args.Skip(1));
                 try
                 {
                     var installer = new HsServiceInstaller();
@@ -480,9 +480,11 @@ namespace HybridStoreSv
             {
                 try
                 {
-                    // Index 0 is the executable path, so index 1 is the command word. A substring
-                    // match accepts both "/checkConfig" and "-checkConfig".
-                    if (cmd.Arguments[1].Contains("checkConfig", StringComparison.InvariantCultureIgnoreCase))
+                    // Index 0 is the executable path; the command word is the first CONFIG or
+                    // checkConfig argument after it. A substring match accepts both "/checkConfig"
+                    // and "-checkConfig".
+                    var command = Array.FindIndex(cmd.Arguments, 1, a => a.Equals("CONFIG", StringComparison.InvariantCultureIgnoreCase) || a.Contains("checkConfig", StringComparison.InvariantCultureIgnoreCase));
+                    if (cmd.Arguments[command].Contains("checkConfig", StringComparison.InvariantCultureIgnoreCase))
                     {
                         var migrate = cmd.HasArgument("/forceMigration");
                         HybridStoreService.CheckConfig(app, null, migrate);
@@ -490,7 +492,7 @@ namespace HybridStoreSv
                     }
                     // CONFIG is marked as used so CheckArguments does not report it as an unknown
                     // parameter.
-                    cmd.MarkUsed(1); // skip CONFIG argument (needed for comparison that now_count == overall_count
+                    cmd.MarkUsed(command); // skip CONFIG argument (needed for comparison that now_count == overall_count
                     if (cmd.HasArgument("PAUSE"))
                     {
                         Console.WriteLine("Press any key to continue!");
@@ -835,19 +837,19 @@ namespace HybridStoreSv
                 {
                     if (cmd.HasArgument("/Append") || endpoint != null)
                     {
-                        // This iterates a copy because matching entries are removed from newValues
-                        // inside the loop.
+                        // Each new endpoint first removes the existing connections that it replaces;
+                        // then all new endpoints are added.
                         newValues.ToList().ForEach(newValue =>
                         {
                             // An existing connection with the same address (ignoring case) is
                             // replaced by the new one.
                             setttings.Connections?.RemoveAll(x => string.Equals(x.Address, newValue.Address, StringComparison.OrdinalIgnoreCase));
                             var sameName = setttings.Connections?.FirstOrDefault(c => string.Equals(c.Name, newValue.Name, StringComparison.InvariantCultureIgnoreCase));
-                            // A new endpoint whose name is already in use, after address removal,
-                            // is dropped rather than added.
+                            // An existing connection with the same name, after address removal,
+                            // is replaced by the new one as well.
                             if (sameName != null)
                             {
-                                newValues.Remove(newValue);
+                                setttings.Connections.Remove(sameName);
                             }
                         });
                         if (setttings.Connections == null) setttings.Connections = newValues;

@@ -126,8 +126,10 @@ namespace HybridStoreSv
 				}
 			}
 
+			timer?.Dispose ();
 			serviceHostRef = null;
 			appDomain      = null;
+			timer          = null;
 		}
 
 		/// <summary>

@@ -125,6 +125,18 @@ namespace HybridStoreSv.Tests
         }
 
         [Fact]
+        public void AddConnectionWithAnExistingNameUpdatesThatConnection()
+        {
+            WriteSettings();
+
+            var (exitCode, output) = Run("CONFIG", "/AddConnection", "Web", "/Address", "http://localhost:9831/HybridStore");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Connection settings modified!", output);
+            Assert.Equal("http://localhost:9831/HybridStore", Assert.Single(ReadSettings().GetConnections()).Address);
+        }
+
+        [Fact]
         public void ChangesGoIntoTheMostSpecificSettingsThatHoldTheSection()
         {
             WriteSettings();
@@ -202,6 +214,20 @@ namespace HybridStoreSv.Tests
             Assert.Contains($"Tenant {TenantId} - t1: ERROR", output);
             Assert.Contains($"Tenant {oldId} - old: ERROR", output);
             Assert.Equal(new[] { TenantId, oldId }, ReadSettings().GetTenants().Select(t => t.Id));
+        }
+
+        [Fact]
+        public void TheCommandWordMayFollowAnOption()
+        {
+            WriteSettings(Tenant(TenantId, "t1"));
+
+            var (exitCode, output) = Run("/verbose", "CONFIG", "/Scripts", "/DbType", "SQLSERVER");
+            Assert.Equal(0, exitCode);
+            Assert.Contains("lines written", output);
+
+            (exitCode, output) = Run("/verbose", "/checkConfig");
+            Assert.Equal(0, exitCode);
+            Assert.Contains($"Tenant {TenantId} - t1: ERROR", output);
         }
 
         [Fact]
