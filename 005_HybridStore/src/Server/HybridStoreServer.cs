@@ -37,7 +37,7 @@ namespace HybridStore.Server
         private readonly ConcurrentDictionary<int, ServerHybridStoreScheme> hsSchemes = new ConcurrentDictionary<int, ServerHybridStoreScheme>();
         private readonly ConcurrentDictionary<int, ServerHybridStoreLocation> hsLocations = new ConcurrentDictionary<int, ServerHybridStoreLocation>();
         private readonly object hsLocationsCreationLock = new object();
-        private List<HybridStoreJobBase> hsJobList = new List<HybridStoreJobBase>();
+        private readonly List<HybridStoreJobBase> hsJobList = new List<HybridStoreJobBase>();
 
         private bool shutDown;
         private Thread? initInBackground = null;
@@ -194,10 +194,11 @@ namespace HybridStore.Server
                             GetFileCount();
                             if (shutDown) return;
 
+                            lock (hsJobList)
                             if (allowJobs && !shutDown)
                             {
                                 // clear all current jobs
-                                hsJobList = new List<HybridStoreJobBase>();
+                                hsJobList.Clear();
 
                                 var tempDirs = new string[] {
                                     Path.Combine(rootTempDir, HybridStoreServer.tempDirDownload),
@@ -243,10 +244,13 @@ namespace HybridStore.Server
         {
             shutDown = true;
             log.InfoFormat("shutting down - tell all jobs to shutdown!");
-            hsJobList.ForEach(delegate (HybridStoreJobBase job)
+            lock (hsJobList)
             {
-                if (job != null) job.StopScheduler(false);
-            });
+                hsJobList.ForEach(delegate (HybridStoreJobBase job)
+                {
+                    if (job != null) job.StopScheduler(false);
+                });
+            }
         }
 
         public void ShutDownAndWait()
@@ -272,10 +276,13 @@ namespace HybridStore.Server
             }
 
             log.InfoFormat("shutting down - wait for all jobs to shutdown!");
-            hsJobList.ForEach(delegate (HybridStoreJobBase job)
+            lock (hsJobList)
             {
-                if (job != null) job.StopScheduler(true);
-            });
+                hsJobList.ForEach(delegate (HybridStoreJobBase job)
+                {
+                    if (job != null) job.StopScheduler(true);
+                });
+            }
         }
 
         #endregion
@@ -765,6 +772,8 @@ namespace HybridStore.Server
                                                         {
                                                             if (writedToStore == 0)
                                                             {
+                                                                if (!dataStream.IsEmpty) dataStream.Item.Position = 0;
+
                                                                 var fileName = CreateFileName(loc.LocationId, sharedId, info.Name);
 
                                                                 // write into the file system location
@@ -1042,6 +1051,7 @@ namespace HybridStore.Server
 
                     if (physFile.PartPosition != -1)
                     {
+                        dataStream.Dispose();
                         throw new NotSupportedException("Files saved in chunks are not supported!");
                     }
                     else
@@ -1756,6 +1766,7 @@ namespace HybridStore.Server
                         // reset otherwise removed callback is called and closed cacheItem
                         var policy = new CacheItemPolicy();
                         policy.SlidingExpiration = new TimeSpan(1, 0, 0); //hardcodingTime
+                        policy.RemovedCallback = CacheEntryRemovedCallback;
                         MemoryCache.Default.Set(cacheId, cacheItem, policy);
 
                         LogHelper.DebugLog(log, () => $"DownloadPart get part:    {cacheId} - '{cacheItem.Name}' - offset: {offset}, size: {size}");
@@ -1978,50 +1989,65 @@ namespace HybridStore.Server
         #region >>> internal virtual Methods <<< ------------------------------
         internal JobStatus JobGetStatus(int jobId)
         {
-            var job = hsJobList.Find(j => j.JobId == jobId);
-            if (job == null) return JobStatus.Unknown;
+            lock (hsJobList)
+            {
+                var job = hsJobList.Find(j => j.JobId == jobId);
+                if (job == null) return JobStatus.Unknown;
 
-            return job.Status;
+                return job.Status;
+            }
         }
 
         internal void JobRemove(int jobId)
         {
-            var job = hsJobList.Find(j => j.JobId == jobId);
-            if (job != null)
+            lock (hsJobList)
             {
-                job.StopScheduler(true);
-                hsJobList.Remove(job);
+                var job = hsJobList.Find(j => j.JobId == jobId);
+                if (job != null)
+                {
+                    job.StopScheduler(true);
+                    hsJobList.Remove(job);
+                }
             }
         }
 
         internal void JobInitialize(HybridStoreJob jobConfig)
         {
-            var job = hsJobList.Find(j => j.JobId == jobConfig.JobId);
-            if (job != null)
+            lock (hsJobList)
             {
-                job.StopScheduler(true);
-            }
-            else
-            {
-                job = new HybridStoreJobClass();
-                hsJobList.Add(job);
-            }
+                var job = hsJobList.Find(j => j.JobId == jobConfig.JobId);
+                if (job != null)
+                {
+                    job.StopScheduler(true);
+                }
+                else
+                {
+                    job = new HybridStoreJobClass();
+                    hsJobList.Add(job);
+                }
 
-            job.Init(instanceName, this, jobConfig);
+                job.Init(instanceName, this, jobConfig);
+            }
         }
 
         internal void JobStartScheduler(int jobId)
         {
-            var job = hsJobList.Find(j => j.JobId == jobId);
-            if (job == null) throw new HybridStoreException(HybridStoreStatus.UnknownJob, "The job {0} is not existing and can't be started!", jobId);
-            job.StartScheduler();
+            lock (hsJobList)
+            {
+                var job = hsJobList.Find(j => j.JobId == jobId);
+                if (job == null) throw new HybridStoreException(HybridStoreStatus.UnknownJob, "The job {0} is not existing and can't be started!", jobId);
+                job.StartScheduler();
+            }
         }
 
         internal void JobStopScheduler(int jobId, bool wait)
         {
-            var job = hsJobList.Find(j => j.JobId == jobId);
-            if (job == null) throw new HybridStoreException(HybridStoreStatus.UnknownJob, "The job {0} is not existing and can't be stopped!", jobId);
-            job.StopScheduler(wait);
+            lock (hsJobList)
+            {
+                var job = hsJobList.Find(j => j.JobId == jobId);
+                if (job == null) throw new HybridStoreException(HybridStoreStatus.UnknownJob, "The job {0} is not existing and can't be stopped!", jobId);
+                job.StopScheduler(wait);
+            }
         }
         #endregion
         #endregion >>> Normal Methods <<<

@@ -4,8 +4,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Caching;
 using System.Threading;
+using HybridStore.API;
 using HybridStore.API.Config;
+using HybridStore.Server.DB;
 using HybridStore.Server.HsLocation;
 using Xunit;
 
@@ -31,6 +34,18 @@ namespace HybridStore.Server.Tests.Server
             protected override void DoWork(HybridStoreJobSchedule schedule)
             {
             }
+        }
+
+        public class LocationProbe : DispatchProxy
+        {
+            public readonly MemoryStream Data = new MemoryStream();
+
+            protected override object Invoke(MethodInfo method, object[] args) => Data;
+        }
+
+        private class UnreadableStream : MemoryStream
+        {
+            public override int Read(byte[] buffer, int offset, int count) => throw new IOException("read error");
         }
 
         private static HybridStoreJobSchedule Schedule(JobDays days, int startHour, int stopHour) =>
@@ -118,6 +133,31 @@ namespace HybridStore.Server.Tests.Server
             Assert.Same(cached, server.FindLocation(1));
             // This server has no database yet (type Unknown), so asking it fails.
             Assert.Throws<NotSupportedException>(() => server.FindLocation(1, allowCache: false));
+        }
+
+        [Fact]
+        public void ReadingAFileSavedInChunksClosesTheOpenedStream()
+        {
+            var server = new HybridStoreServer();
+            var location = DispatchProxy.Create<IHybridStoreLocation, LocationProbe>();
+            var locations = (ConcurrentDictionary<int, ServerHybridStoreLocation>)typeof(HybridStoreServer).GetField("hsLocations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            locations[1] = new ServerHybridStoreLocation { LocationInstance = location };
+            var read = typeof(HybridStoreServer).GetMethod("ReadFileFromAnyLocation", BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(long), typeof(string), typeof(List<FileLocationInfoPhysical>) });
+
+            var ex = Assert.Throws<TargetInvocationException>(() => read.Invoke(server, new object[] { 3L, "md5", new List<FileLocationInfoPhysical> { new FileLocationInfoPhysical(7, 1, 0, "ref") } }));
+            Assert.IsType<NotSupportedException>(ex.InnerException);
+            Assert.False(((LocationProbe)location).Data.CanRead);
+        }
+
+        [Fact]
+        public void DownloadPartDisposesTheCachedStreamWhenReadingThePartFails()
+        {
+            var clientId = Guid.NewGuid();
+            var data = new UnreadableStream();
+            MemoryCache.Default.Set($"{clientId}|5|0", new HsReadResponse { Name = "a.bin", Size = 10, Data = data }, new CacheItemPolicy());
+
+            Assert.Throws<IOException>(() => new HybridStoreServer().DownloadPart(clientId, 5, 0, 0, 10, false));
+            Assert.False(data.CanRead);
         }
     }
 }
