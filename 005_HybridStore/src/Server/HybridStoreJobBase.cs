@@ -100,7 +100,9 @@ namespace HybridStore.Server
 
         public void StopScheduler(bool wait)
         {
-            if(null != worker)
+            // The worker clears the field itself when it ends, so it is read once here.
+            var thread = worker;
+            if(null != thread)
             {
                 CheckInit();
                 // The event is set before the flag is cleared so a worker sleeping in WaitOne
@@ -111,9 +113,9 @@ namespace HybridStore.Server
                 // block.
                 if(wait)
                 {
-                    if(worker.ThreadState != ThreadState.Stopped)
+                    if(thread.ThreadState != ThreadState.Stopped)
                     {
-                        worker.Join();
+                        thread.Join();
                         worker = null;
                     }
                 }

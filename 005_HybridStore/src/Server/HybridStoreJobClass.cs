@@ -115,7 +115,7 @@ namespace HybridStore.Server
                                 // steps are skipped but the execute and resume updates still run.
                                 if(usedResume == 0)
                                 {
-                                    log.Debug("JobScheduler: File {sharedId} => ignore for ZeroByteFile", dbListLoc.SharedId);
+                                    log.Debug("JobScheduler: File {sharedId} => ignore for ZeroByteFile", usedResume);
                                 }
                                 else
                                 {
