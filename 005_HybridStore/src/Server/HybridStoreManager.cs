@@ -8,6 +8,7 @@ namespace HybridStore.Server
     using CoreWCF.Configuration;
     using System.Collections.Generic;
     using System.Collections;
+    using System.Collections.Concurrent;
     using System.ComponentModel;
     using System.Linq;
     using System.Threading;
@@ -77,8 +78,8 @@ namespace HybridStore.Server
         private readonly HybridStoreSettings settings;
         private readonly IHost host;
 
-        IDictionary<Guid, HsTenantInstance> hsInstances = new Dictionary<Guid, HsTenantInstance>();
-        IDictionary<Guid, HybridStoreForUser> hsClientInstances = new Dictionary<Guid, HybridStoreForUser>();
+        IDictionary<Guid, HsTenantInstance> hsInstances = new ConcurrentDictionary<Guid, HsTenantInstance>();
+        IDictionary<Guid, HybridStoreForUser> hsClientInstances = new ConcurrentDictionary<Guid, HybridStoreForUser>();
         object hsInstancesCreationLock = new object();
 
         /// <summary>
@@ -147,8 +148,8 @@ namespace HybridStore.Server
         private void LoadConfig()
         {
             // create new dictionaries
-            var newHsInstances = new Dictionary<Guid, HsTenantInstance>();
-            var newHsClientInstances = new Dictionary<Guid, HybridStoreForUser>();
+            var newHsInstances = new ConcurrentDictionary<Guid, HsTenantInstance>();
+            var newHsClientInstances = new ConcurrentDictionary<Guid, HybridStoreForUser>();
 
             if (settings.HybridStoreTenants != null)
             {
@@ -325,8 +326,7 @@ namespace HybridStore.Server
 
             if (address.StartsWith("net.tcp:", StringComparison.InvariantCultureIgnoreCase))
             {
-                if (!allowConfig)
-                    sh.AddServiceEndpoint<HybridStoreManager, IHybridStore>(HybridStoreConnection.CreateNetTcpBinding(secure, timeOutMinutes), address);
+                sh.AddServiceEndpoint<HybridStoreManager, IHybridStore>(HybridStoreConnection.CreateNetTcpBinding(secure, timeOutMinutes), address);
                 if (allowConfig)
                     sh.AddServiceEndpoint<HybridStoreManager, IHybridStoreConfig>(HybridStoreConnection.CreateNetTcpBinding(secure, timeOutMinutes), addressConfig);
                 return address;
@@ -1253,6 +1253,10 @@ namespace HybridStore.Server
             {
                 var tenant = GetTenantConfig(clientId);
                 var hs = GetHsTenantInstance(tenant.Id, HybridStoreRights.AdminAll, true);
+
+                // drop the users of the old list from the in memory configuration
+                foreach (var user in tenant.Users)
+                    hsClientInstances.Remove(user.Guid);
 
                 // add to config
                 tenant.Users = new List<HybridStoreUser>();
