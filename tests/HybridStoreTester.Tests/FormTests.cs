@@ -28,6 +28,34 @@ namespace HybridStoreTester.Tests
             });
         }
 
+        [Fact]
+        public void SelectListOkTakesTheTagAndTextOfTheSelectedRow()
+        {
+            FormDriver.Run(driver =>
+            {
+                using var select = new SelectListForm { TextColumnIndex = 1 };
+                select.AddItem("3", 3).SubItems.Add("Archive");
+                select.Show();
+                select.List.Items[0].Selected = true;
+                FormDriver.Get<Button>(select, "btnOK").PerformClick();
+
+                Assert.Equal((3, "Archive"), ((int)select.ClickedTag, select.ClickedText));
+            });
+        }
+
+        [Fact]
+        public void SelectListFillsTheRowsOfATypeWithProperties()
+        {
+            FormDriver.Run(driver =>
+            {
+                using var select = new SelectListForm();
+                select.Fill(new[] { new OBTARIX.HsSchemeInfo { Name = "Archive", SchemeId = 3 } });
+
+                var row = select.List.Items[0];
+                Assert.Equal(("Archive", "3"), (row.Text, row.SubItems[1].Text));
+            });
+        }
+
         [Theory]
         [InlineData("net.tcp://127.0.0.1:{0}/HybridStore", false)]
         [InlineData("https://127.0.0.1:{0}/HybridStore", true)]

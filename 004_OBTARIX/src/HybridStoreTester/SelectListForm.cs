@@ -84,8 +84,8 @@ namespace HybridStoreTester
 
         /// <summary>
         /// Generic method to create the list items based on the passed in class
-        /// fields dynamically. Each field is retrieved with GetField, creates
-        /// a column and and item with the same name
+        /// fields (or properties, when it has no fields) dynamically. Each one
+        /// creates a column and and item with the same name
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="data">Data passed in as an IEnumerable list</param>
@@ -100,9 +100,11 @@ namespace HybridStoreTester
             try
             {
 
-                // Only public fields become columns, in reflection order. Properties are not
-                // listed.
-                FieldInfo[] fields = typeof(T).GetFields();
+                // Public fields become columns, in reflection order. A type without public fields
+                // lists its public properties instead.
+                MemberInfo[] fields = typeof(T).GetFields();
+                if (fields.Length == 0)
+                    fields = typeof(T).GetProperties();
 
 
                 // *** First create columns for each field
@@ -118,7 +120,7 @@ namespace HybridStoreTester
                     var field = fields[0];
                     // The first field's value is the row text, and its raw value is the row Tag
                     // that ClickedTag returns.
-                    var val = field.GetValue(item);
+                    var val = GetValue(field, item);
                     var row = lstView.Items.Add(val == null ? "" : val.ToString());
                     row.Tag = val;  // store raw value
 
@@ -127,7 +129,7 @@ namespace HybridStoreTester
                     for (int i = 1; i < fields.Length; i++)
                     {
                         field = fields[i];
-                        val = field.GetValue(item);
+                        val = GetValue(field, item);
 
                         // *** turn this into subitems 
                         row.SubItems.Add(val == null ? "" : val.ToString()).Tag = val; // add subItem value
@@ -138,6 +140,11 @@ namespace HybridStoreTester
             {
                 lstView.EndUpdate();
             }
+        }
+
+        static object GetValue(MemberInfo member, object item)
+        {
+            return member is FieldInfo field ? field.GetValue(item) : ((PropertyInfo)member).GetValue(item);
         }
 
 
@@ -273,6 +280,7 @@ namespace HybridStoreTester
                 return;
 
             this.clickedTag = lstView.SelectedItems[0].Tag;
+            this.clickedText = GetClickedText(lstView.SelectedItems[0]);
             this.DialogResult = DialogResult.OK;
             Close();
 
