@@ -119,6 +119,22 @@ namespace HybridStoreTester.Tests
         }
 
         [Theory]
+        [InlineData("doc.v2_a1.pdf")]
+        [InlineData(" a1")]
+        public void IdTextIsReadAsBase36AfterItsLastUnderscore(string text)
+        {
+            FormDriver.Run(driver =>
+            {
+                using var form = OpenConnected(driver, "https://127.0.0.1:1/HybridStore");
+                var box = FormDriver.Get<TextBox>(form, "txt_HsFileId");
+                box.Text = text;
+
+                var read = (HybridStore.API.gRPC.HsReadRequest)FormDriver.Call(form, "GetFileRequestGprc", new object[] { false });
+                Assert.Equal((361L, "_0000a1"), (read.Id, box.Text));
+            });
+        }
+
+        [Theory]
         [InlineData(".json")]
         [InlineData(".config")]
         public void LoadedConfigFileFillsTheTenantList(string extension)

@@ -248,7 +248,7 @@ namespace HybridStoreTester
             index = txt.LastIndexOf('.');
             if (index > 0) txt = txt.Substring(0, index);
 
-            txt = Path.GetFileNameWithoutExtension(txt);
+            txt = Path.GetFileName(txt);
             index = txt.LastIndexOf('_');
             if (index >= 0) txt = txt.Substring(index + 1);
 
@@ -346,7 +346,7 @@ namespace HybridStoreTester
             // whatever the checkbox says.
             if (!long.TryParse(txtId, out long id))
             {
-                id = ConvertToId(txt_HsFileId.Text);
+                id = ConvertToId(txtId);
                 // 2176782335 is 36^6 - 1, the largest value that fits in six base-36 digits.
                 // Smaller ids are written back with six digits, larger ones with eight.
                 int len = ((id < 2176782335) ? 6 : 8);
