@@ -1,17 +1,20 @@
 using System;
+using System.ServiceModel;
+using Grpc.Net.Client;
 
 namespace HybridStoreTester
 {
     /// <summary>
     /// The connection a job runs through: either the WCF client or the gRPC client, as chosen by
-    /// TestMainForm.ConnectAny.
+    /// TestMainForm.ConnectAny. Dispose closes the WCF client or the gRPC channel.
     /// </summary>
-    class HsConnection
+    class HsConnection : IDisposable
     {
-        public HsConnection(OBTARIX.HybridStoreClient wcf, HybridStore.API.gRPC.IHybridStore grpc)
+        public HsConnection(OBTARIX.HybridStoreClient wcf, HybridStore.API.gRPC.IHybridStore grpc, GrpcChannel channel = null)
         {
             Wcf = wcf;
             Grpc = grpc;
+            Channel = channel;
         }
 
         /// <summary>
@@ -22,6 +25,11 @@ namespace HybridStoreTester
         public OBTARIX.HybridStoreClient Wcf { get; }
 
         public HybridStore.API.gRPC.IHybridStore Grpc { get; }
+
+        /// <summary>
+        /// The channel behind Grpc; it disposes its HTTP client with it.
+        /// </summary>
+        public GrpcChannel Channel { get; }
 
         public bool IsWcf => Wcf != null;
 
@@ -35,6 +43,23 @@ namespace HybridStoreTester
             if (IsWcf)
                 return $"WCF {Wcf.Endpoint.Binding?.GetType().Name} {Wcf.Endpoint.Address?.Uri}";
             return "gRPC";
+        }
+
+        public void Dispose()
+        {
+            if (Wcf != null)
+                CloseOrAbort(Wcf);
+            Channel?.Dispose();
+        }
+
+        /// <summary>
+        /// Closes a WCF client. A faulted client cannot be closed and is aborted instead, so the
+        /// error of the call is the one reported.
+        /// </summary>
+        public static void CloseOrAbort(ICommunicationObject client)
+        {
+            try { client.Close(); }
+            catch (Exception) { client.Abort(); }
         }
     }
 }

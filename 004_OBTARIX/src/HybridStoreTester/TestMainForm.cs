@@ -327,14 +327,17 @@ namespace HybridStoreTester
                 throw new NotSupportedException("Named clients are not supported for the connection (found: " + name + ")!");
             });
 
-            // The tenant is checked after the client is built. On success clienId and clienIdStr
-            // are set as fields, and later calls use them (the GUID for gRPC, the text for WCF).
+            // The tenant is checked after the client is built, which is aborted when the check
+            // fails. On success clienId and clienIdStr are set as fields, and later calls use them
+            // (the GUID for gRPC, the text for WCF).
             if (string.IsNullOrEmpty(txt_Tenant.Text))
             {
+                client.Abort();
                 throw new Exception("The tenant for HybridStore is empty!");
             }
             if (!Guid.TryParse(txt_Tenant.Text, out clienId))
             {
+                client.Abort();
                 throw new Exception("The tenant for HybridStore is not a valid GUID!");
             }
             clienIdStr = txt_Tenant.Text;
@@ -350,7 +353,7 @@ namespace HybridStoreTester
         {
             if (this.UseGrpc())
             {
-                return new HsConnection(null, ConnectGrpc());
+                return new HsConnection(null, ConnectGrpc(out var channel), channel);
             }
             else
             {
@@ -358,7 +361,7 @@ namespace HybridStoreTester
             }
         }
 
-        private HybridStore.API.gRPC.IHybridStore ConnectGrpc()
+        private HybridStore.API.gRPC.IHybridStore ConnectGrpc(out Grpc.Net.Client.GrpcChannel channel)
         {
             string url = this.txt_Url.Text ?? string.Empty;
             if (string.IsNullOrEmpty(url))
@@ -379,21 +382,24 @@ namespace HybridStoreTester
             Uri uri = new Uri(url);
 
 
-            var client = GrpcClientFactory.CreateGrpcService<HybridStore.API.gRPC.IHybridStore>(Grpc.Net.Client.GrpcChannel.ForAddress(uri.GetLeftPart(System.UriPartial.Authority),
+            var client = GrpcClientFactory.CreateGrpcService<HybridStore.API.gRPC.IHybridStore>(channel = Grpc.Net.Client.GrpcChannel.ForAddress(uri.GetLeftPart(System.UriPartial.Authority),
                 new Grpc.Net.Client.GrpcChannelOptions()
                 { 
                     HttpClient = new System.Net.Http.HttpClient()
                     {
                         Timeout = TimeSpan.FromMinutes(timeOutMin)
-                    }
+                    },
+                    DisposeHttpClient = true
                 }));
 
             if (string.IsNullOrEmpty(txt_Tenant.Text))
             {
+                channel.Dispose();
                 throw new Exception("The tenant for HybridStore is empty!");
             }
             if (!Guid.TryParse(txt_Tenant.Text, out clienId))
             {
+                channel.Dispose();
                 throw new Exception("The tenant for HybridStore is not a valid GUID!");
             }
             clienIdStr = txt_Tenant.Text;
@@ -418,6 +424,7 @@ namespace HybridStoreTester
         {
             using (AutoFormEnable afe = new AutoFormEnable(this))
             {
+                OBTARIX.HybridStoreConfigClient admin = null;
                 try
                 {
                     var selectForm = new SelectListForm();
@@ -487,7 +494,7 @@ namespace HybridStoreTester
                     }
                     else
                     {
-                        var admin = this.ConnectAdmin();
+                        admin = this.ConnectAdmin();
                         var resp = await Task.Run(() => admin.AdminListTenantsAsync(new OBTARIX.AdminListTenantsRequest()));
                         foreach (var tenant in resp.AdminListTenantsResult)
                         {
@@ -520,6 +527,11 @@ namespace HybridStoreTester
                     string text = "Error reading the tenants from HybridStore!\r\n\r\n" + this.DumpError(ex);
                     MessageBox.Show(this, text, "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
+                finally
+                {
+                    if (admin != null)
+                        HsConnection.CloseOrAbort(admin);
+                }
             }
         }
 
@@ -536,7 +548,7 @@ namespace HybridStoreTester
                     selectForm.ColumnsAdd("Name", 210);
 
 
-                    var hsCon = this.ConnectAny();
+                    using var hsCon = this.ConnectAny();
                     if (hsCon.IsGrpc)
                     {
                         var client = hsCon.Grpc;
