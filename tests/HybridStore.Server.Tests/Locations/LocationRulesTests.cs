@@ -24,8 +24,18 @@ namespace HybridStore.Server.Tests.Locations
             locRef.Encrypted = false;
             Assert.Equal("dir|name|g", locRef.FullData);
             locRef.ClearFlags();
-            Assert.Equal("dir|name", locRef.FullData);
+            Assert.Equal("dir|name", new LocationRef(locRef.FullData).Data);
             Assert.False(new LocationRef("plain").Encrypted);
+        }
+
+        [Fact]
+        public void LocationRef_WithABarInTheIdAndNoFlags_ReadsBackUnflagged()
+        {
+            var stored = new LocationRef("dir|catalog", null).FullData;
+
+            var read = new LocationRef(stored);
+            Assert.Equal("dir|catalog", read.Data);
+            Assert.False(read.GZipCompression || read.Encrypted);
         }
 
         [Fact]

@@ -62,8 +62,9 @@ namespace HybridStore.Server.HsLocation
             get
             {
                 // Without flags no '|' is appended, so "abc" round-trips unchanged; an empty flag
-                // string is dropped the same way.
-                if (String.IsNullOrEmpty(this.ExtraInfo))
+                // string is dropped the same way. An id that contains '|' itself keeps the
+                // separator, so parsing still splits after the id.
+                if (String.IsNullOrEmpty(this.ExtraInfo) && this.Data?.Contains('|') != true)
                 {
                     return this.Data;
                 }
