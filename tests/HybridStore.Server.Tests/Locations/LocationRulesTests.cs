@@ -81,6 +81,14 @@ namespace HybridStore.Server.Tests.Locations
         }
 
         [Fact]
+        public void ZeroByteLocation_ReadsARangeFromTheStart()
+        {
+            using var location = Init(new ZeroByteLocation(), new FilePathLocationSettings());
+
+            Assert.Empty(ReadAll(location.ReadFileRange("any", "D41D8CD98F00B204E9800998ECF8427E", 0, 0)));
+        }
+
+        [Fact]
         public void ErrorLocation_ReportsItsMessageOnEveryUse()
         {
             using var location = new ErrorLocation("broken", "The location type Tape is unknown!");

@@ -38,8 +38,8 @@ namespace HybridStore.Server.HsLocation
          if (checksum != null && checksum != "D41D8CD98F00B204E9800998ECF8427E")
             throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The zero-byte-location can only contain zero-byte files");
 
-         if (position <= 0)
-            throw new HybridStoreException(HybridStoreStatus.ArgumentError, "The position for reading must be positive.");
+         if (position < 0)
+            throw new HybridStoreException(HybridStoreStatus.ArgumentError, "The position for reading must not be negative.");
 
          return new MemoryStream(new byte[0], false);
       }
