@@ -158,6 +158,35 @@ namespace HybridStore.Server.Tests.Locations
         }
 
         [Fact]
+        public void Read_ThatFailsOnEveryCopy_ClosesThem()
+        {
+            using var location = Create();
+            var id = Write(location, Past);
+            Corrupt("a", id);
+            Corrupt("b", id);
+
+            Assert.Throws<HybridStoreException>(() => location.ReadFile(id, ContentMd5));
+
+            // No handle of the location is left, so the copy can be opened exclusively.
+            using (new FileStream(Stored("b", id), FileMode.Open, FileAccess.Read, FileShare.None)) { }
+        }
+
+        [Fact]
+        public void MultipleFileStream_IgnoringCloseCalls_StillClosesTheFilesOnDispose()
+        {
+            var file = Path.Combine(Root, "doc.txt");
+            File.WriteAllBytes(file, Content);
+
+            using (var stream = new MultipleFileStream())
+            {
+                stream.OpenForRead(new[] { file });
+                stream.IgnoreCloseCalls = true;
+            }
+
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None)) { }
+        }
+
+        [Fact]
         public void MissingCopy_IsReadFromTheOther_AndReportedByVerify()
         {
             using var location = Create();

@@ -460,6 +460,7 @@ namespace HybridStore.Server.HsLocation
                     else
                     {
                         log.WarnFormat("Error reading file: {0} (Error: {1})", fileStream.CurrentFile, ex.Message);
+                        fileStream.Dispose();
                         throw;
                     }
                     continue;

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace HybridStore.Server.HsLocation
 {
-    public class MultipleFileStream : Stream
+    public class MultipleFileStream : Stream, IDisposable
     {
         /// <summary>
         /// Upper bound for retention dates on NetApp locations; ToFileTimeWithCheck rejects any
@@ -883,6 +883,17 @@ namespace HybridStore.Server.HsLocation
         {
             this._ignoreCloseCalls = false;
             base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Stream.Dispose only calls Close, so this one clears the flag through Dispose(bool) first.
+        /// A wrapper that disposes this stream as a Stream still reaches Close alone and only
+        /// flushes.
+        /// </summary>
+        public new void Dispose()
+        {
+            this.Dispose(true);
+            base.Dispose();
         }
 
         public override void Close()
