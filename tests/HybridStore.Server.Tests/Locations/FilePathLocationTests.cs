@@ -70,6 +70,27 @@ namespace HybridStore.Server.Tests.Locations
         }
 
         [Fact]
+        public void Delete_InARelativePath_KeepsThePathFolder()
+        {
+            // A folder beside the test program, named relative to the current folder.
+            var relative = "hs-loc-" + Guid.NewGuid().ToString("N");
+            try
+            {
+                using var location = Init(new FilePathLocation(), new FilePathLocationSettings { PathsAsString = relative });
+                var id = Write(location, Past);
+
+                Assert.True(location.DeleteFile(id));
+
+                Assert.Empty(Directory.GetFileSystemEntries(relative));
+            }
+            finally
+            {
+                if (Directory.Exists(relative))
+                    Directory.Delete(relative, true);
+            }
+        }
+
+        [Fact]
         public void Retention_IsTheLastAccessTime_ProtectsTheFile_AndChanges()
         {
             using var location = Create(s => s.RetentionType = FilePathRetention.netAppWorm);

@@ -539,7 +539,7 @@ namespace HybridStore.Server.HsLocation
                         fi.Delete();
 
                         //delete empty directories
-                        DeleteParentDirectory(Paths[i].Length, fi.FullName);
+                        DeleteParentDirectory(Paths[i].Length, currFile);
 
                         result = true;
                     }
@@ -555,6 +555,10 @@ namespace HybridStore.Server.HsLocation
                     {
                         VerifyRetentionDate(this, currFile, fi.LastAccessTime);
                     }
+                    // A copy that could not be deleted is an error; a failure only while removing
+                    // its empty folders is not.
+                    if (File.Exists(currFile))
+                        throw;
                 }
             }
             return result;
