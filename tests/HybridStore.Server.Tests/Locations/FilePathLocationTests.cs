@@ -131,6 +131,17 @@ namespace HybridStore.Server.Tests.Locations
         }
 
         [Fact]
+        public void CompressedContent_IsReadAfterCompressionIsTurnedOff()
+        {
+            string id;
+            using (var compressing = Create(s => s.Compression = CompressionType.Zip))
+                id = Write(compressing, Past);
+
+            using var location = Create();
+            Assert.Equal(Content, ReadAll(location.ReadFile(id, ContentMd5)));
+        }
+
+        [Fact]
         public void EncryptedContent_CannotBeReadWithAnotherKey()
         {
             string id;

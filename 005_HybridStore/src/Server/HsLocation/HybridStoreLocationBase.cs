@@ -418,15 +418,16 @@ namespace HybridStore.Server.HsLocation
             using (new NorneniaStopWatch(SwLog, nameof(CreateStreamForRead), locRef))
             {
                 // Encryption is checked before compression, matching the write side where at most
-                // one flag is set. A flag is honoured only while the location is still configured
-                // for that transformation; otherwise null is returned and the stored bytes are
-                // passed through raw.
+                // one flag is set. The encrypted flag is honoured only while the location is still
+                // configured for encryption; compressed files are decompressed whatever the
+                // location's compression setting now is. Otherwise null is returned and the stored
+                // bytes are passed through raw.
                 if (locRef.Encrypted && (Encryption == EncryptionType.AES || Encryption == EncryptionType.AESWithSalt))
                 {
                     return HybridStore.Server.Encryption.Crypto.CreateCryptoStreamAESRead(EncryptionKey, data);
                 }
 
-                if (locRef.GZipCompression && Compression == CompressionType.Zip)
+                if (locRef.GZipCompression)
                 {
                     // keepOpen decides whether disposing the GZip reader also closes the location
                     // stream; ReadFile and VerifyFileIntern pass false so the underlying stream is
