@@ -6,9 +6,15 @@ using HybridStore.API.HsLocation;
 using HybridStore.API.HsLocation.S3;
 using HybridStore.Server.HsLocation;
 using HybridStore.Server.HsLocation.S3;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using Xunit;
 using CompressionType = HybridStore.API.HsLocation.CompressionType;
 
@@ -40,6 +46,56 @@ namespace HybridStore.Server.Tests.Locations
         private byte[] Stored(string id) => ReadAll(client.GetObjectAsync(bucket, Key(id)).GetAwaiter().GetResult().ResponseStream);
 
         protected override IHybridStoreLocation CreateLocation() => Create();
+
+        /// <summary>
+        /// Answers its first put with a conflict, as a store does for a key it already holds
+        /// before the data is sent, if asked to; keeps the data stream of the last get.
+        /// </summary>
+        private sealed class ProbedS3Location : AwsS3Location
+        {
+            public bool ConflictOnce;
+            public Stream LastRead;
+
+            public override PutObjectResponse ExecPutObject(PutObjectRequest putObj, ref string refKey, string checkSum, long size, DateTime retentionDate)
+            {
+                if (ConflictOnce)
+                {
+                    ConflictOnce = false;
+                    throw new AmazonS3Exception("The object exists.", ErrorType.Sender, "Conflict", "", HttpStatusCode.Conflict);
+                }
+                return base.ExecPutObject(putObj, ref refKey, checkSum, size, retentionDate);
+            }
+
+            public override GetObjectResponse ExecGetObject(GetObjectRequest getObj, LocationRef fileId, string checkSum)
+            {
+                var response = base.ExecGetObject(getObj, fileId, checkSum);
+                LastRead = response.ResponseStream;
+                return response;
+            }
+        }
+
+        private sealed class Messages : ILogEventSink
+        {
+            public readonly List<string> All = new();
+
+            public void Emit(LogEvent logEvent)
+            {
+                lock (All)
+                    All.Add(logEvent.RenderMessage());
+            }
+        }
+
+        /// <summary>
+        /// The data as a stream that cannot seek, as a client's upload reaches the service.
+        /// </summary>
+        private static Stream Unseekable(byte[] data)
+        {
+            var packed = new MemoryStream();
+            using (var gzip = new GZipStream(packed, CompressionLevel.Fastest, true))
+                gzip.Write(data);
+            packed.Position = 0;
+            return new GZipStream(packed, CompressionMode.Decompress);
+        }
 
         [Fact]
         public void Write_StoresTheObjectUnderADatedKey_WithItsChecksum()
@@ -111,6 +167,76 @@ namespace HybridStore.Server.Tests.Locations
             client.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = Key(id), InputStream = new MemoryStream(Content.Reverse().ToArray()) }).GetAwaiter().GetResult();
 
             Assert.Equal(HybridStoreStatus.CheckSumError, Assert.Throws<HybridStoreException>(() => location.ReadFile(id, ContentMd5)).ErrorCode);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Read_ThatFailsTheChecksum_ReleasesTheResponse(bool range)
+        {
+            using var location = Init(new ProbedS3Location(), Settings<AwsS3LocationSettings>(s => s.ChecksumAlgorithm = S3ChecksumAlgorithm.None));
+            var id = Write(location, Past);
+            client.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = Key(id), InputStream = new MemoryStream(Content.Reverse().ToArray()) }).GetAwaiter().GetResult();
+
+            Assert.Throws<HybridStoreException>(() => range ? location.ReadFileRange(id, ContentMd5, 0, 10) : location.ReadFile(id, ContentMd5));
+
+            Assert.False(location.LastRead.CanRead);
+        }
+
+        [Fact]
+        public void Read_WithoutTheStoredChecksum_IsReported()
+        {
+            var messages = new Messages();
+            var logger = Log.Logger;
+            Log.Logger = new LoggerConfiguration().WriteTo.Sink(messages).CreateLogger();
+            try
+            {
+                using var location = Create();
+                var id = Write(location, Past);
+                client.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = Key(id), InputStream = new MemoryStream(Content) }).GetAwaiter().GetResult();
+
+                Assert.Equal(Content, ReadAll(location.ReadFile(id, ContentMd5)));
+
+                lock (messages.All)
+                    Assert.Contains(messages.All, message => message.Contains(Key(id)) && message.Contains("should have a checksum"));
+            }
+            finally
+            {
+                Log.Logger = logger;
+            }
+        }
+
+        [Fact]
+        public void Write_AfterAConflict_SendsTheCompressedContentAgain()
+        {
+            using var location = Init(new ProbedS3Location { ConflictOnce = true }, Settings<AwsS3LocationSettings>(s => s.Compression = CompressionType.Zip));
+            var id = Write(location, Past);
+
+            Assert.EndsWith("_doc_01.txt.gz", Key(id));
+            Assert.Equal(Content, ReadAll(location.ReadFile(id, ContentMd5)));
+        }
+
+        [Fact]
+        public void Write_OfAStreamThatCannotSeek_IsRetriedAfterAConflict()
+        {
+            using var location = Init(new ProbedS3Location { ConflictOnce = true }, Settings<AwsS3LocationSettings>());
+            var id = location.WriteFile(Unseekable(Content), "doc.txt", ContentMd5, Content.Length, Past);
+
+            Assert.Equal(Content, Stored(id));
+        }
+
+        [Fact]
+        public void Write_WithAWrongChecksum_LeavesNoStagedFile()
+        {
+            var staging = Path.Combine(Root, "staging");
+            using var location = new AwsS3Location();
+            location.Init("loc", Settings<AwsS3LocationSettings>(s => { s.Compression = CompressionType.Zip; s.TempDirRead = staging; }));
+            var large = new byte[1024 * 1024];
+
+            var error = Assert.Throws<HybridStoreException>(() => location.WriteFile(new MemoryStream(large), "large.bin", ContentMd5, large.Length, Past));
+
+            Assert.Equal(HybridStoreStatus.CheckSumError, error.ErrorCode);
+            Assert.Empty(Directory.GetFiles(staging));
         }
 
         [Fact]

@@ -344,6 +344,14 @@ namespace HybridStore.Server.HsLocation
                 ServerUtils.CopyWithCheck(dataInput, wrappedStream, checksum, size);
                 FlushStream(wrappedStream);
             }
+            catch
+            {
+                // On failure the buffer is not handed on, so it is released here (a temp file is
+                // deleted), after the wrapper that still writes into it.
+                wrappedStream.Dispose();
+                wrappedMd5.Detach().Dispose();
+                throw;
+            }
             finally
             {
                 // Disposing the wrapper completes the compressed or encrypted output; the hash and

@@ -247,7 +247,14 @@ public class AwsS3Location : HybridStoreLocationBase
         }
         catch (Exception ex) when (ex.InnerException is HybridStoreException)
         {
+            // A failed check releases the client that InitAsync has created.
+            Dispose();
             throw ex.InnerException;
+        }
+        catch
+        {
+            Dispose();
+            throw;
         }
     }
 
@@ -258,8 +265,9 @@ public class AwsS3Location : HybridStoreLocationBase
         config.ServiceURL = settings.Address;
         AmazonS3Client client = new(new BasicAWSCredentials(settings.AccessKey, settings.SecretKey), config);
         // Settings are assigned before the bucket checks, so Settings can be read even if a later
-        // check throws.
+        // check throws; the client is kept too, so that Init releases it then.
         this.ce = settings;
+        m_client = client;
 
         client.AfterResponseEvent += AmazonS3Client_AfterResponseEvent;
 
@@ -438,6 +446,7 @@ public class AwsS3Location : HybridStoreLocationBase
     {
         (string checkSum, S3ChecksumAlgorithm checksumType)? checkSumInfo;
         AwsS3LocationSettings sett = this.Settings;
+        GetObjectResponse? resp = null;
 
         try
         {
@@ -449,7 +458,7 @@ public class AwsS3Location : HybridStoreLocationBase
             };
             checkSumInfo = SetIdSplitChecksum(getObj, fileId);
 
-            GetObjectResponse? resp = this.ExecGetObject(getObj, fileId, checkSum);
+            resp = this.ExecGetObject(getObj, fileId, checkSum);
             string? respChecksumStr = null;
 
             // The ETag is only usable as MD5 for single-part uploads without a customer-provided
@@ -504,6 +513,12 @@ public class AwsS3Location : HybridStoreLocationBase
                 throw new HybridStoreException(HybridStoreStatus.UnknownError, asEx.Message);
             }
         }
+        catch
+        {
+            // A failed check releases the response and its open stream.
+            resp?.Dispose();
+            throw;
+        }
     }
 
     private static bool CompareBase64Checksums(string expected, string actual)
@@ -534,7 +549,7 @@ public class AwsS3Location : HybridStoreLocationBase
             {
                 // A missing checksum is only logged, never treated as an error. Range reads return
                 // 206, where S3 usually gives no full-object checksum.
-                if (data.HttpStatusCode != HttpStatusCode.PartialContent && !string.IsNullOrEmpty(data.ContentRange))
+                if (data.HttpStatusCode != HttpStatusCode.PartialContent && string.IsNullOrEmpty(data.ContentRange))
                 {
                     log.Warn($"The file '{fileId}' should have a checksum but the server did not return any (Type: {checksumType}, : Value: '{expected}')!");
                 }
@@ -584,6 +599,10 @@ public class AwsS3Location : HybridStoreLocationBase
         AwsS3LocationSettings sett = this.Settings;
         var checkSumType = sett.ChecksumAlgorithm;
         LocationRef retValue = new();
+        // Compressed or encrypted data is staged once, before the first attempt; every attempt
+        // sends that copy, which is disposed when the write ends.
+        (Stream stream, bool gzipCompression, long packedSize, string checkSum)? zipInfo = CreateStreamForWriteWrapSource(suggestedId, data, checkSum, size, ref retValue);
+        using var compressedData = zipInfo != null ? zipInfo.Value.stream : null;
 
         // retry with a changed key if a file already exists!
         for (int retry = 0; retry < 26; retry++)
@@ -614,7 +633,6 @@ public class AwsS3Location : HybridStoreLocationBase
                 idTrans = string.Format("{0:0000}/{1:00}/{2:00}/{3:00}/{4:x3}_{5}", now.Year, now.Month, now.Day, now.Hour, CounterValue(), suggestedId);
             }
 
-            (Stream stream, bool gzipCompression, long packedSize, string checkSum)? zipInfo = CreateStreamForWriteWrapSource(suggestedId, data, checkSum, size, ref retValue);
             if (zipInfo != null)
             {
                 if (retValue.GZipCompression)
@@ -629,13 +647,10 @@ public class AwsS3Location : HybridStoreLocationBase
                 size = zipInfo.Value.packedSize;
             }
 
-            // The wrapper stream is disposed when this attempt ends, including before a retry
-            // through continue.
-            using var compressedData = zipInfo != null ? zipInfo.Value.stream : null;
-
             // The start position is saved so a conflict retry can rewind the stream. The request
             // disables the SDK's own auto-reset and auto-close, so nothing else restores the
-            // position. On a non-seekable stream, the rewind to 0 in the retry path would fail.
+            // position. A non-seekable stream cannot be rewound; S3 answers a conflict before its
+            // data is sent (the SDK asks with 100-continue), so it is sent on as it is.
             var initialPosition = data.CanSeek ? data.Position : 0;
 
             try
@@ -707,7 +722,8 @@ public class AwsS3Location : HybridStoreLocationBase
                     if (asEx.StatusCode == HttpStatusCode.Conflict)
                     {
                         // retry with a changed _nn suffix.
-                        data.Position = initialPosition;
+                        if (data.CanSeek)
+                            data.Position = initialPosition;
                         continue;
                     }
                     else
@@ -791,6 +807,7 @@ public class AwsS3Location : HybridStoreLocationBase
     {
         (string checkSum, S3ChecksumAlgorithm checksumType)? checkSumInfo;
         AwsS3LocationSettings sett = this.Settings;
+        GetObjectResponse? resp = null;
 
         try
         {
@@ -804,7 +821,7 @@ public class AwsS3Location : HybridStoreLocationBase
 
             checkSumInfo = SetIdSplitChecksum(getObj, fileId);
 
-            GetObjectResponse? resp = this.ExecGetObject(getObj, fileId, null);
+            resp = this.ExecGetObject(getObj, fileId, null);
             string? respChecksumStr = null;
 
             if (sett.ETagCheck != OptionValue.Off && string.IsNullOrEmpty(sett.EncryptionCustomerProvidedKey))
@@ -856,6 +873,12 @@ public class AwsS3Location : HybridStoreLocationBase
             {
                 throw new HybridStoreException(HybridStoreStatus.UnknownError, asEx.Message);
             }
+        }
+        catch
+        {
+            // A failed check releases the response and its open stream.
+            resp?.Dispose();
+            throw;
         }
     }
 }
