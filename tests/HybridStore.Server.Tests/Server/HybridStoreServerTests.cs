@@ -54,6 +54,9 @@ namespace HybridStore.Server.Tests.Server
         // 2026-12-14 is a Monday.
         private static DateTime Monday(int hour) => new DateTime(2026, 12, 14, hour, 0, 0);
 
+        private static ConcurrentDictionary<int, ServerHybridStoreLocation> CachedLocations(HybridStoreServer server) =>
+            (ConcurrentDictionary<int, ServerHybridStoreLocation>)typeof(HybridStoreServer).GetField("hsLocations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+
         [Fact]
         public void ScheduleMatchesItsDaysInsideItsWindow()
         {
@@ -127,8 +130,7 @@ namespace HybridStore.Server.Tests.Server
         {
             var server = new HybridStoreServer();
             var cached = new ErrorLocation("old", "cached");
-            var locations = (ConcurrentDictionary<int, ServerHybridStoreLocation>)typeof(HybridStoreServer).GetField("hsLocations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-            locations[1] = new ServerHybridStoreLocation { LocationInstance = cached };
+            CachedLocations(server)[1] = new ServerHybridStoreLocation { LocationInstance = cached };
 
             Assert.Same(cached, server.FindLocation(1));
             // This server has no database yet (type Unknown), so asking it fails.
@@ -140,8 +142,7 @@ namespace HybridStore.Server.Tests.Server
         {
             var server = new HybridStoreServer();
             var location = DispatchProxy.Create<IHybridStoreLocation, LocationProbe>();
-            var locations = (ConcurrentDictionary<int, ServerHybridStoreLocation>)typeof(HybridStoreServer).GetField("hsLocations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-            locations[1] = new ServerHybridStoreLocation { LocationInstance = location };
+            CachedLocations(server)[1] = new ServerHybridStoreLocation { LocationInstance = location };
             var read = typeof(HybridStoreServer).GetMethod("ReadFileFromAnyLocation", BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(long), typeof(string), typeof(List<FileLocationInfoPhysical>) });
 
             var ex = Assert.Throws<TargetInvocationException>(() => read.Invoke(server, new object[] { 3L, "md5", new List<FileLocationInfoPhysical> { new FileLocationInfoPhysical(7, 1, 0, "ref") } }));
