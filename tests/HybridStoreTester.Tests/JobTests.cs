@@ -100,7 +100,7 @@ namespace HybridStoreTester.Tests
             {
                 using var form = OpenConnected(driver, "https://127.0.0.1:1/HybridStore");
                 FormDriver.Get<TextBox>(form, "txt_HsFileId").Text = "_00000z";
-                form.GetType().GetField("clienId", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, new Guid(Tenant));
+                form.GetType().GetField("clientId", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, new Guid(Tenant));
 
                 var args = new object[] { false };
                 var read = (HybridStore.API.gRPC.HsReadRequest)FormDriver.Call(form, "GetFileRequestGprc", args);

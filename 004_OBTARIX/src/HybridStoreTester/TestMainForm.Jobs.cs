@@ -164,7 +164,7 @@ namespace HybridStoreTester
                 var sw = new Stopwatch();
                 if (hs.IsWcf)
                 {
-                    var wfr = new OBTARIX.HsWriteRequest { ClientId = clienIdStr };
+                    var wfr = new OBTARIX.HsWriteRequest { ClientId = clientIdStr };
                     GetData(GetDataInfo(), ref wfr);
                     wfr.Scheme = schemeId;
 
@@ -184,7 +184,7 @@ namespace HybridStoreTester
                 }
                 else // gRPC
                 {
-                    var wfr = new HsWriteRequestMetadata { ClientId = clienId, Scheme = schemeId };
+                    var wfr = new HsWriteRequestMetadata { ClientId = clientId, Scheme = schemeId };
                     // GetData fills the metadata through ref and returns the content stream. The
                     // stream is disposed when this block ends, after WriteFile has awaited it.
                     using var strm = GetData(GetDataInfo(), ref wfr);
@@ -300,7 +300,7 @@ namespace HybridStoreTester
             (id, bySharedId) = GetFileIdFromUser();
             return new HybridStore.API.gRPC.HsReadRequest
             {
-                ClientId = clienId,
+                ClientId = clientId,
                 Id = id,
                 Flags = bySharedId ? 1 : 0
             };
@@ -367,7 +367,7 @@ namespace HybridStoreTester
             (id, bySharedId) = GetFileIdFromUser();
             return new OBTARIX.HsReadRequest
             {
-                ClientId = clienIdStr,
+                ClientId = clientIdStr,
                 Id = id,
                 Flags = bySharedId ? 1 : 0
             };
@@ -908,7 +908,7 @@ namespace HybridStoreTester
                 {
                     var dr = new OBTARIX.HsDuplicateRequest
                     {
-                        ClientId = clienIdStr,
+                        ClientId = clientIdStr,
                         ExistingId = oldId,
                         Name = txt_Filename.Text,
                         RetentionDate = retentionDate,
@@ -924,7 +924,7 @@ namespace HybridStoreTester
                 {
                     var dr = new HybridStore.API.gRPC.HsDuplicateRequest
                     {
-                        ClientId = clienId,
+                        ClientId = clientId,
                         ExistingId = oldId,
                         Name = txt_Filename.Text,
                         RetentionDate = retentionDate,
@@ -1034,8 +1034,8 @@ namespace HybridStoreTester
         async void btn_Delete_Click(object sender, EventArgs e)
         {
             await FileIdJob("Delete", "the file was deleted", "the file was not deleted", "", async (hs, fileId) => hs.IsWcf
-                ? (await Task.Run(() => hs.Wcf.DeleteFileAsync(new OBTARIX.DeleteFileRequest(clienIdStr, fileId)))).DeleteFileResult
-                : (await hs.Grpc.DeleteFile(new HsDeleteFileRequest { ClientId = clienId, Id = fileId })).Done);
+                ? (await Task.Run(() => hs.Wcf.DeleteFileAsync(new OBTARIX.DeleteFileRequest(clientIdStr, fileId)))).DeleteFileResult
+                : (await hs.Grpc.DeleteFile(new HsDeleteFileRequest { ClientId = clientId, Id = fileId })).Done);
         }
 
         async void btn_Extend_Click(object sender, EventArgs e)
@@ -1043,8 +1043,8 @@ namespace HybridStoreTester
             var retentionDate = GetRetentionDate();
             await FileIdJob("Extend Retention", "the retention date was changed", "the retention date was not changed",
                 $"RetDate:\t{RetDateDisplay(retentionDate, true)}\t(local: {RetDateDisplay(retentionDate, false)})\r\n", async (hs, fileId) => hs.IsWcf
-                ? (await Task.Run(() => hs.Wcf.ChangeRetentionTimeAsync(new OBTARIX.ChangeRetentionTimeRequest(clienIdStr, fileId, retentionDate)))).ChangeRetentionTimeResult
-                : (await hs.Grpc.ChangeRetentionTime(new HsChangeRetentionTimeRequest { ClientId = clienId, Id = fileId, RetentionDate = retentionDate })).Done);
+                ? (await Task.Run(() => hs.Wcf.ChangeRetentionTimeAsync(new OBTARIX.ChangeRetentionTimeRequest(clientIdStr, fileId, retentionDate)))).ChangeRetentionTimeResult
+                : (await hs.Grpc.ChangeRetentionTime(new HsChangeRetentionTimeRequest { ClientId = clientId, Id = fileId, RetentionDate = retentionDate })).Done);
         }
 
         /// <summary>
@@ -1155,7 +1155,7 @@ namespace HybridStoreTester
                     long newId;
                     if (hs.IsWcf)
                     {
-                        var wfr = new OBTARIX.HsWriteRequest { ClientId = clienIdStr };
+                        var wfr = new OBTARIX.HsWriteRequest { ClientId = clientIdStr };
                         if (file != null)
                             GetData(dataInfo, file, ref wfr);
                         else
@@ -1166,7 +1166,7 @@ namespace HybridStoreTester
                     }
                     else // gRPC
                     {
-                        var wfr = new HsWriteRequestMetadata { ClientId = clienId, Scheme = schemeId };
+                        var wfr = new HsWriteRequestMetadata { ClientId = clientId, Scheme = schemeId };
                         using var strm = file != null ? GetData(dataInfo, file, ref wfr) : GetData(dataInfo, ref wfr);
                         newId = (await hs.Grpc.WriteFile(wfr, strm)).Id;
                     }
@@ -1199,9 +1199,9 @@ namespace HybridStoreTester
             {
                 string status;
                 if (hs.IsWcf)
-                    status = Utils.GetStatus(await Task.Run(() => hs.Wcf.VerifyFileAsync(new OBTARIX.HsReadRequest { ClientId = clienIdStr, Id = id, Flags = bySharedId ? 1 : 0 })));
+                    status = Utils.GetStatus(await Task.Run(() => hs.Wcf.VerifyFileAsync(new OBTARIX.HsReadRequest { ClientId = clientIdStr, Id = id, Flags = bySharedId ? 1 : 0 })));
                 else // gRPC
-                    status = Utils.GetStatus(await hs.Grpc.VerifyFile(new HybridStore.API.gRPC.HsReadRequest { ClientId = clienId, Id = id, Flags = bySharedId ? 1 : 0 }));
+                    status = Utils.GetStatus(await hs.Grpc.VerifyFile(new HybridStore.API.gRPC.HsReadRequest { ClientId = clientId, Id = id, Flags = bySharedId ? 1 : 0 }));
                 if (status != "SUCCESS")
                     throw new Exception($"The verification of {id} failed ({status})!");
                 return $"{id}\t{status}";
@@ -1217,13 +1217,13 @@ namespace HybridStoreTester
             string? saved;
             if (hs.IsWcf)
             {
-                var res = await Task.Run(() => hs.Wcf.ReadFileAsync(new OBTARIX.HsReadRequest { ClientId = clienIdStr, Id = id, Flags = bySharedId ? 1 : 0 }));
+                var res = await Task.Run(() => hs.Wcf.ReadFileAsync(new OBTARIX.HsReadRequest { ClientId = clientIdStr, Id = id, Flags = bySharedId ? 1 : 0 }));
                 using (res.Data)
                     saved = await ReadStream(res.Data, res.CheckSum, res.Size, res.Name, saveDirectory, id);
             }
             else // gRPC
             {
-                var data = await hs.Grpc.ReadAsyncStream(new HybridStore.API.gRPC.HsReadRequest { ClientId = clienId, Id = id, Flags = bySharedId ? 1 : 0 });
+                var data = await hs.Grpc.ReadAsyncStream(new HybridStore.API.gRPC.HsReadRequest { ClientId = clientId, Id = id, Flags = bySharedId ? 1 : 0 });
                 using var strm = data.Item2;
                 saved = await ReadStream(strm, data.Item1?.CheckSum ?? "D41D8CD98F00B204E9800998ECF8427E", data.Item1?.Size ?? 0, data.Item1?.Name ?? "unknown.bin", saveDirectory, id);
             }

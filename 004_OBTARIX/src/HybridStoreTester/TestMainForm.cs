@@ -21,8 +21,8 @@ namespace HybridStoreTester
     {
         private TesterSettings settings;
         private string lastSavedFile;
-        private Guid clienId;
-        private string clienIdStr;
+        private Guid clientId;
+        private string clientIdStr;
         private int schemeId;
         private PamConfigLoader<HybridStoreConfig> configFile;
         private HybridStoreSettings settingsFile;
@@ -328,19 +328,19 @@ namespace HybridStoreTester
             });
 
             // The tenant is checked after the client is built, which is aborted when the check
-            // fails. On success clienId and clienIdStr are set as fields, and later calls use them
+            // fails. On success clientId and clientIdStr are set as fields, and later calls use them
             // (the GUID for gRPC, the text for WCF).
             if (string.IsNullOrEmpty(txt_Tenant.Text))
             {
                 client.Abort();
                 throw new Exception("The tenant for HybridStore is empty!");
             }
-            if (!Guid.TryParse(txt_Tenant.Text, out clienId))
+            if (!Guid.TryParse(txt_Tenant.Text, out clientId))
             {
                 client.Abort();
                 throw new Exception("The tenant for HybridStore is not a valid GUID!");
             }
-            clienIdStr = txt_Tenant.Text;
+            clientIdStr = txt_Tenant.Text;
 
             return client;
         }
@@ -397,12 +397,12 @@ namespace HybridStoreTester
                 channel.Dispose();
                 throw new Exception("The tenant for HybridStore is empty!");
             }
-            if (!Guid.TryParse(txt_Tenant.Text, out clienId))
+            if (!Guid.TryParse(txt_Tenant.Text, out clientId))
             {
                 channel.Dispose();
                 throw new Exception("The tenant for HybridStore is not a valid GUID!");
             }
-            clienIdStr = txt_Tenant.Text;
+            clientIdStr = txt_Tenant.Text;
 
             return client;
         }
@@ -552,7 +552,7 @@ namespace HybridStoreTester
                     if (hsCon.IsGrpc)
                     {
                         var client = hsCon.Grpc;
-                        var result = await client.ListSchemes(new HsSchemeInfoRequest() { ClientId = clienId });
+                        var result = await client.ListSchemes(new HsSchemeInfoRequest() { ClientId = clientId });
                         foreach (var item in result.SchemeInfoList)
                         {
                             var g = selectForm.AddItem(item.SchemeId.ToString(), item.SchemeId);
@@ -562,7 +562,7 @@ namespace HybridStoreTester
                     else
                     {
                         var client = hsCon.Wcf;
-                        var result = await Task.Run(() => client.ListSchemesAsync(new OBTARIX.ListSchemesRequest(clienIdStr)));
+                        var result = await Task.Run(() => client.ListSchemesAsync(new OBTARIX.ListSchemesRequest(clientIdStr)));
                         foreach (var item in result.ListSchemesResult)
                         {
                             var g = selectForm.AddItem(item.SchemeId.ToString(), item.SchemeId);
