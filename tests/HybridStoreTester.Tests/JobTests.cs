@@ -103,7 +103,7 @@ namespace HybridStoreTester.Tests
                 form.GetType().GetField("clientId", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, new Guid(Tenant));
 
                 var args = new object[] { false };
-                var read = (HybridStore.API.gRPC.HsReadRequest)FormDriver.Call(form, "GetFileRequestGprc", args);
+                var read = (HybridStore.API.gRPC.HsReadRequest)FormDriver.Call(form, "GetFileRequestGrpc", args);
                 Assert.Equal(35L, read.Id);
                 Assert.Equal(1, read.Flags);
                 Assert.True((bool)args[0]);
@@ -129,7 +129,7 @@ namespace HybridStoreTester.Tests
                 var box = FormDriver.Get<TextBox>(form, "txt_HsFileId");
                 box.Text = text;
 
-                var read = (HybridStore.API.gRPC.HsReadRequest)FormDriver.Call(form, "GetFileRequestGprc", new object[] { false });
+                var read = (HybridStore.API.gRPC.HsReadRequest)FormDriver.Call(form, "GetFileRequestGrpc", new object[] { false });
                 Assert.Equal((361L, "_0000a1"), (read.Id, box.Text));
             });
         }

@@ -294,7 +294,7 @@ namespace HybridStoreTester
             };
         }
 
-        HybridStore.API.gRPC.HsReadRequest GetFileRequestGprc(out bool bySharedId)
+        HybridStore.API.gRPC.HsReadRequest GetFileRequestGrpc(out bool bySharedId)
         {
             var id = 0L;
             (id, bySharedId) = GetFileIdFromUser();
@@ -529,7 +529,7 @@ namespace HybridStoreTester
                 else // gRPC
                 {
                     // read Info and content at once
-                    var rr = GetFileRequestGprc(out bool bySharedId);
+                    var rr = GetFileRequestGrpc(out bool bySharedId);
 
                     // Unlike the WCF branch, this watch starts before the call and its value is
                     // printed as "Duration Call". swCall starts only after the stream is open, so
@@ -625,7 +625,7 @@ namespace HybridStoreTester
                 {
                     try
                     {
-                        var rr = GetFileRequestGprc(out bool bySharedId);
+                        var rr = GetFileRequestGrpc(out bool bySharedId);
                         swCall.Start();
                         var response = await hs.Grpc.VerifyFile(rr);
                         swCall.Stop();
@@ -699,7 +699,7 @@ namespace HybridStoreTester
                 }
                 else // gRPC
                 {
-                    var rr = GetFileRequestGprc(out bool bySharedId);
+                    var rr = GetFileRequestGrpc(out bool bySharedId);
 
                     try
                     {
@@ -1321,7 +1321,7 @@ namespace HybridStoreTester
                 }
                 else // gRPC
                 {
-                    var rr = GetFileRequestGprc(out bool bySharedId);
+                    var rr = GetFileRequestGrpc(out bool bySharedId);
                     var part = await hs.Grpc.DownloadPart(GetDownloadPartRequest(rr, pos, len, true));
                     return (DumpFileInfo(bySharedId, rr, part.Metadata), part.DataPart);
                 }
@@ -1343,7 +1343,7 @@ namespace HybridStoreTester
                 }
                 else // gRPC
                 {
-                    var rr = GetFileRequestGprc(out bool bySharedId);
+                    var rr = GetFileRequestGrpc(out bool bySharedId);
                     HybridStore.API.gRPC.HsFileMetadata? info = null;
                     await foreach (var res in hs.Grpc.ReadFileRange(GetFileRangeRequest(rr, pos, len)))
                     {
