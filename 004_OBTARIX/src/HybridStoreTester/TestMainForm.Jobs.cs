@@ -21,13 +21,13 @@ namespace HybridStoreTester
         {
             // If the picker is unchecked, its value is ignored and the year is added to the
             // current time instead. The picker is also checked, so the new value takes effect.
-            var origion = date_Retention.Value;
+            var origin = date_Retention.Value;
             if (!date_Retention.Checked)
             {
-                origion = DateTime.Now;
+                origin = DateTime.Now;
                 date_Retention.Checked = true;
             }
-            date_Retention.Value = origion.AddYears(1);
+            date_Retention.Value = origin.AddYears(1);
         }
 
         void btn_RetNow_Click(object sender, EventArgs e)
