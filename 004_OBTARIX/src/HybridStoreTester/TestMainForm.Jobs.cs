@@ -531,11 +531,10 @@ namespace HybridStoreTester
                     // read Info and content at once
                     var rr = GetFileRequestGrpc(out bool bySharedId);
 
-                    // Unlike the WCF branch, this watch starts before the call and its value is
-                    // printed as "Duration Call". swCall starts only after the stream is open, so
-                    // its value is printed as "Duration Read".
-                    var swRead = Stopwatch.StartNew();
-                    var swCall = new Stopwatch();
+                    // Unlike the WCF branch, swCall runs from before the call to the end of the
+                    // read; swRead starts only after the stream is open.
+                    var swCall = Stopwatch.StartNew();
+                    var swRead = new Stopwatch();
                     try
                     {
                         var data = await hs.Grpc.ReadAsyncStream(rr);
@@ -543,7 +542,7 @@ namespace HybridStoreTester
                         // The response stream is disposed when this try block ends, so ReadStream
                         // must finish consuming it first.
                         using var strm = data.Item2;
-                        swCall.Start();
+                        swRead.Start();
 
                         // Name and CheckSum can be null in gRPC metadata. The fallbacks keep
                         // ReadStream from receiving null for either.
@@ -556,10 +555,10 @@ namespace HybridStoreTester
                         infoCall = DumpFileInfo(bySharedId, rr);
                         error = ex;
                     }
-                    swRead.Stop();
                     swCall.Stop();
+                    swRead.Stop();
 
-                    infoTime = $"Duration Call:\t{swRead.ElapsedMilliseconds} ms\r\nDuration Read:\t{swCall.ElapsedMilliseconds} ms\r\n";
+                    infoTime = $"Duration Call:\t{swCall.ElapsedMilliseconds} ms\r\nDuration Read:\t{swRead.ElapsedMilliseconds} ms\r\n";
                 }
 
                 if (error != null)
