@@ -892,7 +892,7 @@ namespace HybridStoreTester
             }
 
             using var afe = new AutoFormEnable(this);
-            var info = new Stopwatch();
+            var sw = new Stopwatch();
 
             try
             {
@@ -914,9 +914,9 @@ namespace HybridStoreTester
                         Scheme = schemeId
                     };
 
-                    info.Start();
+                    sw.Start();
                     var wfres = await Task.Run(() => hs.Wcf.DuplicateFileAsync(dr));
-                    info.Stop();
+                    sw.Stop();
                     newId = wfres.Id;
                 }
                 else // gRPC
@@ -930,14 +930,14 @@ namespace HybridStoreTester
                         Scheme = schemeId
                     };
 
-                    info.Start();
+                    sw.Start();
                     var res = await hs.Grpc.DuplicateFile(dr);
-                    info.Stop();
+                    sw.Stop();
 
                     newId = res.Id;
                 }
-                    var info2 = $"Success, file was duplicated!\r\n\r\nHsFileId:\t{newId}\r\nDuration: \t{info.ElapsedMilliseconds} ms\r\n";
-                    InfoBox.ShowInfo(this, info2, "Success");
+                    var msg = $"Success, file was duplicated!\r\n\r\nHsFileId:\t{newId}\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n";
+                    InfoBox.ShowInfo(this, msg, "Success");
 
                     txt_HsFileId.Text = newId.ToString();
                     Settings.HsFileId = txt_HsFileId.Text;
@@ -947,9 +947,9 @@ namespace HybridStoreTester
             {
                 // Stop is called here in case the exception came from the awaited call while the
                 // watch was running. Stopping an already stopped watch has no effect.
-                info.Stop();
-                var info2 = $"Error during duplicate!\r\n\r\nDuration: \t{info.ElapsedMilliseconds} ms\r\n\r\n" + DumpError(ex);
-                InfoBox.ShowInfo(this, info2, "ERROR");
+                sw.Stop();
+                var msg = $"Error during duplicate!\r\n\r\nDuration: \t{sw.ElapsedMilliseconds} ms\r\n\r\n" + DumpError(ex);
+                InfoBox.ShowInfo(this, msg, "ERROR");
             }
         }
 
