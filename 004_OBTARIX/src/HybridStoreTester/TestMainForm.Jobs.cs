@@ -481,7 +481,7 @@ namespace HybridStoreTester
                 {
                     var rr = GetFileRequest(out bool bySharedId);
 
-                    var wfres = (OBTARIX.HsReadResponse)null!;
+                    OBTARIX.HsReadResponse wfres = null;
                     var swCall = Stopwatch.StartNew();
                     var swRead = new Stopwatch();
 
