@@ -45,14 +45,12 @@ namespace HybridStoreTester
                 op = OBTARIX.HybridStoreOperation.unknown;
 
             // Returned rather than thrown.
-            var wfcFault = new OBTARIX.HybridStoreFault
+            return new OBTARIX.HybridStoreFault
             {
                 ErrorCode = code,
                 Operation = op,
                 ErrorMessage = message
             };
-
-            return wfcFault;
         }
 
         /// <summary>

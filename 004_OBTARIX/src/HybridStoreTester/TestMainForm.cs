@@ -409,7 +409,7 @@ namespace HybridStoreTester
 
         private OBTARIX.HybridStoreConfigClient ConnectAdmin()
         {
-            var client = HybridStoreConnection.CreateClient<OBTARIX.HybridStoreConfigClient>(HybridStoreConnection.CreateAdminUrlOrName(txt_Url.Text), (binding, ep) =>
+            return HybridStoreConnection.CreateClient<OBTARIX.HybridStoreConfigClient>(HybridStoreConnection.CreateAdminUrlOrName(txt_Url.Text), (binding, ep) =>
             {
                 return new OBTARIX.HybridStoreConfigClient(binding, ep);
             },
@@ -417,7 +417,6 @@ namespace HybridStoreTester
             {
                 throw new NotSupportedException("Named clients are not supported for the admin connection (found: " + name + ")!");
             });
-            return client;
         }
 
         private async void btnShowTenant_Click(object sender, EventArgs e)
