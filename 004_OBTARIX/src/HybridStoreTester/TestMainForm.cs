@@ -139,11 +139,11 @@ namespace HybridStoreTester
             tt.SetToolTip(btnMassWriteList, "Select one or more files which will be archived!");
             tt.SetToolTip(btnMassWriteImport, "Select a file, which contains one or more file to be archived.!");
 
-            string[] argres = Environment.GetCommandLineArgs();
-            if (argres != null)
+            string[] args = Environment.GetCommandLineArgs();
+            if (args != null)
             {
                 // A "DEBUG" or "/DEBUG" argument, in any case, shows the advanced group.
-                if (argres.Contains("DEBUG", StringComparer.InvariantCultureIgnoreCase) || argres.Contains("/DEBUG", StringComparer.InvariantCultureIgnoreCase))
+                if (args.Contains("DEBUG", StringComparer.InvariantCultureIgnoreCase) || args.Contains("/DEBUG", StringComparer.InvariantCultureIgnoreCase))
                 {
                     this.groupBoxAdvanced.Visible = true;
                 }
@@ -184,7 +184,7 @@ namespace HybridStoreTester
         {
             string cfgCmd = null;
 
-            string[] argres = Environment.GetCommandLineArgs();
+            string[] args = Environment.GetCommandLineArgs();
 
             // Saved settings are applied first, and command-line switches then override them.
             settings = TesterSettings.Read();
@@ -214,32 +214,32 @@ namespace HybridStoreTester
 
             // The loop stops one before the end so that every switch has a following value to
             // consume.
-            for (int i = 0; i < argres.Length - 1; i++)
+            for (int i = 0; i < args.Length - 1; i++)
             {
-                if (string.Equals(argres[i], "/Url", StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(args[i], "/Url", StringComparison.CurrentCultureIgnoreCase))
                 {
                     i++;
-                    txt_Url.Text = argres[i];
+                    txt_Url.Text = args[i];
                 }
-                else if (string.Equals(argres[i], "/Tenant", StringComparison.CurrentCultureIgnoreCase))
+                else if (string.Equals(args[i], "/Tenant", StringComparison.CurrentCultureIgnoreCase))
                 {
                     i++;
-                    txt_Tenant.Text = argres[i];
+                    txt_Tenant.Text = args[i];
                 }
-                else if (string.Equals(argres[i], "/User", StringComparison.CurrentCultureIgnoreCase))
+                else if (string.Equals(args[i], "/User", StringComparison.CurrentCultureIgnoreCase))
                 {
                     i++;
-                    txt_Tenant.Text = argres[i];
+                    txt_Tenant.Text = args[i];
                 }
-                else if (string.Equals(argres[i], "/Scheme", StringComparison.CurrentCultureIgnoreCase))
+                else if (string.Equals(args[i], "/Scheme", StringComparison.CurrentCultureIgnoreCase))
                 {
                     i++;
-                    txt_SchemeId.Text = argres[i];
+                    txt_SchemeId.Text = args[i];
                 }
-                else if (string.Equals(argres[i], "/Config", StringComparison.CurrentCultureIgnoreCase))
+                else if (string.Equals(args[i], "/Config", StringComparison.CurrentCultureIgnoreCase))
                 {
                     i++;
-                    cfgCmd = argres[i];
+                    cfgCmd = args[i];
                 }
             }
             // The config file named by /Config is loaded only after all other switches have been
