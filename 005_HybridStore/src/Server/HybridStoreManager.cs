@@ -890,7 +890,7 @@ namespace HybridStore.Server
                     if (!db.CheckVersion(out var dbVersion))
                     {
                         if (dbVersion.AnyVersionFound)
-                            throw new HybridStoreException(HybridStoreStatus.ConfigIntegrityError, "A database was already created in this scheme, but the existing version is higher then the current version of'{0}.{1}'! (found: {2}, created on: {3}, info: {4})", 1, 2, dbVersion.VersionText, dbVersion.Created, dbVersion.Info);
+                            throw new HybridStoreException(HybridStoreStatus.ConfigIntegrityError, "A database was already created in this scheme, but the existing version is higher then the current version of'{0}.{1}'! (found: {2}, created on: {3}, info: {4})", HsDatabase.VersionMajor, HsDatabase.VersionMinor, dbVersion.VersionText, dbVersion.Created, dbVersion.Info);
 
                         log.Information("AdminCreateTenant: Database is empty => create!");
                         db.UpdateDatabase(String.Format("Initial Creation  by user: '{0}'", user));
@@ -1817,7 +1817,7 @@ namespace HybridStore.Server
                     else
                     {
                         log.ErrorFormat("    {0,-15} : {1} -> LastChange: {2}: {3}", "DBVersion", dbVersion.VersionText, dbVersion.LastChange, dbVersion.Info);
-                        throw new HybridStoreException(HybridStoreStatus.ConfigIntegrityError, "The database does not have the correct version: Required: {0}.{1}, Found: {2}.{3}", 1, 2, dbVersion.Major, dbVersion.Minor);
+                        throw new HybridStoreException(HybridStoreStatus.ConfigIntegrityError, "The database does not have the correct version: Required: {0}.{1}, Found: {2}.{3}", HsDatabase.VersionMajor, HsDatabase.VersionMinor, dbVersion.Major, dbVersion.Minor);
                     }
                     hasUpdates = true;
                 }
