@@ -796,7 +796,7 @@ namespace HybridStore.Server
                                                                             $"Internal program error, the enqueue work command is not set '{scheme.Name}' ({scheme.SchemeId})!");
                                                                 }
 
-                                                                dbQueue.Execute(sharedId, 1, loc.LocationId, loc.Priority);
+                                                                dbQueue.Execute(sharedId, (int)HybridStoreJobStep.LocationStepType.Copy, loc.LocationId, loc.Priority);
 
                                                                 log.InfoFormat("WriteFile: Checksum: {0}, Size: {1,-8} - write new file : location {2} (written to queue)",
                                                                         checkSum, info.Size, loc.LocationId);
@@ -1542,7 +1542,7 @@ namespace HybridStore.Server
                                                     if (toLocation.Type == HybridStoreScheme.LocationSaveType.Enqueue)
                                                     {
                                                         // write to queue
-                                                        dbQueue.ItemNotNull.Execute(dbDuplicate.SharedId, 1, toLocation.LocationId, toLocation.Priority);
+                                                        dbQueue.ItemNotNull.Execute(dbDuplicate.SharedId, (int)HybridStoreJobStep.LocationStepType.Copy, toLocation.LocationId, toLocation.Priority);
 
                                                         log.InfoFormat("DuplicateFile: Old: {0}, New: {1} ShareId: {2} new location {3} (written to queue)",
                                                                             info.ExistingId, dbDuplicate.HsFileIdNew, dbDuplicate.SharedId, toLocation.LocationId);
