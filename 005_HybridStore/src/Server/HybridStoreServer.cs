@@ -1558,7 +1558,6 @@ namespace HybridStore.Server
                                                     {
                                                         dataStream.Item.Position = 0;
                                                     }
-                                                    var ignoreBinDate = dataStream.Item;
 
                                                     var fileName = CreateFileName(toLocation.LocationId, dbDuplicate.SharedId, info.Name);
 

@@ -179,11 +179,10 @@ namespace HybridStore.TSM
             }
 
             IntPtr text_ptr = Marshal.StringToHGlobalAnsi(text);
-            IntPtr res = text_ptr;
 
             ptrList.Add(text_ptr);
 
-            return res;
+            return text_ptr;
         }
         
         public IntPtr AddStringUni(string text)
@@ -194,11 +193,10 @@ namespace HybridStore.TSM
             }
 
             IntPtr text_ptr = Marshal.StringToHGlobalUni(text);
-            IntPtr res = text_ptr;
          
             ptrList.Add(text_ptr);
 
-            return res;
+            return text_ptr;
         }
 
         ~AutoString()

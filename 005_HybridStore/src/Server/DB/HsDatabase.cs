@@ -584,8 +584,7 @@ namespace HybridStore.Server.DB
                 lastVersion = this.ReadDbVersion(dbConn, null);
             }
 
-            var isCorrectVersion = lastVersion.Major >= 0 && lastVersion.Major == HsDatabase.VersionMajor && lastVersion.Minor == HsDatabase.VersionMinor;
-            return isCorrectVersion;
+            return lastVersion.Major >= 0 && lastVersion.Major == HsDatabase.VersionMajor && lastVersion.Minor == HsDatabase.VersionMinor;
         }
 
         public class DatabaseVersion

@@ -350,8 +350,7 @@ public class AwsS3Location : HybridStoreLocationBase
         try
         {
 
-            var doesExist = await AmazonS3Util.DoesS3BucketExistV2Async(client, bucketName);
-            return doesExist;
+            return await AmazonS3Util.DoesS3BucketExistV2Async(client, bucketName);
         }
         catch (AmazonServiceException e)
         {
@@ -427,8 +426,7 @@ public class AwsS3Location : HybridStoreLocationBase
             return string.Empty;
         }
 
-        byte[] val = new Md5Value(hex).AsBinary;
-        return Convert.ToBase64String(val);
+        return Convert.ToBase64String(new Md5Value(hex).AsBinary);
     }
 
     public static string? GetObjectLockMode(S3ObjectLockMode lockMode)
