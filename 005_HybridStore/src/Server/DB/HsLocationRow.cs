@@ -18,10 +18,10 @@ namespace HybridStore.Server.DB
         public int Read(IDataReader reader, int colPos = -1)
         {
 		// Columns must arrive in this order: id, name, type, definition.
-		LocationId = DBAccess.ConvertValue<int>((IDataRecord)reader, ++colPos);
-		Name = DBAccess.GetValue<string>((IDataRecord)reader, ++colPos);
-		LocationType = DBAccess.GetValue<string>((IDataRecord)reader, ++colPos);
-		LocationDef = DBAccess.GetValue<byte[]>((IDataRecord)reader, ++colPos);
+		LocationId = DBAccess.ConvertValue<int>(reader, ++colPos);
+		Name = DBAccess.GetValue<string>(reader, ++colPos);
+		LocationType = DBAccess.GetValue<string>(reader, ++colPos);
+		LocationDef = DBAccess.GetValue<byte[]>(reader, ++colPos);
             return colPos;
         }
     }
