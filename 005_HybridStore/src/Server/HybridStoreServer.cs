@@ -431,7 +431,7 @@ namespace HybridStore.Server
         #region >> create location instances <<
         private IHybridStoreLocation CreateLocationInstance(HybridStoreLocation dbLocation)
         {
-            var location = new CommonSettings(
+            var commonSettings = new CommonSettings(
                     Path.Combine(rootTempDir, HybridStoreServer.tempDirDownload),
                     Path.Combine(rootTempDir, HybridStoreServer.tempDirUpload));
 
@@ -462,7 +462,7 @@ namespace HybridStore.Server
                     loc = new ErrorLocation(name, $"The location type {dbLocation.LocationType} is unknown!");
                     break;
             }
-            loc.Init(name, dbLocation.LocationDef, location);
+            loc.Init(name, dbLocation.LocationDef, commonSettings);
 
             if (!CheckLicense().IsAllowedDate)
             {
@@ -635,16 +635,16 @@ namespace HybridStore.Server
                                                         bool isEqual = false;
                                                         try
                                                         {
-                                                            using (var dbExiting = ReadFileFromAnyLocation(dbExisting.FileSize, checkSum, dbExisting.Location))
+                                                            using (var existingData = ReadFileFromAnyLocation(dbExisting.FileSize, checkSum, dbExisting.Location))
                                                             {
                                                                 if (dataStream.IsEmpty)
                                                                 {
-                                                                    dataStream.Item = DownloadFileAndCompare(info.Data.EmptyIfNull(), dbExiting, checkSum, out isEqual);
+                                                                    dataStream.Item = DownloadFileAndCompare(info.Data.EmptyIfNull(), existingData, checkSum, out isEqual);
                                                                 }
                                                                 else
                                                                 {
                                                                     dataStream.Item.Position = 0;
-                                                                    DownloadFileAndCompare(dataStream.Item, dbExiting, checkSum, out isEqual);
+                                                                    DownloadFileAndCompare(dataStream.Item, existingData, checkSum, out isEqual);
                                                                 }
 
                                                                 if (isEqual)
@@ -1007,14 +1007,14 @@ namespace HybridStore.Server
                         continue;
                     }
 
-                    var onTmp = onLocation.VerifyFile(physFile.LocationRef, checksum);
-                    if (onTmp != null)
+                    var verifications = onLocation.VerifyFile(physFile.LocationRef, checksum);
+                    if (verifications != null)
                     {
-                        foreach (var item in onTmp)
+                        foreach (var item in verifications)
                         {
                             item.LocationId = physFile.LocationId;
                         }
-                        result.AddRange(onTmp);
+                        result.AddRange(verifications);
                     }
                 }
                 catch (Exception ex)
@@ -1124,8 +1124,8 @@ namespace HybridStore.Server
             }
             catch (DirectoryNotFoundException)
             {
-                var download = Path.Combine(rootTempDir, subDir);
-                if (!Directory.Exists(download)) Directory.CreateDirectory(download);
+                var dir = Path.Combine(rootTempDir, subDir);
+                if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
                 return new FileStream(file, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Read);
             }
         }
@@ -1561,10 +1561,10 @@ namespace HybridStore.Server
 
                                                     var fileName = CreateFileName(toLocation.LocationId, dbDuplicate.SharedId, info.Name);
 
-                                                    var location = GetLocation(toLocation.LocationId).WriteFile(dataStream.Item,
+                                                    var locationRef = GetLocation(toLocation.LocationId).WriteFile(dataStream.Item,
                                                                                 fileName, dbDuplicate.CheckSum, dbDuplicate.FileSize, dbDuplicate.MaxRetention);
 
-                                                    dbWriteLoc.Execute(dbDuplicate.SharedId, toLocation.LocationId, -1, location, null, 0);
+                                                    dbWriteLoc.Execute(dbDuplicate.SharedId, toLocation.LocationId, -1, locationRef, null, 0);
 
                                                     log.InfoFormat("DuplicateFile: Old: {0}, New: {1} ShareId: {2} new location {3} (written to location)",
                                                                         info.ExistingId, dbDuplicate.HsFileIdNew, dbDuplicate.SharedId, toLocation.LocationId);
@@ -1678,15 +1678,15 @@ namespace HybridStore.Server
 
         private void CacheEntryRemovedCallback(CacheEntryRemovedArguments arguments)
         {
-            var key = arguments.CacheItem;
-            if (key != null)
+            var cacheItem = arguments.CacheItem;
+            if (cacheItem != null)
             {
-                var value = key.Value;
+                var value = cacheItem.Value;
                 if (value is HsReadResponse item)
                 {
                     if (arguments.RemovedReason != CacheEntryRemovedReason.Removed)
                     {
-                        LogHelper.DebugLog(log, () => $"DownloadPart cache remove:{key.Key} - '{item.Name}' -> {arguments.RemovedReason}");
+                        LogHelper.DebugLog(log, () => $"DownloadPart cache remove:{cacheItem.Key} - '{item.Name}' -> {arguments.RemovedReason}");
                     }
 
                     if (!item.DontDispose)
@@ -1696,7 +1696,7 @@ namespace HybridStore.Server
                 }
                 else
                 {
-                    LogHelper.DebugLog(log, () => $"DownloadPart cache remove:{key.Key} - 'unknown type' -> {arguments.RemovedReason}");
+                    LogHelper.DebugLog(log, () => $"DownloadPart cache remove:{cacheItem.Key} - 'unknown type' -> {arguments.RemovedReason}");
                 }
             }
         }
