@@ -437,8 +437,8 @@ namespace HybridStore.Server.DB
         {
             var scriptName = "HybridStore.Server.Scripts.Scripts.zip";
             var dbType = this.dbType.IsMSSQL() ? "mssql" : "oracle";
-            var scriptType2 = scriptType.ToString().ToLower();
-            var script = GetScriptByName($"{scriptName}|{dbType}_{scriptType2}.sql");
+            var scriptTypeName = scriptType.ToString().ToLower();
+            var script = GetScriptByName($"{scriptName}|{dbType}_{scriptTypeName}.sql");
             return script ?? string.Empty;
         }
 
@@ -478,7 +478,7 @@ namespace HybridStore.Server.DB
         /// </summary>
         public void UpdateDatabase(string info, ILogger currLog)
         {
-            var isFileOpened = false;
+            var isScriptCommitted = false;
 
             var isCorrectVersion = false;
             using (var dbConn = this.ConnectDB())
@@ -557,13 +557,13 @@ namespace HybridStore.Server.DB
                     // the setup version is marked failed.
                     dbTran.Commit();
                     scriptLogger.CommitScript(null);
-                    isFileOpened = true;
+                    isScriptCommitted = true;
 
                     dbConn.CommitSetupVersion();
                 }
                 catch (Exception ex)
                 {
-                    if (isFileOpened == false)
+                    if (isScriptCommitted == false)
                         scriptLogger.SetAsFailed(ex.ToString());
 
                     dbConn.SetSetupVersionAsFailed(ex.ToString());
