@@ -33,12 +33,12 @@ internal class ScriptExecution
 
     private string Replace(string script)
     {
-        var tmp = new StringBuilder(script);
+        var text = new StringBuilder(script);
         // Placeholders are substituted in the order they were added, so replacement text that
         // contains another placeholder is expanded only if that placeholder was added later.
         foreach (var item in replace)
-            item.Replace(ref tmp, isMssql);
-        return tmp.ToString();
+            item.Replace(ref text, isMssql);
+        return text.ToString();
     }
 
     public string[] CreateScripts(string script)
@@ -52,16 +52,16 @@ internal class ScriptExecution
         // The separator must stand alone on a line with CRLF endings; with bare LF line ends
         // nothing is split and the whole script comes back as one statement.
         var separator = isMssql ? "\r\nGO\r\n" : "\r\n--SEPARATOR--\r\n";
-        var tmp = new List<string>();
+        var statements = new List<string>();
         var scripts = conScript.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries);
         foreach (var item in scripts)
         {
             // Pieces holding only whitespace, such as the space between two separators, are
             // dropped.
             if (!string.IsNullOrWhiteSpace(item))
-                tmp.Add(item);
+                statements.Add(item);
         }
-        return tmp.ToArray();
+        return statements.ToArray();
     }
 
     private class DbRepl
