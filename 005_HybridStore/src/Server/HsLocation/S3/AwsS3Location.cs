@@ -24,10 +24,10 @@ namespace HybridStore.Server.HsLocation.S3;
 public class AwsS3Location : HybridStoreLocationBase
 {
     protected AmazonS3Client m_client;
-    protected AwsS3LocationSettings ce;
+    protected AwsS3LocationSettings settings;
 
     protected AwsS3LocationSettings Settings =>
-        ce ?? throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "The settings are not initialized!");
+        settings ?? throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "The settings are not initialized!");
 
     protected AmazonS3Client Client => m_client ?? throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "The client is not initialized!");
 
@@ -233,9 +233,9 @@ public class AwsS3Location : HybridStoreLocationBase
             throw new HybridStoreException(HybridStoreStatus.ConfigInvalidError, "No configuration data found for Location '" + name + "'!");
         }
 
-        AwsS3LocationSettings ce = Utils.ReadXmlForStore<AwsS3LocationSettings>(name, config);
+        AwsS3LocationSettings settings = Utils.ReadXmlForStore<AwsS3LocationSettings>(name, config);
 
-        Init(name, ce);
+        Init(name, settings);
     }
 
     public virtual void Init(string name, AwsS3LocationSettings settings)
@@ -266,7 +266,7 @@ public class AwsS3Location : HybridStoreLocationBase
         AmazonS3Client client = new(new BasicAWSCredentials(settings.AccessKey, settings.SecretKey), config);
         // Settings are assigned before the bucket checks, so Settings can be read even if a later
         // check throws; the client is kept too, so that Init releases it then.
-        this.ce = settings;
+        this.settings = settings;
         m_client = client;
 
         client.AfterResponseEvent += AmazonS3Client_AfterResponseEvent;
