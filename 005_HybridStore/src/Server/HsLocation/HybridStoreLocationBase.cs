@@ -234,10 +234,10 @@ namespace HybridStore.Server.HsLocation
                     fv.StatusCode = HybridStoreStatus.Success;
                 }
             }
-            catch (HybridStoreException omerr)
+            catch (HybridStoreException hsEx)
             {
-                fv.ErrorMessage = omerr.ErrorMessage;
-                fv.StatusCode = omerr.ErrorCode;
+                fv.ErrorMessage = hsEx.ErrorMessage;
+                fv.StatusCode = hsEx.ErrorCode;
             }
             catch (Exception exc)
             {
@@ -463,12 +463,12 @@ namespace HybridStore.Server.HsLocation
                     // the data.
                     return result.FullData;
                 }
-                catch (NorneniaDataCorruptionException omcorE)
+                catch (NorneniaDataCorruptionException corruptionEx)
                 {
-                    Log.Error($"Unable write to a file: suggested id'{suggestedId}', CheckSum: {checkSum}, Size: {size}, Retention: {retentionDate}: {omcorE}");
+                    Log.Error($"Unable write to a file: suggested id'{suggestedId}', CheckSum: {checkSum}, Size: {size}, Retention: {retentionDate}: {corruptionEx}");
                     // Corruption detected while copying the caller's data is reported as
                     // VerifyFailed, naming the location and the suggested id.
-                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} got corrupted data from the caller '{1}'. {2}", Name, suggestedId, omcorE.Message);
+                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} got corrupted data from the caller '{1}'. {2}", Name, suggestedId, corruptionEx.Message);
                 }
                 catch (Exception exc)
                 {
@@ -496,10 +496,10 @@ namespace HybridStore.Server.HsLocation
 
                     return ReadFileIntern(locRef, checkSum);
                 }
-                catch (NorneniaDataCorruptionException omcorE)
+                catch (NorneniaDataCorruptionException corruptionEx)
                 {
-                    Log.Error($"Unable to read from a file: suggested id'{fileId}', CheckSum: {checkSum}: {omcorE}");
-                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} has read corrupted data for {1}. {2}", Name, fileId, omcorE.Message);
+                    Log.Error($"Unable to read from a file: suggested id'{fileId}', CheckSum: {checkSum}: {corruptionEx}");
+                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} has read corrupted data for {1}. {2}", Name, fileId, corruptionEx.Message);
                 }
                 catch (Exception exc)
                 {
@@ -537,10 +537,10 @@ namespace HybridStore.Server.HsLocation
 
                     return ReadFileRangeInternal(locRef, checksum, position, length);
                 }
-                catch (NorneniaDataCorruptionException omcorE)
+                catch (NorneniaDataCorruptionException corruptionEx)
                 {
-                    Log.Error($"Unable to read from a file: id'{fileId}', Position: {position}, Length {length}: {omcorE}");
-                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} has read corrupted data for {1}. {2}", Name, fileId, omcorE.Message);
+                    Log.Error($"Unable to read from a file: id'{fileId}', Position: {position}, Length {length}: {corruptionEx}");
+                    throw new HybridStoreException(HybridStoreStatus.CheckSumError, "The location {0} has read corrupted data for {1}. {2}", Name, fileId, corruptionEx.Message);
                 }
                 catch (Exception exc)
                 {
