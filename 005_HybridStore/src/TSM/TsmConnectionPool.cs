@@ -81,7 +81,7 @@ namespace HybridStore.TSM
                         // GetConnection or ReturnConnection.
                         foreach (PoolItem i in removeList)
                         {
-                            i.tmsConn?.Close();
+                            i.tsmConn?.Close();
                         }
                     }
                 }
@@ -114,7 +114,7 @@ namespace HybridStore.TSM
                 {
                     if (connections != null && internalConnections.Count > 0)
                     {
-                        return internalConnections.Dequeue().tmsConn;
+                        return internalConnections.Dequeue().tsmConn;
                     }
                 }
             }
@@ -199,9 +199,9 @@ namespace HybridStore.TSM
                 while (localConnections.Count > 0)
                 {
                     PoolItem poolItem = localConnections.Dequeue();
-                    if (poolItem.tmsConn != null)
+                    if (poolItem.tsmConn != null)
                     {
-                        poolItem.tmsConn.Close();
+                        poolItem.tsmConn.Close();
                     }
                 }
             }
@@ -210,12 +210,12 @@ namespace HybridStore.TSM
         private class PoolItem
         {
             public DateTime lastUsed;
-            public TsmConnection tmsConn;
+            public TsmConnection tsmConn;
 
             public PoolItem(TsmConnection conn)
             {
                 this.lastUsed = DateTime.UtcNow;
-                this.tmsConn = conn;
+                this.tsmConn = conn;
             }
         }
     }
