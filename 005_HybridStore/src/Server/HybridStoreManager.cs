@@ -2201,9 +2201,9 @@ namespace HybridStore.Server
                 return faultEx;
             }
 
-            if (ex is System.ServiceModel.FaultException<HybridStoreFault> fault2Ex)
+            if (ex is System.ServiceModel.FaultException<HybridStoreFault> serviceModelFault)
             {
-                var ret = new FaultException<HybridStoreFault>(fault2Ex.Detail);
+                var ret = new FaultException<HybridStoreFault>(serviceModelFault.Detail);
                 LogFault(ret, ex);
                 return ret;
             }
