@@ -105,12 +105,12 @@ namespace HybridStore.API.Settings
         /// </summary>
         private static string GetHostnameAndDomainName()
         {
-            string fqdn = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().DomainName ?? "";
+            string domainName = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().DomainName ?? "";
             string hostName = System.Net.Dns.GetHostName();
-            if (string.IsNullOrEmpty(fqdn))
+            if (string.IsNullOrEmpty(domainName))
                 return hostName;
-            if (!hostName.Contains(fqdn))
-                hostName += "." + fqdn;
+            if (!hostName.Contains(domainName))
+                hostName += "." + domainName;
             return hostName.ToLower();
         }
 
