@@ -60,7 +60,7 @@ namespace HybridStore.API.Settings
         public static HybridStoreSettings CreateFromFile(string file)
         {
             var loader = new SettingsLoader<HybridStoreSettings>();
-            return loader.LoadSettings(file, SectionName.Split(':')) ?? new HybridStoreSettings();
+            return loader.LoadSettings(file, SectionPath) ?? new HybridStoreSettings();
         }
     }
 
