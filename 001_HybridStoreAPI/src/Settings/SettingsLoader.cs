@@ -58,8 +58,7 @@ namespace HybridStore.API.Settings
 
             var items = FindOrAdd(jsonPath, document);
 
-            var t = JsonSerializer.Deserialize<T>(items, options);
-            return t == null ? default : t;
+            return JsonSerializer.Deserialize<T>(items, options);
         }
         /// <summary>
         /// Creates an empty object for every missing path segment, so the result is never null.
