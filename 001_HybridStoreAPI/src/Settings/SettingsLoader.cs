@@ -102,13 +102,13 @@ namespace HybridStore.API.Settings
             if (!change(setValue))
                 return false;
 
-            var text2 = JsonSerializer.SerializeToNode(setValue, options);
+            var valueNode = JsonSerializer.SerializeToNode(setValue, options);
             // With an empty path the root has no parent and cannot be replaced, so at least one
             // path segment is required.
             if (items.Parent == null)
                 throw new ArgumentException($"Unable to modify the element, because it has no parent (Path: {fullPath}");
 
-            items.Parent[items.GetPropertyName()] = text2;
+            items.Parent[items.GetPropertyName()] = valueNode;
 
             var outText = document.ToJsonString(options);
             // A read-only flag on the file is cleared so the write does not fail.
