@@ -136,7 +136,7 @@ namespace HybridStore.API.Settings
 
         public static HybridStoreEndpoint ConvertToSettings(Config.HybridStoreEndpoint old)
         {
-            var set = new HybridStoreEndpoint
+            return new HybridStoreEndpoint
             {
                 Name = old.Name,
                 Address = old.Address,
@@ -144,7 +144,6 @@ namespace HybridStore.API.Settings
                 Secure = old.Secure,
                 WcfTimeOut = old.WcfTimeOut
             };
-            return set;
         }
 
         /// <summary>
@@ -153,20 +152,19 @@ namespace HybridStore.API.Settings
         /// </summary>
         public static HybridStoreSettings Clone(this HybridStoreSettings original)
         {
-            var set = new HybridStoreSettings()
+            return new HybridStoreSettings()
             {
                 MaxPendingCalls = original.MaxPendingCalls,
                 Certificate = original.Certificate,
                 Connections = original.Connections?.Select(c=> c.Clone()).ToList() ?? new List<HybridStoreEndpoint>(),
                 HybridStoreTenants = original.HybridStoreTenants?.Select(t => t.Clone()).ToList() ?? new List<HybridStoreInstance>()
             };
-            return set;
         }
 
 
         public static HybridStoreInstance Clone(this HybridStoreInstance original)
         {
-            var set = new HybridStoreInstance()
+            return new HybridStoreInstance()
             {
                 AllowJobs = original.AllowJobs,
                 DbConnectionString = original.DbConnectionString,
@@ -181,12 +179,11 @@ namespace HybridStore.API.Settings
                 CacheTime = original.CacheTime,
                 Users = original.Users?.Select(u =>new HybridStoreUser { Guid = u.Guid, Rights = u.Rights}).ToList() ?? new List<HybridStoreUser>()
             };
-            return set;
         }
 
         public static HybridStoreEndpoint Clone(this HybridStoreEndpoint original)
         {
-            var set = new HybridStoreEndpoint
+            return new HybridStoreEndpoint
             {
                 Name = original.Name,
                 Address = original.Address,
@@ -194,7 +191,6 @@ namespace HybridStore.API.Settings
                 Secure = original.Secure,
                 WcfTimeOut = original.WcfTimeOut
             };
-            return set;
         }
         /// <summary>
         /// Null strings become empty strings because the configuration elements receive non-null
