@@ -45,10 +45,9 @@ namespace HybridStore.API
             if (string.IsNullOrEmpty(data))
                 return null;
 
-            var s = new DataContractJsonSerializer(typeof(T));
+            var serializer = new DataContractJsonSerializer(typeof(T));
             using var ms = new MemoryStream(Encoding.Default.GetBytes(data));
-            T? obj = s.ReadObject(ms) as T;
-            return obj;
+            return serializer.ReadObject(ms) as T;
         }
 
         /// <summary>
