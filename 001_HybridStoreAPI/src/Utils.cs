@@ -107,8 +107,7 @@ namespace HybridStore.API
             // The stream is read-only over the given array, so the caller's bytes are not copied
             // or changed.
             using var ms = new MemoryStream(data, writable: false);
-            T? obj = (T)(serializerThisT.Deserialize(ms));
-            return obj;
+            return (T)serializerThisT.Deserialize(ms);
         }
 
         public static T? ReadXmlDataFromFile<T>(string filePath) where T : class
