@@ -202,7 +202,6 @@ namespace HybridStore.API
                 if (data[d] == searchBytes[0])
                 {
                     bool found = true;
-                    int foundStartIndex = d;
                     for (int s = 1; s <= searchBytes.Length - 1; s++)
                     {
                         if (data[d + s] != searchBytes[s])
@@ -213,7 +212,7 @@ namespace HybridStore.API
                     }
 
                     if (found == true)
-                        return foundStartIndex;
+                        return d;
                 }
             }
 
