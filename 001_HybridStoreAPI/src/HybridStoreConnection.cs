@@ -161,18 +161,18 @@ namespace HybridStore.API
                 string[] urlParts = urlOrName.Split('|');
                 // Only the address part (index 0) is parsed, and an address that does not parse is
                 // left unchanged.
-                if (fixPortAndUrl && Uri.TryCreate(urlParts[0], UriKind.Absolute, out Uri? uriParts))
+                if (fixPortAndUrl && Uri.TryCreate(urlParts[0], UriKind.Absolute, out Uri? uri))
                 {
                     // A net.tcp address, or any address with a port below 8000, gets 8000 added to
                     // its port. For example, port 1234 becomes 9234, and net.tcp port 8010 becomes
                     // 16010.
-                    if ((uriParts.Scheme.Equals("net.tcp", StringComparison.CurrentCultureIgnoreCase)) || uriParts.Port < 8000)
+                    if ((uri.Scheme.Equals("net.tcp", StringComparison.CurrentCultureIgnoreCase)) || uri.Port < 8000)
                     {
-                        UriBuilder tcpBuilder = new UriBuilder(uriParts);
-                        tcpBuilder.Port = 8000 + uriParts.Port;
+                        UriBuilder uriBuilder = new UriBuilder(uri);
+                        uriBuilder.Port = 8000 + uri.Port;
                         // UriBuilder.ToString writes the address back in full, with the scheme and
                         // the new port.
-                        urlParts[0] = tcpBuilder.ToString();
+                        urlParts[0] = uriBuilder.ToString();
                     }
                 }
 
