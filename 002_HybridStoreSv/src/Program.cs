@@ -344,7 +344,7 @@ namespace HybridStoreSv
 
             var app = builder.Build();
 
-            app.MapOutGrpc();
+            app.MapOurGrpc();
 
             // The argument "/generateProto" may be followed by a file name. If it is the last
             // argument, the schema goes to standard output.

@@ -19,7 +19,7 @@ namespace HybridStoreSv.gRPC
             return services;
         }
 
-        public static GrpcServiceEndpointConventionBuilder MapOutGrpc(this IEndpointRouteBuilder endpoints)
+        public static GrpcServiceEndpointConventionBuilder MapOurGrpc(this IEndpointRouteBuilder endpoints)
         {
             return endpoints.MapGrpcService<IHybridStore>();
         }
