@@ -211,24 +211,24 @@ namespace HybridStoreSv
             builder.Services.AddSingleton<IHybridStoreConfig>(s => s.GetRequiredService<HybridStoreManager>());
             builder.Services.AddSingleton<HybridStore.API.gRPC.IHybridStore>(s => s.GetRequiredService<HybridStoreManager>());
 
-            builder.Services.PostConfigure<HybridStoreSettings>(ft =>
+            builder.Services.PostConfigure<HybridStoreSettings>(options =>
             {
                 // When no connections are configured, the defaults are derived from the /name
                 // argument, so each named instance gets its own endpoints.
-                if (ft.Connections == null || ft.Connections.Count == 0)
+                if (options.Connections == null || options.Connections.Count == 0)
                 {
                     // add the default connections, if none are configured
                     var cmds = new CmdArguments(args);
                     var name = cmds.GetArgumentStr("/name", string.Empty);
-                    ft.Connections = HybridStoreEndpoint.GetDefaultEndpoints(name);
+                    options.Connections = HybridStoreEndpoint.GetDefaultEndpoints(name);
                 }
 
                 // This guarantees a non-null tenant list for later code, even when no tenants are
                 // configured.
-                if (ft.HybridStoreTenants == null)
+                if (options.HybridStoreTenants == null)
                 {
                     // expect Tenants and Connections from settings object or as defined above
-                    ft.HybridStoreTenants = new List<HybridStoreInstance>();
+                    options.HybridStoreTenants = new List<HybridStoreInstance>();
                 }
             });
             // setup the writeable options settings
