@@ -1415,9 +1415,9 @@ Example:
                 if (cmd.HasArgument("/DeleteScheme"))
                 {
                     var scheme = cmd.GetArgumentMustStr("/DeleteScheme");
-                    var loc = SchemeFind(dbConn, scheme);
+                    var sch = SchemeFind(dbConn, scheme);
                     CheckArguments(cmd);
-                    dbConn.SchemeDelete(loc.SchemeId);
+                    dbConn.SchemeDelete(sch.SchemeId);
                     System.Console.WriteLine($"Scheme Deleted: {scheme}");
                     return true;
                 }
