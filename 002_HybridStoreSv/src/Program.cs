@@ -68,11 +68,10 @@ namespace HybridStoreSv
             var arg = args.FirstOrDefault(s => s.StartsWith("/name=", StringComparison.OrdinalIgnoreCase));
             if (!string.IsNullOrEmpty(arg))
             {
-                var value = arg;
                 // The prefix "/name=" is six characters long, so "/name=Prod" yields "Prod", and a
                 // bare "/name=" yields an empty string rather than null. The match ignores case,
                 // and only the first such argument counts.
-                return value.Substring(6, value.Length - 6);
+                return arg.Substring(6, arg.Length - 6);
             }
             // Null means no extension was given, so the instance runs under the shared base
             // service name.
@@ -433,8 +432,7 @@ namespace HybridStoreSv
                 }
                 catch (Exception e)
                 {
-                    var stdError = Console.Error;
-                    stdError.WriteLine($"\r\nError {(install? "installing" : "removing")} the service:\r\nArguments: {string.Join(" ", details)}\r\nError:{e}");
+                    Console.Error.WriteLine($"\r\nError {(install? "installing" : "removing")} the service:\r\nArguments: {string.Join(" ", details)}\r\nError:{e}");
                     Environment.Exit(1);
                 }
             }
